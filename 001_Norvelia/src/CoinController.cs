@@ -1,0 +1,58 @@
+using Shatter;
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+public class CoinController : BasicController
+{
+    GameObject Top;
+    GameObject Animator;
+
+    public CoinController(WeakReference reference, CoinPlaceholder cph, ushort id, Matrix4x4 pos) : base(reference, id, cph.Get(), pos)
+    {
+    }
+
+    public override void OnCreate()
+    {
+
+        Top = new GameObject("Coin Anim");
+        Top.hideFlags = HideFlags.DontSave;
+        // The animation root starts at the coin's world position.
+        Top.transform.position = instance.position;
+
+        Animator = new GameObject("Coin Anim");
+        var helper = Animator.AddComponent<SubscribeEvents>();
+        // The chunk nodes are moved along with the animator every frame.
+        helper.Event_OnUpdate += UpdateNodes;
+        Animator.hideFlags = HideFlags.DontSave;
+        Animator.transform.parent = Top.transform;
+        Animator.gameObject.AddComponent<UnityEngine.Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("GameAssets/Prefabs/Collectables/Coin");
+
+        // Consuming the coin calls CoinPlaceholder.Call. OnDestroy unsubscribes it.
+        instance.OnConsumeCallback += CoinPlaceholder.Call;
+        instance.Instance.DefaultRenderer = Shatter.Renderer.Dynamic;
+    }
+
+    private void UpdateNodes()
+    {
+
+        var Nodes = instance.Instance.Nodes;
+        if (Nodes == null) return;
+
+        for (int i = 0; i < Nodes.Length; i++)
+        {
+            // Only nodes whose existence is None follow the animation; other nodes are skipped.
+            if (Nodes[i].mExistance != Definition.NodeInfo.Existance.None)
+                continue;
+            // Each chunk keeps its default position relative to the animated transform.
+            Nodes[i].World = instance.Instance.Base.ChunkReferences[i].Def_Position * Animator.transform.localToWorldMatrix;
+            Nodes[i].UpdateVerts();
+        }
+    }
+
+    public override void OnDestroy()
+    {
+        Tools_Shared.Destroy(Top);
+        instance.OnConsumeCallback -= CoinPlaceholder.Call;
+    }
+}

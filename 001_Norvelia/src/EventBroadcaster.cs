@@ -1,0 +1,36 @@
+using System.Collections;
+
+public class EventBroadcaster
+{
+	public static EventBroadcaster active;
+
+	public static bool isNetwork
+	{
+		get
+		{
+			// True only when the active broadcaster is a DualClient.NetBroad; a null active reads
+			// as false.
+			return active is DualClient.NetBroad;
+		}
+	}
+
+	/// <summary>
+	/// The base version drops every event unless a subclass overrides it.
+	/// </summary>
+	public virtual void Broadcast(IRemoteCall item, string Event, IMessenger player = null, IDictionary data = null)
+	{
+	}
+
+	public virtual void BroadcastWithLocal(IRemoteCall item, string Event, IMessenger player = null, IDictionary data = null)
+	{
+		this.Broadcast(item, Event, player, data);
+	}
+
+	public class SinglePlayerBroadcaster : EventBroadcaster
+	{
+		public override void Broadcast(IRemoteCall item, string Event, IMessenger player = null, IDictionary data = null)
+		{
+			item.RemoteCall(Event, player, data);
+		}
+	}
+}
