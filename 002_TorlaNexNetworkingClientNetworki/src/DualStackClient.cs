@@ -285,6 +285,7 @@ namespace TorlaNex.Networking.Client.Networking
 						{
 							currentMessageSize = Converter.ToInt32(previousRecieveBuffer, ref totalExtracted);
 						}
+						else break;
 					}
 				}
 

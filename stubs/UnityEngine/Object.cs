@@ -1,0 +1,316 @@
+// Stand-in for the Unity engine: objects, components and their life cycle.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        internal bool destroyed;
+
+        public string name { get; set; }
+
+        /// <summary>
+        /// A destroyed object compares equal to null, as in Unity.
+        /// </summary>
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = ReferenceEquals(a, null) || a.destroyed;
+            bool bNull = ReferenceEquals(b, null) || b.destroyed;
+            if (aNull || bNull)
+            {
+                return aNull && bNull;
+            }
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !(a == b);
+        }
+
+        public static implicit operator bool(Object o)
+        {
+            return o != null;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Object o ? this == o : other == null && this.destroyed;
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return this.name;
+        }
+
+        /// <summary>
+        /// Takes effect at the end of the frame.
+        /// </summary>
+        public static void Destroy(Object obj)
+        {
+            if (!ReferenceEquals(obj, null))
+            {
+                Frames.DestroyAtEndOfFrame(obj);
+            }
+        }
+
+        public static void Destroy(Object obj, float delay)
+        {
+            Frames.DestroyAfter(obj, delay);
+        }
+
+        public static void DestroyImmediate(Object obj)
+        {
+            Frames.DestroyNow(obj);
+        }
+
+        public static void DontDestroyOnLoad(Object obj)
+        {
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            return FindObjectsOfType<T>().FirstOrDefault();
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return Frames.AllComponents().Where(c => c.gameObject.activeInHierarchy).OfType<T>().ToArray();
+        }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+
+        public Transform transform => this.gameObject.transform;
+
+        public string tag
+        {
+            get { return this.gameObject.tag; }
+            set { this.gameObject.tag = value; }
+        }
+
+        public T GetComponent<T>()
+        {
+            return this.gameObject.GetComponent<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return this.gameObject.GetComponent(type);
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return this.gameObject.GetComponentInChildren<T>();
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return this.gameObject.GetComponentsInChildren<T>();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return this.gameObject.GetComponentInParent<T>();
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        private bool isEnabled = true;
+
+        public bool enabled
+        {
+            get { return this.isEnabled; }
+            set
+            {
+                if (this.isEnabled == value)
+                {
+                    return;
+                }
+                this.isEnabled = value;
+                if (this.gameObject != null && this.gameObject.activeInHierarchy && this is MonoBehaviour mono && mono.awoken)
+                {
+                    Frames.Call(mono, value ? "OnEnable" : "OnDisable");
+                }
+            }
+        }
+
+        public bool isActiveAndEnabled => this.isEnabled && this.gameObject.activeInHierarchy;
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject, new()
+        {
+            return new T();
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            return (ScriptableObject)Activator.CreateInstance(type);
+        }
+    }
+
+    public class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        private bool selfActive = true;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            this.tag = "Untagged";
+            this.AddComponentInternal(typeof(Transform));
+            Frames.Register(this);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (var type in components)
+            {
+                this.AddComponent(type);
+            }
+        }
+
+        public GameObject gameObject => this;
+
+        public Transform transform => (Transform)this.components[0];
+
+        public string tag { get; set; }
+
+        public int layer { get; set; }
+
+        public bool activeInHierarchy => this.selfActive && (this.transform.parent == null || this.transform.parent.gameObject.activeInHierarchy);
+
+        public bool activeSelf => this.selfActive;
+
+        public void SetActive(bool value)
+        {
+            if (this.selfActive == value)
+            {
+                return;
+            }
+            bool wasActive = this.activeInHierarchy;
+            this.selfActive = value;
+            Frames.ActiveChanged(this, wasActive);
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)this.AddComponent(typeof(T));
+        }
+
+        /// <summary>
+        /// Adds the component with those it requires; Awake and OnEnable run at once when the
+        /// object is active.
+        /// </summary>
+        public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (var needed in require.Types)
+                {
+                    if (needed != null && this.GetComponent(needed) == null)
+                    {
+                        this.AddComponent(needed);
+                    }
+                }
+            }
+            var component = this.AddComponentInternal(type);
+            if (component is MonoBehaviour mono && this.activeInHierarchy)
+            {
+                Frames.Awaken(mono);
+            }
+            return component;
+        }
+
+        private Component AddComponentInternal(Type type)
+        {
+            var component = (Component)Activator.CreateInstance(type, true);
+            component.gameObject = this;
+            component.name = this.name;
+            this.components.Add(component);
+            return component;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (var c in this.components)
+            {
+                if (c is T t && !c.destroyed)
+                {
+                    return t;
+                }
+            }
+            return default(T);
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return this.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return this.components.Where(c => !c.destroyed).OfType<T>().ToArray();
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return this.GetComponentsInChildren<T>().FirstOrDefault();
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            var found = new List<T>(this.GetComponents<T>());
+            foreach (var child in this.transform.children)
+            {
+                found.AddRange(child.gameObject.GetComponentsInChildren<T>());
+            }
+            return found.ToArray();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (var t = this.transform; t != null; t = t.parent)
+            {
+                var c = t.gameObject.GetComponent<T>();
+                if (c != null)
+                {
+                    return c;
+                }
+            }
+            return default(T);
+        }
+
+        public static GameObject Find(string name)
+        {
+            return Frames.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class RequireComponent : Attribute
+    {
+        public Type[] Types { get; }
+
+        public RequireComponent(Type type, Type type2 = null, Type type3 = null)
+        {
+            this.Types = new[] { type, type2, type3 };
+        }
+    }
+}
