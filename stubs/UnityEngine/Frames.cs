@@ -35,7 +35,7 @@ namespace UnityEngine
             }
             booted = true;
             Time.Reset();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().ToArray())
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")).ToArray())
             {
                 Type[] types;
                 try

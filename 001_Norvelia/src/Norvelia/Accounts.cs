@@ -23,7 +23,7 @@ namespace Norvelia
             // handler may be null. If no module of the asked type is registered, nothing is called
             // and the handler never fires.
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -48,7 +48,7 @@ namespace Norvelia
         public static void Create(string email, string password, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -84,7 +84,7 @@ namespace Norvelia
             Debug.LogFormat("Creating Custom Account");
 
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -113,7 +113,7 @@ namespace Norvelia
         public static void Login(AuthenticationMethods type, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -130,7 +130,7 @@ namespace Norvelia
         public static void Login(string email, string password, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -157,7 +157,7 @@ namespace Norvelia
         public static void Login(string customIdentifier, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Unwanted, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -185,7 +185,7 @@ namespace Norvelia
             // The second condition becomes Required for binding, where creating and logging in
             // marked it Unwanted; binding needs the state that login forbids.
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Required, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -205,7 +205,7 @@ namespace Norvelia
         public static void Bind(string email, string password, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Required, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -230,7 +230,7 @@ namespace Norvelia
         public static void Bind(string customIdentifier, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Required, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -258,7 +258,7 @@ namespace Norvelia
         public static void Unbind(AuthenticationMethods type, Action<AuthenticationResponseModel> responseHandler)
         {
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Required, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(new AuthenticationResponseModel() { Status = __result });
@@ -291,7 +291,7 @@ namespace Norvelia
             // Unlike the other calls, the second condition here is Optional, so logout does not
             // care about that state.
             var __result = Validate(ValidationOptions.Required, ValidationOptions.Optional, ValidationOptions.Optional);
-            if (__result != ResponseTypes.RQ_OK)
+            if (__result != ResponseTypes.SUCCESS)
             {
                 if (responseHandler != null)
                     responseHandler(__result);
@@ -350,6 +350,8 @@ namespace Norvelia
                     new DeviceAccount(),
                     new CustomAccount(),
                     new EmailAccount(),
+                    new FacebookAccount(),
+                    new DeviceAccount(AuthenticationMethods.Anonymous),
                     new GameCenterAccount()
                 };
             }

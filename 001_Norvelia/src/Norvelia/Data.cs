@@ -57,7 +57,7 @@ namespace Norvelia
             /// </summary>
             public static void LoadLocal<T>(string container, Action<string, T> responseHandler) where T : class
             {
-                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, null);
                     return;
@@ -81,7 +81,7 @@ namespace Norvelia
             /// </summary>
             public static void SaveLocal<T>(string container, T data, Action<string, bool> responseHandler) where T : class
             {
-                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, false);
                     return;
@@ -101,7 +101,7 @@ namespace Norvelia
 
             public static void DeleteLocal(string container, Action<string, bool> responseHandler)
             {
-                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, false);
                     return;
@@ -129,7 +129,7 @@ namespace Norvelia
             /// </summary>
             public static void LoadCustom<T>(DataTypes type, string userId, string applicationId, string container, Action<string, T> responseHandler) where T : class
             {
-                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, null);
                     return;
@@ -152,7 +152,7 @@ namespace Norvelia
             /// </summary>
             public static void LoadMetadata<T>(DataTypes type, string container, Action<string, T> responseHandler) where T : class
             {
-                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, null);
                     return;
@@ -261,7 +261,7 @@ namespace Norvelia
             /// </summary>
             public static void GetCloudVersion(string container, Action<string, int> responseHandler)
             {
-                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, -1);
                     return;
@@ -298,7 +298,7 @@ namespace Norvelia
                 
                 // On success the modules answer with their own list, not the placeholder built
                 // above.
-                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container);
                     return;
@@ -321,7 +321,7 @@ namespace Norvelia
             /// </summary>
             public static void GetCloudMetadataVersion(string container, Action<string, int> responseHandler)
             {
-                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container, -1);
                     return;
@@ -356,7 +356,7 @@ namespace Norvelia
                     });
                 }
                 
-                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
                 {
                     responseHandler?.Invoke(container);
                     return;
@@ -428,7 +428,7 @@ namespace Norvelia
         public static void Load<T>(DataTypes type, string container, Action<string, T> responseHandler) where T : Norvelia.Core.Client.Object
         {
             if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional,
-                Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
             {
                 responseHandler?.Invoke(container, null);
                 return;
@@ -452,7 +452,7 @@ namespace Norvelia
         public static void Save<T>(DataTypes type, string container, T data, Action<string, bool> responseHandler) where T : class
         {
             if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional,
-                Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
             {
                 responseHandler?.Invoke(container, false);
                 return;
@@ -476,7 +476,7 @@ namespace Norvelia
         public static void Delete(DataTypes type, string container, Action<string, bool> responseHandler)
         {
             if (Manager.Validate(Manager.ValidationOptions.Optional, Manager.ValidationOptions.Optional,
-                Manager.ValidationOptions.Optional) != Manager.ValidationResult.Success)
+                Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
             {
                 responseHandler?.Invoke(container, false);
                 return;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Net.Sockets;
 using Norvelia.Core.Client.Utilities;
+using TorlaNex.Networking.Client.Networking;
 
 namespace Norvelia.Core.Client
 {

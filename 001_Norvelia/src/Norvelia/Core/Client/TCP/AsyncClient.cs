@@ -2,6 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Norvelia.Core.Shared.Utilities;
+using ConnectionState = TorlaNex.Utilities.ConnectionState;
 
 namespace Norvelia.Core.Client.TCP
 {

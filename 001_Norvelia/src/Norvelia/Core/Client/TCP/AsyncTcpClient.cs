@@ -3,6 +3,8 @@ using System.Text;
 using System.Net.Sockets;
 using System.IO;
 using System.Runtime.CompilerServices;
+using TorlaNex.Networking.Client.Networking;
+using ConnectionState = TorlaNex.Utilities.ConnectionState;
 
 namespace Norvelia.Core.Client.TCP
 {

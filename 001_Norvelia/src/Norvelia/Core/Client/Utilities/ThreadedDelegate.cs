@@ -7,6 +7,7 @@ using System.Threading;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Shared.Utilities;
 using UnityEngine;
+using CoreManager = Norvelia.Core.Client.Modules.Manager;
 
 namespace Norvelia.Core.Client.Utilities
 {
@@ -47,7 +48,7 @@ namespace Norvelia.Core.Client.Utilities
                 // as the Manager; otherwise creates a persistent object.
                 if (_singleton == null)
                 {
-                    if (Manager.instance == null)
+                    if (CoreManager.instance == null)
                     {
                         var objRef = new GameObject("Threader");
                         DontDestroyOnLoad(objRef);
@@ -55,11 +56,11 @@ namespace Norvelia.Core.Client.Utilities
                     }
                     else
                     {
-                        _singleton = Manager.instance.gameObject.GetComponent<ThreadedDelegate>();
+                        _singleton = CoreManager.instance.gameObject.GetComponent<ThreadedDelegate>();
 
                         if (_singleton == null)
                         {
-                            _singleton = Manager.instance.gameObject.AddComponent<ThreadedDelegate>();
+                            _singleton = CoreManager.instance.gameObject.AddComponent<ThreadedDelegate>();
                         }
                     }
                 }
@@ -128,9 +129,9 @@ namespace Norvelia.Core.Client.Utilities
 
         void Awake()
         {
-            // Every Awake starts a new worker thread and overwrites the static field, so a second
-            // instance leaves the first thread running.
-            workerThread = new Thread(WorkerThreadUpdate);
+            // Every Awake starts a new worker thread and overwrites the static field, so the
+            // thread a second instance replaces stops after its current pass.
+            workerThread = new Thread(WorkerThreadUpdate) { IsBackground = true };
             workerThread.Start();
             ObjectPool<CancelableRoutine>.InitPool(methodFailAllowance);
         }
@@ -254,9 +255,8 @@ namespace Norvelia.Core.Client.Utilities
         {
             if (workerThread != null)
             {
-                // Thread.Abort stops the worker even mid-action; the queue keeps any unprocessed
-                // actions.
-                workerThread.Abort();
+                // The worker stops after its current pass once it is no longer the current one;
+                // the queue keeps any unprocessed actions.
                 workerThread = null;
             }
         }
@@ -629,7 +629,7 @@ namespace Norvelia.Core.Client.Utilities
         /// </summary>
         private static void WorkerThreadUpdate()
         {
-            while (true)
+            while (workerThread == Thread.CurrentThread)
             {
                 try
                 {

@@ -1,4 +1,4 @@
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 
 namespace Norvelia.Core.Client.Modules.Accounts
 {

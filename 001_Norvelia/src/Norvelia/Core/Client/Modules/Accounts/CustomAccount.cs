@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Norvelia.Core.Shared.Models.Client;
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 using Norvelia.Core.Shared.Models;
 using Norvelia.Core;
-using Norvelia.Manager;
+using static Norvelia.Manager;
 using Norvelia.Exceptions;
 
 namespace Norvelia.Core.Client.Modules.Accounts
@@ -162,7 +162,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 // The local binding list is updated only after the server confirms, and it reads
                 // the session current at callback time, which may differ from the one captured
                 // before sending.
-                Manager.activeSession.Bindings.Add(AuthenticationMethods.Custom);
+                Manager.activeSession.Bindings.Add((int)AuthenticationMethods.Custom);
 
                 responseHandler?.Invoke(returnResponse);
             });
@@ -179,7 +179,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 OrganizationId = Manager.Settings.OrganizationId,
                 UserId = session.Id,
                 Token = session.SessionToken,
-                Data = Manager.Serialize(new AuthenticationModel { Method = AuthenticationMethods.Custom, Platform = (int)Manager.GetPlatform() })
+                Data = Manager.Serialize(new AuthenticationModel { Method = (int)AuthenticationMethods.Custom, Platform = (int)Manager.GetPlatform() })
             }, (success, response) =>
             {
                 if (!success)
@@ -193,7 +193,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                     return;
                 }
 
-                Manager.activeSession.Bindings.Remove(AuthenticationMethods.Custom);
+                Manager.activeSession.Bindings.Remove((int)AuthenticationMethods.Custom);
                 responseHandler?.Invoke(new AuthenticationResponseModel
                 {
                     Method = AuthenticationMethods.Custom,

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 using Norvelia.Core;
 using Norvelia.Exceptions;
 using Norvelia.Core.Shared.Models.Client;
 using Norvelia.Core.Shared.Models;
-using Norvelia.Manager;
+using static Norvelia.Manager;
 
 namespace Norvelia.Core.Client.Modules.Accounts
 {
@@ -16,7 +16,17 @@ namespace Norvelia.Core.Client.Modules.Accounts
 	/// </summary>
 	public class DeviceAccount : IAccounts, IModule
 	{
-		AuthenticationMethods IAccounts.Type { get { return AuthenticationMethods.Device; } }
+		AuthenticationMethods IAccounts.Type { get { return type; } }
+
+		/// <summary>
+		/// Registered once as Device and once as Anonymous: an anonymous account is the device's.
+		/// </summary>
+		private readonly AuthenticationMethods type;
+
+		public DeviceAccount(AuthenticationMethods type = AuthenticationMethods.Device)
+		{
+			this.type = type;
+		}
 
         public void Create(CreateUserModel info, Action<AuthenticationResponseModel> responseHandler)
         {
@@ -30,7 +40,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                     AuthenticationInfo = new AuthenticationModel
                     {
                         Id = SystemInfo.deviceUniqueIdentifier,
-                        Method = AuthenticationMethods.Device,
+                        Method = (int)AuthenticationMethods.Device,
                         Platform = (int)Manager.GetPlatform(),
                         Latitude = Manager.User_Location_Latitude,
                         Longitude = Manager.User_Location_Longitude
@@ -93,7 +103,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 info = new AuthenticationModel
                 {
                     Id = SystemInfo.deviceUniqueIdentifier,
-                    Method = AuthenticationMethods.Device,
+                    Method = (int)AuthenticationMethods.Device,
                     Platform = (int)Manager.GetPlatform(),
                     Latitude = Manager.User_Location_Latitude,
                     Longitude = Manager.User_Location_Longitude,
@@ -157,7 +167,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 info = new AuthenticationModel
                 {
                     Id = SystemInfo.deviceUniqueIdentifier,
-                    Method = AuthenticationMethods.Device,
+                    Method = (int)AuthenticationMethods.Device,
                     Platform = (int)Manager.GetPlatform(),
                     Latitude = Manager.User_Location_Latitude,
                     Longitude = Manager.User_Location_Longitude,
@@ -197,7 +207,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 returnResponse.Status = ResponseTypes.SUCCESS;
                 // The binding is added to the session current when the reply arrives; if the user
                 // has logged out by then, Manager.activeSession is null and this line throws.
-                Manager.activeSession.Bindings.Add(AuthenticationMethods.Device);
+                Manager.activeSession.Bindings.Add((int)AuthenticationMethods.Device);
 
                 responseHandler?.Invoke(returnResponse);
             });
@@ -215,7 +225,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 OrganizationId = Manager.Settings.OrganizationId,
                 UserId = session.Id,
                 Token = session.SessionToken,
-                Data = Manager.Serialize(new AuthenticationModel { Method = AuthenticationMethods.Device, Platform = (int)Manager.GetPlatform() })
+                Data = Manager.Serialize(new AuthenticationModel { Method = (int)AuthenticationMethods.Device, Platform = (int)Manager.GetPlatform() })
             }, (success, response) =>
             {
                 if (!success)
@@ -223,7 +233,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                     Debug.LogErrorFormat("Failed to unbind account. Error [{0}]", response);
                     responseHandler?.Invoke(new AuthenticationResponseModel
                     {
-                        Method = AuthenticationMethods.Device,
+                        Method = (int)AuthenticationMethods.Device,
                         Status = ResponseTypes.FAILED_BAD_DATA
                     });
                     return;
@@ -231,10 +241,10 @@ namespace Norvelia.Core.Client.Modules.Accounts
 
                 // Remove on the binding list makes no change when Device was not listed, so
                 // unbinding twice leaves the local state the same.
-                Manager.activeSession.Bindings.Remove(AuthenticationMethods.Device);
+                Manager.activeSession.Bindings.Remove((int)AuthenticationMethods.Device);
                 responseHandler?.Invoke(new AuthenticationResponseModel
                 {
-                    Method = AuthenticationMethods.Device,
+                    Method = (int)AuthenticationMethods.Device,
                     Status = ResponseTypes.SUCCESS
                 });
             });

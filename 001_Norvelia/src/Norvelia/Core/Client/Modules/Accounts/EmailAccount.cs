@@ -3,10 +3,10 @@ using Stores;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 using Norvelia.Core;
 using Norvelia.Exceptions;
-using Norvelia.Manager;
+using static Norvelia.Manager;
 using Norvelia.Core.Shared.Models.Client;
 using Norvelia.Core.Shared.Models;
 
@@ -144,7 +144,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 }
 
                 returnResponse.Status = ResponseTypes.SUCCESS;
-                Manager.activeSession.Bindings.Add(AuthenticationMethods.Email);
+                Manager.activeSession.Bindings.Add((int)AuthenticationMethods.Email);
 
                 responseHandler?.Invoke(returnResponse);
             });
@@ -161,7 +161,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 OrganizationId = Manager.Settings.OrganizationId,
                 UserId = session.Id,
                 Token = session.SessionToken,
-                Data = Manager.Serialize(new AuthenticationModel { Method = AuthenticationMethods.Email, Platform = (int)Manager.GetPlatform() })
+                Data = Manager.Serialize(new AuthenticationModel { Method = (int)AuthenticationMethods.Email, Platform = (int)Manager.GetPlatform() })
             }, (success, response) =>
             {
                 if (!success)
@@ -175,7 +175,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                     return;
                 }
 
-                Manager.activeSession.Bindings.Remove(AuthenticationMethods.Email);
+                Manager.activeSession.Bindings.Remove((int)AuthenticationMethods.Email);
                 responseHandler?.Invoke(new AuthenticationResponseModel
                 {
                     Method = AuthenticationMethods.Email,

@@ -2,18 +2,18 @@ using System;
 using System.Collections.Generic;
 using Facebook.Unity;
 using UnityEngine;
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 using Norvelia.Core;
 using Norvelia.Exceptions;
 using Norvelia.Core.Shared.Models.Client;
 using Norvelia.Core.Shared.Models;
-using Norvelia.Manager;
+using static Norvelia.Manager;
 
 namespace Norvelia.Core.Client.Modules.Accounts
 {
 	/// <summary>
-	/// Account module for the social login method; Create, Login and Bind do nothing and never call
-	/// the handler, so callers waiting on them get no response.
+	/// Account module for the social login method; Create, Login and Bind first sign in with
+	/// Facebook and send its user id and token.
 	/// </summary>
 	public class FacebookAccount : IAccounts, IModule
 	{
@@ -21,17 +21,90 @@ namespace Norvelia.Core.Client.Modules.Accounts
 
         public void Create(CreateUserModel info, Action<AuthenticationResponseModel> responseHandler)
         {
-
+            this.SignIn("User_Create", model => new CreateUserModel { AuthenticationInfo = model }, responseHandler);
         }
 
         public void Login(AuthenticationModel info, Action<AuthenticationResponseModel> responseHandler)
         {
-
+            this.SignIn("User_Login", model => model, responseHandler);
         }
 
         public void Bind(AuthenticationModel info, Action<AuthenticationResponseModel> responseHandler)
         {
+            this.SignIn("User_Bind", model => model, responseHandler);
+        }
 
+        /// <summary>
+        /// The caller's info is not used: the request is built from the Facebook sign-in. A bind
+        /// adds the binding to the active session; a create or login makes a new active session.
+        /// </summary>
+        private void SignIn(string action, Func<AuthenticationModel, object> data, Action<AuthenticationResponseModel> responseHandler)
+        {
+            FB.LogInWithReadPermissions(new List<string> { "public_profile" }, result =>
+            {
+                if (result.Cancelled || !string.IsNullOrEmpty(result.Error))
+                {
+                    Debug.LogErrorFormat("Facebook sign-in failed. Error [{0}]", result.Error);
+                    responseHandler?.Invoke(new AuthenticationResponseModel
+                    {
+                        Method = AuthenticationMethods.Facebook,
+                        Status = result.Cancelled ? ResponseTypes.FAILED_USER_CANCELLED : ResponseTypes.FAILED_FACEBOOK_LOGIN
+                    });
+                    return;
+                }
+
+                bool bind = action == "User_Bind";
+                var model = new AuthenticationModel
+                {
+                    Id = result.AccessToken.UserId,
+                    Token = result.AccessToken.TokenString,
+                    Method = (int)AuthenticationMethods.Facebook,
+                    Platform = (int)Manager.GetPlatform(),
+                    Latitude = Manager.User_Location_Latitude,
+                    Longitude = Manager.User_Location_Longitude
+                };
+
+                Manager.SendWebOp(new OpModel
+                {
+                    Action = action,
+                    ApplicationId = Manager.Settings.ApplicationId,
+                    OrganizationId = Manager.Settings.OrganizationId,
+                    UserId = bind ? Manager.activeSession.Id : null,
+                    Token = bind ? Manager.activeSession.SessionToken : null,
+                    Data = Manager.Serialize(data(model))
+                }, (success, response) =>
+                {
+                    var returnResponse = new AuthenticationResponseModel { Method = AuthenticationMethods.Facebook, Status = ResponseTypes.SUCCESS };
+                    if (!success)
+                    {
+                        Debug.LogErrorFormat("Failed to {0}. Error [{1}]", action, response);
+                        if (response.Contains("500"))
+                            returnResponse.Status = ResponseTypes.FAILED_SERVER_ERROR;
+                        else if (response.Contains("417"))
+                            returnResponse.Status = bind ? ResponseTypes.FAILED_BINDING_EXISTS : ResponseTypes.FAILED_USER_EXISTS;
+                        else
+                            returnResponse.Status = bind ? ResponseTypes.FAILED_SERVER_ERROR : ResponseTypes.FAILED_BAD_DATA;
+                    }
+                    else if (bind)
+                    {
+                        Manager.activeSession.Bindings.Add((int)AuthenticationMethods.Facebook);
+                    }
+                    else
+                    {
+                        var session = Manager.Deserialize<SessionModel>(response);
+                        if (session == null)
+                        {
+                            returnResponse.Status = ResponseTypes.FAILED_BAD_DATA;
+                        }
+                        else
+                        {
+                            Manager.activeSession = session;
+                            returnResponse.Session = session;
+                        }
+                    }
+                    responseHandler?.Invoke(returnResponse);
+                });
+            });
         }
 
         public void Unbind(AuthenticationModel info, Action<AuthenticationResponseModel> responseHandler)
@@ -47,7 +120,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 OrganizationId = Manager.Settings.OrganizationId,
                 UserId = session.Id,
                 Token = session.SessionToken,
-                Data = Manager.Serialize(new AuthenticationModel { Method = AuthenticationMethods.Facebook, Platform = (int)Manager.GetPlatform() })
+                Data = Manager.Serialize(new AuthenticationModel { Method = (int)AuthenticationMethods.Facebook, Platform = (int)Manager.GetPlatform() })
             }, (success, response) =>
             {
                 if (!success)
@@ -62,7 +135,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 }
 
                 // The local binding is dropped only after the server confirms the unlink.
-                Manager.activeSession.Bindings.Remove(AuthenticationMethods.Facebook);
+                Manager.activeSession.Bindings.Remove((int)AuthenticationMethods.Facebook);
                 responseHandler?.Invoke(new AuthenticationResponseModel
                 {
                     Method = AuthenticationMethods.Facebook,

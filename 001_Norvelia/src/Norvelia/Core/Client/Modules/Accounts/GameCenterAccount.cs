@@ -1,10 +1,10 @@
 using System;
-using Norvelia.Accounts;
+using static Norvelia.Accounts;
 using System.Collections.Generic;
 using UnityEngine;
 using Norvelia.Core.Shared.Models;
 using Norvelia.Core.Shared.Models.Client;
-using Norvelia.Manager;
+using static Norvelia.Manager;
 using UnityEngine.SocialPlatforms;
 
 namespace Norvelia.Core.Client.Modules.Accounts

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Norvelia.Ads;
+using static Norvelia.Ads;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Client.Modules.Ads;
 using Norvelia.Core.Client.Utilities;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Norvelia.Analytics;
+using static Norvelia.Analytics;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Client.Modules.Analytics;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Shared;
 using Norvelia.Core.Shared.Models.Client;
-using Norvelia.Data;
+using static Norvelia.Data;
 
 namespace Norvelia.Core.Client.Modules.Data
 {

@@ -6,7 +6,7 @@ using System.Text;
 using UnityEngine;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Shared.Utilities;
-using Norvelia.Data;
+using static Norvelia.Data;
 
 namespace Norvelia.Core.Client.Modules.Data
 {

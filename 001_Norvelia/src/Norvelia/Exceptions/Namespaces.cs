@@ -1,0 +1,8 @@
+// Namespaces that the account modules import and use nothing from.
+namespace Norvelia.Exceptions
+{
+}
+
+namespace Stores
+{
+}

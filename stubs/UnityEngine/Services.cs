@@ -1,0 +1,111 @@
+// Stand-in for the services Unity fronts (Social / Game Center, Unity Analytics): they log what
+// they are sent and answer as a signed-in local player and a recorded event.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine.SocialPlatforms
+{
+    public interface ILocalUser
+    {
+        bool authenticated { get; }
+
+        string id { get; }
+
+        void Authenticate(Action<bool> callback);
+    }
+}
+
+namespace UnityEngine
+{
+    public static class Social
+    {
+        public static ILocalUser localUser { get; } = new LocalUser();
+
+        /// <summary>
+        /// The local player of this machine; signing in always succeeds.
+        /// </summary>
+        private class LocalUser : ILocalUser
+        {
+            public bool authenticated { get; private set; }
+
+            public string id => "G:" + SystemInfo.deviceUniqueIdentifier.Substring(0, 16);
+
+            public void Authenticate(Action<bool> callback)
+            {
+                this.authenticated = true;
+                Debug.Log("Social: signed in as " + this.id);
+                callback?.Invoke(true);
+            }
+        }
+    }
+}
+
+namespace UnityEngine.Analytics
+{
+    public enum Gender
+    {
+        Male, Female, Unknown
+    }
+
+    public enum AnalyticsResult
+    {
+        Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform
+    }
+
+    public static class Analytics
+    {
+        /// <summary>
+        /// Every event recorded, by name with its data.
+        /// </summary>
+        public static readonly List<KeyValuePair<string, object>> Recorded = new List<KeyValuePair<string, object>>();
+
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            return Record(customEventName, eventData == null ? null : new Dictionary<string, object>(eventData));
+        }
+
+        public static AnalyticsResult CustomEvent(string customEventName, Vector3 position)
+        {
+            return Record(customEventName, position);
+        }
+
+        public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
+        {
+            return Record("transaction", string.Format("{0} {1} {2}", productId, amount, currency));
+        }
+
+        public static AnalyticsResult SetUserId(string userId)
+        {
+            return Record("userId", userId);
+        }
+
+        public static AnalyticsResult SetUserGender(Gender gender)
+        {
+            return Record("userGender", gender);
+        }
+
+        public static AnalyticsResult SetUserBirthYear(int birthYear)
+        {
+            return Record("userBirthYear", birthYear);
+        }
+
+        private static AnalyticsResult Record(string name, object data)
+        {
+            lock (Recorded)
+            {
+                Recorded.Add(new KeyValuePair<string, object>(name, data));
+            }
+            Debug.Log("Analytics: " + name + " " + Newtonsoft.Json.JsonConvert.SerializeObject(data));
+            return AnalyticsResult.Ok;
+        }
+    }
+}
+
+namespace UnityEngine.Purchasing
+{
+    public enum ProductType
+    {
+        Consumable, NonConsumable, Subscription
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for Unity's UI packages (UnityEngine.UI, TextMeshPro): components that keep their
+// state; nothing is drawn.
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; }
+
+        public int fontSize { get; set; } = 14;
+    }
+}
+
+namespace TMPro
+{
+    public class TMP_Text : UnityEngine.UI.Graphic
+    {
+        public string text { get; set; }
+
+        public float fontSize { get; set; } = 36;
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+}
