@@ -109,3 +109,35 @@ namespace UnityEngine.Purchasing
         Consumable, NonConsumable, Subscription
     }
 }
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult
+    {
+        Failed, Skipped, Finished
+    }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback { get; set; }
+    }
+
+    /// <summary>
+    /// Unity Ads: an ad is always ready, and each one shown is watched to the end.
+    /// </summary>
+    public static class Advertisement
+    {
+        public static bool isSupported => true;
+
+        public static bool IsReady(string placementId = null)
+        {
+            return true;
+        }
+
+        public static void Show(string placementId = null, ShowOptions showOptions = null)
+        {
+            Debug.Log("Advertisement: showed an ad in " + (placementId ?? "the default placement"));
+            showOptions?.resultCallback?.Invoke(ShowResult.Finished);
+        }
+    }
+}

@@ -40,7 +40,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                     if (response.Contains("500"))
                         returnResponse.Status = ResponseTypes.FAILED_SERVER_ERROR;
                     else if (response.Contains("417"))
-                        returnResponse.Status = ResponseTypes.FAILED_INVALID_EMAIL;
+                        returnResponse.Status = ResponseTypes.FAILED_USER_EXISTS;
                     else if (response.Contains("401"))
                         returnResponse.Status = ResponseTypes.FAILED_INVALID_PASSWORD;
                     else

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using static Norvelia.Ads;
 using Norvelia.Core.Client.Modules;
 using Norvelia.Core.Client.Modules.Ads;
@@ -8,8 +9,7 @@ using Norvelia.Core.Client.Utilities;
 namespace Norvelia.Core.Client.Modules.Ads
 {
     /// <summary>
-    /// An ad module whose readiness check always succeeds. LoadAd therefore reports Ready on the
-    /// first update.
+    /// An ad module over the Unity Ads service: readiness and showing are the service's.
     /// </summary>
     public class UnityAds : IAds, IModule
     {
@@ -39,12 +39,12 @@ namespace Norvelia.Core.Client.Modules.Ads
 
         public bool IsSupported()
         {
-            return false;
+            return Advertisement.isSupported;
         }
 
         public bool IsReady(string zone = null)
         {
-            return true;
+            return Advertisement.IsReady(zone);
         }
 
         /// <summary>
@@ -83,6 +83,10 @@ namespace Norvelia.Core.Client.Modules.Ads
 
         public void ShowAd(string zone = null, Action<AdState> onCompleteHandler = null)
         {
+            Advertisement.Show(zone, new ShowOptions
+            {
+                resultCallback = result => onCompleteHandler?.Invoke(result == ShowResult.Finished ? AdState.Finished : result == ShowResult.Skipped ? AdState.Skipped : AdState.Failed)
+            });
         }
 
         #region IModule
