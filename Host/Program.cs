@@ -63,6 +63,22 @@ namespace Host
                         case "wait":
                             int.TryParse(rest, out waitFrames);
                             break;
+                        case "screen":
+                            Console.Write(GUI.Print());
+                            break;
+                        case "click":
+                            if (!GUI.Click(rest))
+                            {
+                                Console.WriteLine("no button \"" + rest + "\" on the screen");
+                            }
+                            break;
+                        case "type":
+                            var parts = rest.Split(' ', 2);
+                            if (parts.Length < 1 || !int.TryParse(parts[0], out int field) || !GUI.Type(field, parts.Length > 1 ? parts[1] : ""))
+                            {
+                                Console.WriteLine("no field " + parts[0] + " on the screen");
+                            }
+                            break;
                         default:
                             Console.WriteLine(Usage);
                             break;

@@ -13,51 +13,14 @@ using static Norvelia.Manager;
 using CoreManager = Norvelia.Core.Client.Modules.Manager;
 
 /// <summary>
-/// The SDK as the game starts it: Init under the engine's frame loop, against the stand-in server
-/// on free ports of this machine.
+/// The SDK's jobs through Norvelia.*, against the stand-in server.
 /// </summary>
-public class SdkTests : IDisposable
+public class SdkTests : ServerTest
 {
     public class Progress : Norvelia.Core.Client.Object
     {
         public string Name { get; set; }
         public int Level { get; set; }
-    }
-
-    private readonly StandInServer server = new StandInServer();
-
-    public SdkTests()
-    {
-        Environment.SetEnvironmentVariable("NORVELIA_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "norvelia-tests-" + Guid.NewGuid().ToString("N")));
-        PlayerPrefs.Reload();
-        this.server.Start(0, 0);
-        Environment.SetEnvironmentVariable("NORVELIA_SOCKET_PORT", this.server.SocketPort.ToString());
-        Environment.SetEnvironmentVariable("NORVELIA_WEB_PORT", this.server.WebPort.ToString());
-        Frames.Boot();
-    }
-
-    public void Dispose()
-    {
-        Norvelia.Manager.Shutdown();
-        Frames.Quit();
-        this.server.Dispose();
-    }
-
-    /// <summary>
-    /// Calls and runs frames until the handler answers.
-    /// </summary>
-    public static T Await<T>(Action<Action<T>> call)
-    {
-        T result = default(T);
-        bool answered = false;
-        call(value => { result = value; answered = true; });
-        Assert.True(Frames.RunUntil(() => answered), "no answer");
-        return result;
-    }
-
-    public static void Start()
-    {
-        Await<bool>(done => Norvelia.Manager.Init(() => done(true)));
     }
 
     [Fact]

@@ -227,7 +227,7 @@ public class Initializer : MonoBehaviour
         else
         {
             GUI.Box(ResizeGUI(390, 90, 300, 40), "Email - Create", bStyle);
-            GUI.Box(ResizeGUI(390, 140, 300, 40), "Email - Account", bStyle);
+            GUI.Box(ResizeGUI(390, 140, 300, 40), "Email - Login", bStyle);
         }
 
         if (GUI.Button(ResizeGUI(390, 190, 300, 40), "Device - Create", style_button))
@@ -252,7 +252,7 @@ public class Initializer : MonoBehaviour
         login_custom = GUI.TextField(ResizeGUI(700, 60, 300, 20), login_custom, style_box);
 
         bStyle.alignment = TextAnchor.MiddleCenter;
-        if (login_email.Length > 2 && login_email.Contains("@") && login_password.Length > 3)
+        if (login_custom.Length > 0)
         {
             if (GUI.Button(ResizeGUI(700, 90, 300, 40), "Custom - Create", style_button))
             {
@@ -448,7 +448,7 @@ public class Initializer : MonoBehaviour
     {
         Log("Login Response returned with status [{0}]", response.Status.ToString());
 
-        if (response.Status == OpCodes.Ok)
+        if (response.Status == Manager.ResponseTypes.SUCCESS)
         {
             if (cachedLogin != null)
             {
@@ -470,7 +470,7 @@ public class Initializer : MonoBehaviour
     private void OnLogout(Manager.ResponseTypes response)
     {
         Log("Logout Response returned with status [{0}]", response.ToString());
-        if (response == Manager.ResponseTypes.Success)
+        if (response == Manager.ResponseTypes.SUCCESS)
         {
             cachedAccount = null;
             Data.Utils.DeleteLocal("login", OnLoginInfoDeleted);

@@ -19,12 +19,6 @@ namespace UnityEngine
         private static float fixedAccumulator;
 
         /// <summary>
-        /// Called after LateUpdate, for each enabled script that has OnGUI; the IMGUI stand-in
-        /// hooks it.
-        /// </summary>
-        public static Action<MonoBehaviour> OnGUIPass = mono => Call(mono, "OnGUI");
-
-        /// <summary>
         /// Runs once what the engine runs at load: every [RuntimeInitializeOnLoadMethod].
         /// </summary>
         public static void Boot()
@@ -85,13 +79,9 @@ namespace UnityEngine
             ForEachScript(mono => Call(mono, "Update"));
             ForEachScript(mono => Resume(mono, Coroutine.Phase.Update), false);
             ForEachScript(mono => Call(mono, "LateUpdate"));
-            ForEachScript(mono =>
-            {
-                if (Method(mono.GetType(), "OnGUI") != null)
-                {
-                    OnGUIPass(mono);
-                }
-            });
+            GUI.BeginFrame();
+            ForEachScript(mono => Call(mono, "OnGUI"));
+            GUI.EndFrame();
             ForEachScript(mono => Resume(mono, Coroutine.Phase.EndOfFrame), false);
             foreach (var obj in pendingDestroy.ToArray())
             {
