@@ -216,7 +216,7 @@ public class U42_Handle<LoginData, MetaData, AccountData>
     public void Logout()
     {
         if (currentSession != null)
-            Accounts.Logout();
+            Accounts.Logout(null);
     }
     
     /// <summary>
@@ -251,7 +251,7 @@ public class U42_Handle<LoginData, MetaData, AccountData>
         {
             if (LoginInfo != null)
             {
-                Data.Utils.SaveLocal("login", LoginInfo);
+                Data.Utils.SaveLocal("login", LoginInfo, null);
             }
 
             //Download or Create Data
@@ -267,7 +267,7 @@ public class U42_Handle<LoginData, MetaData, AccountData>
                 {
                     if (LoginInfo != null)
                     {
-                        Data.Utils.SaveLocal("login", LoginInfo);
+                        Data.Utils.SaveLocal("login", LoginInfo, null);
                     }
 
                     //Download or Create Data

@@ -167,7 +167,11 @@ namespace UnityEngine
         {
             foreach (var mono in obj.GetComponentsInChildren<MonoBehaviour>())
             {
-                if (obj.activeInHierarchy && !wasActive)
+                if (!mono.gameObject.activeSelf)
+                {
+                    continue;
+                }
+                if (mono.gameObject.activeInHierarchy && !wasActive)
                 {
                     if (!mono.awoken)
                     {
@@ -178,7 +182,7 @@ namespace UnityEngine
                         Call(mono, "OnEnable");
                     }
                 }
-                else if (!obj.activeInHierarchy && wasActive && mono.awoken && mono.enabled)
+                else if (!mono.gameObject.activeInHierarchy && wasActive && mono.awoken && mono.enabled)
                 {
                     Call(mono, "OnDisable");
                     mono.StopAllCoroutines();

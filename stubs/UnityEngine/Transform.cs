@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public Vector3 position { get; set; }
 
+        public Quaternion rotation { get; set; } = Quaternion.identity;
+
         public int childCount => this.children.Count;
 
         public Transform GetChild(int index)

@@ -101,10 +101,30 @@ namespace Norvelia.Core.Client.Modules
         }
 
         /// <summary>
-        /// Unloads the modules, closes the socket, forgets the session and destroys the manager,
-        /// then calls back.
+        /// Unloads and destroys the manager, then calls back.
         /// </summary>
         public void Shutdown(Action completionHandler)
+        {
+            this.Unload();
+            Destroy(this.gameObject);
+            completionHandler?.Invoke();
+        }
+
+        /// <summary>
+        /// A manager destroyed without Shutdown, as when the application quits, unloads too.
+        /// </summary>
+        private void OnDestroy()
+        {
+            if (ReferenceEquals(instance, this))
+            {
+                this.Unload();
+            }
+        }
+
+        /// <summary>
+        /// Unloads the modules, closes the socket and forgets the session.
+        /// </summary>
+        private void Unload()
         {
             foreach (var list in modules.Values)
             {
@@ -120,8 +140,6 @@ namespace Norvelia.Core.Client.Modules
             CurrentGroups.Clear();
             initialized = online = false;
             instance = null;
-            Destroy(this.gameObject);
-            completionHandler?.Invoke();
         }
 
         public static List<IModule> GetModules(Modules type)

@@ -1,0 +1,10 @@
+namespace Norvelia.Core.Client
+{
+    /// <summary>
+    /// A stored login: the authentication method it signs in with.
+    /// </summary>
+    public interface IYou42Login
+    {
+        int Method { get; }
+    }
+}
