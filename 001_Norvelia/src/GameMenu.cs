@@ -85,6 +85,8 @@ public interface ICreateOnRange {
 
 public interface IDeserialize {
 
+    string name { get; }
+
     /// <summary>
     /// index is passed by ref so the reader can move it past the bytes it consumed. Several objects
     /// can then read one after another from the same buffer.
@@ -95,20 +97,17 @@ public interface IDeserialize {
 
 public interface IDetachable {
 
-    void OnDetach(DetachEventArgs args);
+    GameObject BaseObject { get; }
+
+    GameObject gameObject { get; }
+
+    void OnDetach(EasyDictionary args);
 
 }
 
 public interface IHaveBounds {
 
-    bool modifyGrid { get; }
-
     Bounds bounds { get; }
-
-    /// <summary>
-    /// Matches Component.transform, so a MonoBehaviour meets this member without extra code.
-    /// </summary>
-    Transform transform { get; }
 
 }
 
@@ -131,17 +130,11 @@ public interface IHaveTheme {
 
 public interface IMessenger {
 
-	MonoBehaviour Behaviour { get; }
-
-    GameObject gameObject { get; }
-
-    Transform transform { get; }
+	string name { get; }
 
 	Vector3 position { get; }
 
 	Messenger messenger { get; }
-
-	void DetermineSendMessage(IMessenger sender, IMessenger reciever, string Event, EasyDictionary data);
 
 }
 

@@ -2,6 +2,14 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
+/// What a pooled item is given back to.
+/// </summary>
+public interface Pool
+{
+    void Return(object item);
+}
+
+/// <summary>
 /// Queue of reusable items. GetNext returns default(T) when nothing usable is queued and never
 /// creates one.
 /// </summary>

@@ -31,10 +31,11 @@ public class SurpriseBoxSpawner : MonoBehaviour
             cur += (canSpawn[i].spawnOdds);
             if (cur >= random)
             {
-                GameObject instance = GameObject.Instantiate(Resources.Load<GameObject>("WB/Collectables/" + canSpawn[i].resource));
+                GameObject resource = Resources.Load<GameObject>("WB/Collectables/" + canSpawn[i].resource);
                 // A missing resource gives no instance. The loop still breaks, so nothing spawns.
-                if (instance)
+                if (resource)
                 {
+                    GameObject instance = GameObject.Instantiate(resource);
                     instance.transform.position = this.transform.position;
                     instance.transform.parent = this.transform;
                     instance.transform.localRotation = Quaternion.identity ;

@@ -23,6 +23,10 @@ namespace UnityEngine
 
         public static Color black => new Color(0, 0, 0);
 
+        public static Color red => new Color(1, 0, 0);
+
+        public static Color blue => new Color(0, 0, 1);
+
         public override string ToString()
         {
             return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", this.r, this.g, this.b, this.a);

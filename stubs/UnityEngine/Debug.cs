@@ -45,6 +45,13 @@ namespace UnityEngine
             Logged(LogType.Error, string.Format(format, args));
         }
 
+        /// <summary>
+        /// Draws nothing: there is no scene view.
+        /// </summary>
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        {
+        }
+
         public static void LogException(Exception exception)
         {
             Logged(LogType.Exception, exception.ToString());

@@ -289,14 +289,15 @@ namespace UnityEngine
 
         /// <summary>
         /// Calls a script's message method by name, as the engine does; an exception is logged
-        /// and the frame goes on. A method that returns IEnumerator runs as a coroutine.
+        /// and the frame goes on. A method that returns IEnumerator runs as a coroutine. Tells
+        /// whether the script has the method.
         /// </summary>
-        public static void Call(MonoBehaviour mono, string name)
+        public static bool Call(MonoBehaviour mono, string name)
         {
             var method = Method(mono.GetType(), name);
             if (method == null)
             {
-                return;
+                return false;
             }
             try
             {
@@ -310,6 +311,7 @@ namespace UnityEngine
             {
                 Debug.LogException(e.InnerException);
             }
+            return true;
         }
     }
 }

@@ -42,6 +42,10 @@ namespace UnityEngine
         /// </summary>
         private static Object Clone(Object original, Transform parent)
         {
+            if (original == null)
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
             if (original is ScriptableObject)
             {
                 return (Object)original.MemberwiseClone();

@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public string name { get; set; }
 
+        public HideFlags hideFlags { get; set; }
+
         /// <summary>
         /// A destroyed object compares equal to null, as in Unity.
         /// </summary>
@@ -113,9 +115,19 @@ namespace UnityEngine
             return this.gameObject.GetComponentInChildren<T>();
         }
 
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            return this.gameObject.GetComponentsInChildren<T>();
+            return this.gameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            this.gameObject.SendMessage(methodName, options);
+        }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            this.gameObject.BroadcastMessage(methodName, options);
         }
 
         public T GetComponentInParent<T>()
@@ -238,12 +250,22 @@ namespace UnityEngine
             return component;
         }
 
+        /// <summary>
+        /// A Transform of another kind (a RectTransform) takes the place of the plain one.
+        /// </summary>
         private Component AddComponentInternal(Type type)
         {
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             component.name = this.name;
-            this.components.Add(component);
+            if (component is Transform && this.components.Count > 0 && this.components[0].GetType() == typeof(Transform))
+            {
+                this.components[0] = component;
+            }
+            else
+            {
+                this.components.Add(component);
+            }
             return component;
         }
 
@@ -274,14 +296,45 @@ namespace UnityEngine
             return this.GetComponentsInChildren<T>().FirstOrDefault();
         }
 
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            var found = new List<T>(this.GetComponents<T>());
+            var found = new List<T>();
+            if (includeInactive || this.activeInHierarchy)
+            {
+                found.AddRange(this.GetComponents<T>());
+            }
             foreach (var child in this.transform.children)
             {
-                found.AddRange(child.gameObject.GetComponentsInChildren<T>());
+                found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
             }
             return found.ToArray();
+        }
+
+        /// <summary>
+        /// Calls the method by that name on every script of this object.
+        /// </summary>
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            foreach (var mono in this.GetComponents<MonoBehaviour>())
+            {
+                received |= Frames.Call(mono, methodName);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        /// <summary>
+        /// SendMessage to this object and every child.
+        /// </summary>
+        public void BroadcastMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (var t in this.GetComponentsInChildren<Transform>(true))
+            {
+                t.gameObject.SendMessage(methodName, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         public T GetComponentInParent<T>()

@@ -43,6 +43,8 @@ namespace UnityEngine
 
         public static bool isEditor => false;
 
+        public static bool isPlaying => true;
+
         public static string version => "1.0";
     }
 

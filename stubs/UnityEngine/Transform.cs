@@ -1,17 +1,64 @@
-// Stand-in for the Unity engine: the place of an object in the hierarchy.
+// Stand-in for the Unity engine: the place of an object in the hierarchy, kept as a local
+// position, rotation and scale under its parent.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
+        private Transform parentTransform;
 
-        public Transform parent { get; private set; }
+        public Vector3 localPosition { get; set; }
 
-        public Vector3 position { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Quaternion rotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        public Transform parent
+        {
+            get { return this.parentTransform; }
+            set { this.SetParent(value); }
+        }
+
+        public Transform root => this.parentTransform == null ? this : this.parentTransform.root;
+
+        public Matrix4x4 localToWorldMatrix => (this.parentTransform?.localToWorldMatrix ?? Matrix4x4.identity) * Matrix4x4.TRS(this.localPosition, this.localRotation, this.localScale);
+
+        public Matrix4x4 worldToLocalMatrix => this.localToWorldMatrix.inverse;
+
+        public Vector3 position
+        {
+            get { return this.parentTransform == null ? this.localPosition : this.parentTransform.TransformPoint(this.localPosition); }
+            set { this.localPosition = this.parentTransform == null ? value : this.parentTransform.InverseTransformPoint(value); }
+        }
+
+        public Quaternion rotation
+        {
+            get { return this.parentTransform == null ? this.localRotation : this.parentTransform.rotation * this.localRotation; }
+            set { this.localRotation = this.parentTransform == null ? value : Quaternion.Inverse(this.parentTransform.rotation) * value; }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return this.rotation.eulerAngles; }
+            set { this.rotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get { return this.localRotation.eulerAngles; }
+            set { this.localRotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 lossyScale => this.localToWorldMatrix.lossyScale;
+
+        public Vector3 forward => this.rotation * Vector3.forward;
+
+        public Vector3 up => this.rotation * Vector3.up;
+
+        public Vector3 right => this.rotation * Vector3.right;
 
         public int childCount => this.children.Count;
 
@@ -20,11 +67,66 @@ namespace UnityEngine
             return this.children[index];
         }
 
+        public IEnumerator GetEnumerator()
+        {
+            return this.children.ToArray().GetEnumerator();
+        }
+
+        public Transform Find(string name)
+        {
+            return this.children.Find(c => c.gameObject.name == name);
+        }
+
+        public Vector3 TransformPoint(Vector3 point)
+        {
+            return this.localToWorldMatrix.MultiplyPoint3x4(point);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 point)
+        {
+            return this.worldToLocalMatrix.MultiplyPoint3x4(point);
+        }
+
+        public void Rotate(Vector3 eulers)
+        {
+            this.localRotation = this.localRotation * Quaternion.Euler(eulers);
+        }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            this.rotation = Quaternion.LookRotation(worldPosition - this.position);
+        }
+
+        /// <summary>
+        /// Keeps the world position, rotation and scale, as Unity does by default.
+        /// </summary>
         public void SetParent(Transform newParent)
         {
-            this.parent?.children.Remove(this);
-            this.parent = newParent;
-            newParent?.children.Add(this);
+            this.SetParent(newParent, true);
         }
+
+        public void SetParent(Transform newParent, bool worldPositionStays)
+        {
+            var world = this.position;
+            var worldRotation = this.rotation;
+            var worldScale = this.lossyScale;
+            this.parentTransform?.children.Remove(this);
+            this.parentTransform = newParent;
+            newParent?.children.Add(this);
+            if (worldPositionStays)
+            {
+                this.position = world;
+                this.rotation = worldRotation;
+                var parentScale = newParent?.lossyScale ?? Vector3.one;
+                this.localScale = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
+            }
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 sizeDelta { get; set; }
+
+        public Vector2 anchoredPosition { get; set; }
     }
 }

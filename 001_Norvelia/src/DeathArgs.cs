@@ -1,0 +1,6 @@
+/// <summary>
+/// What a player's death hands on.
+/// </summary>
+public class DeathArgs
+{
+}
