@@ -10,7 +10,7 @@ public class PropertyFly : Property {
 	public enum FlyType {
 		Default,
 		Coin,
-        IgnoreAll
+        IgnoreAll, Drop, Boss
     }
 
 	public FlyType Type;

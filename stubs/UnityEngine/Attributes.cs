@@ -73,3 +73,16 @@ namespace UnityEngine
         public int order { get; set; }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Told before the engine writes an object and after it reads one back.
+    /// </summary>
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+
+        void OnAfterDeserialize();
+    }
+}

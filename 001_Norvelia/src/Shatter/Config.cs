@@ -33,6 +33,8 @@ namespace Shatter
         /// </summary>
         public PropertyOverrides[] Overrides;
 
+        public string name { get; set; }
+
         /// <summary>
         /// Creates a new Struct for this structure
         /// </summary>

@@ -102,8 +102,8 @@ namespace Shatter
 
         public static int SizeOf_string(string value)
         {
-            // Length prefix plus UTF-8 bytes, matching Include: "Rubble" is 2 + 6 = 8.
-            return Converter.SizeOf_ushort + Encoder.GetByteCount(value); 
+            // Length prefix plus UTF-8 bytes, matching Include: "Rubble" is 2 + 6 = 8, null is 2.
+            return Converter.SizeOf_ushort + Encoder.GetByteCount(value ?? string.Empty); 
         }
 
         public static unsafe Int16 ToInt16(this byte[] bytes, ref int index)

@@ -84,5 +84,36 @@ namespace Shatter
 
         }
         #endregion
+        #region Matrix4x4
+        public static Vector3 GetPosition(this Matrix4x4 m)
+        {
+            return m.GetColumn(3);
+        }
+        public static Quaternion GetRotation(this Matrix4x4 m)
+        {
+            return m.rotation;
+        }
+        public static Vector3 GetScale(this Matrix4x4 m)
+        {
+            return m.lossyScale;
+        }
+        /// <summary>
+        /// 36 bytes: position, Euler rotation and scale, the way a placed config is written.
+        /// </summary>
+        public static void Serialize(this Matrix4x4 item, byte[] stream, ref int index)
+        {
+            item.GetPosition().Serialize(stream, ref index);
+            item.rotation.eulerAngles.Serialize(stream, ref index);
+            item.lossyScale.Serialize(stream, ref index);
+        }
+        public static void Deserialize(this byte[] stream, out Matrix4x4 item, ref int index)
+        {
+            Vector3 p = Vector3.zero, r = Vector3.zero, s = Vector3.zero;
+            stream.Deserialize(ref p, ref index);
+            stream.Deserialize(ref r, ref index);
+            stream.Deserialize(ref s, ref index);
+            item = Matrix4x4.TRS(p, Quaternion.Euler(r), s);
+        }
+        #endregion
     }
 }

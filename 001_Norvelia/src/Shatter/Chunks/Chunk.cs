@@ -32,6 +32,25 @@ namespace Shatter.Chunks
         public byte[] Tris;
 
         /// <summary>
+        /// The box around the vertices, in the chunk's own space. CalcCenter clears it.
+        /// </summary>
+        public Bounds Bounds
+        {
+            get
+            {
+                if (bounds == null)
+                {
+                    Bounds b = new Bounds(Vertex.Length > 0 ? Vertex[0].Vertex : Vector3.zero, Vector3.zero);
+                    for (int i = 1; i < Vertex.Length; i++)
+                        b.Encapsulate(Vertex[i].Vertex);
+                    bounds = b;
+                }
+                return bounds.Value;
+            }
+        }
+        Bounds? bounds;
+
+        /// <summary>
         /// Create a chunk from a data block. Gets set to values for you.
         /// </summary>
         public Chunk(Vector3[] Verts , Vector2[] Uv , Color32[] Colors, Vector3[] Normal,  byte[] tri)
@@ -109,6 +128,7 @@ namespace Shatter.Chunks
             // VertexOffset is subtracted from every vertex. Calling this twice shifts the vertices
             // twice.
             LocalPosition = StartOffset;
+            bounds = null;
             for (int i = 0; i < Vertex.Length; i++)
                 Vertex[i].Vertex -= VertexOffset;
         }

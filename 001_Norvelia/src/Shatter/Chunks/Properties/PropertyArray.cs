@@ -21,6 +21,23 @@ namespace Shatter.Chunks.Properties
             Properties.Add(p);
         }
 
+        /// <summary>
+        /// The first child with this id that is a T.
+        /// </summary>
+        public bool TryGet<T>(ID id, out T p) where T : Property
+        {
+            for (int i = 0; i < Properties.Count; i++)
+            {
+                if (Properties[i].id == id && Properties[i] is T)
+                {
+                    p = (T)Properties[i];
+                    return true;
+                }
+            }
+            p = null;
+            return false;
+        }
+
         public override byte type { get { return (byte)1; } }
 
         internal override int GetFileSize()

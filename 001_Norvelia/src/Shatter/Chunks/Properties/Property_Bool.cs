@@ -1,7 +1,7 @@
 namespace Shatter.Chunks.Properties
 {
     using UnityEngine;
-    public class Property_Bool : Chunks.Property
+    public class Property_Bool : Property
     {
         public bool data;
 

@@ -1,7 +1,7 @@
 namespace Shatter.Chunks.Properties
 {
     using UnityEngine;
-    public class Property_Float : Chunks.Property
+    public class Property_Float : Property
     {
         public float data;
         public Property_Float() { }

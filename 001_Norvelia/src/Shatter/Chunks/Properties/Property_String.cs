@@ -17,7 +17,7 @@ namespace Shatter.Chunks.Properties
         /// </summary>
         public Property_String(byte type, string data)
         {
-            this.id = type;
+            this.id = (ID)type;
             this.data = data;
         }
 
