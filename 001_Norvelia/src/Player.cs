@@ -3,4 +3,13 @@
 /// </summary>
 public class Player
 {
+    /// <summary>
+    /// The player this device controls.
+    /// </summary>
+    public static Player Local;
+
+    /// <summary>
+    /// Seconds this player has been in the game.
+    /// </summary>
+    public float TimeInGame;
 }

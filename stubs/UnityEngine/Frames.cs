@@ -121,6 +121,21 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Destroys the objects of the scene, as loading another scene does; those marked
+        /// DontDestroyOnLoad stay.
+        /// </summary>
+        public static void UnloadScene()
+        {
+            foreach (var obj in objects.ToArray())
+            {
+                if (obj.transform.parent == null && !obj.keptOnLoad)
+                {
+                    DestroyNow(obj);
+                }
+            }
+        }
+
+        /// <summary>
         /// Destroys every object, as when the player quits, and starts the clock again.
         /// </summary>
         public static void Quit()

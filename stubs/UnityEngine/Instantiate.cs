@@ -70,6 +70,10 @@ namespace UnityEngine
         {
             var copy = new GameObject(original.name);
             copy.SetActive(false);
+            if (original.transform.GetType() != typeof(Transform))
+            {
+                copy.AddComponent(original.transform.GetType());
+            }
             copy.tag = original.tag;
             copy.layer = original.layer;
             map[original] = copy;

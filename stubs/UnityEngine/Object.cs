@@ -73,8 +73,16 @@ namespace UnityEngine
             Frames.DestroyNow(obj);
         }
 
+        /// <summary>
+        /// The object outlives the unloading of the scene (Frames.UnloadScene).
+        /// </summary>
         public static void DontDestroyOnLoad(Object obj)
         {
+            var go = obj as GameObject ?? (obj as Component)?.gameObject;
+            if (go != null)
+            {
+                go.transform.root.gameObject.keptOnLoad = true;
+            }
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -176,6 +184,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
+        internal bool keptOnLoad;
         private bool selfActive = true;
 
         public GameObject() : this("New Game Object")

@@ -72,6 +72,15 @@ namespace UnityEngine
             return this.children.ToArray().GetEnumerator();
         }
 
+        public void SetAsFirstSibling()
+        {
+            if (this.parentTransform != null)
+            {
+                this.parentTransform.children.Remove(this);
+                this.parentTransform.children.Insert(0, this);
+            }
+        }
+
         public Transform Find(string name)
         {
             return this.children.Find(c => c.gameObject.name == name);
@@ -128,5 +137,11 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; }
 
         public Vector2 anchoredPosition { get; set; }
+
+        public Vector2 anchorMin { get; set; }
+
+        public Vector2 anchorMax { get; set; }
+
+        public Vector2 pivot { get; set; }
     }
 }

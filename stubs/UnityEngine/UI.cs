@@ -5,6 +5,8 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color { get; set; } = Color.white;
+
+        public RectTransform rectTransform => this.transform as RectTransform ?? this.gameObject.AddComponent<RectTransform>();
     }
 
     public class Text : Graphic
@@ -17,11 +19,18 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
+    public enum TextAlignmentOptions
+    {
+        TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight
+    }
+
     public class TMP_Text : UnityEngine.UI.Graphic
     {
         public string text { get; set; }
 
         public float fontSize { get; set; } = 36;
+
+        public TextAlignmentOptions alignment { get; set; }
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Linq;
 
 namespace Shatter.Chunks
 {
@@ -30,6 +31,24 @@ namespace Shatter.Chunks
         /// this means your triangle count MUST BE MODDABLE BY 3
         /// </summary>
         public byte[] Tris;
+
+        /// <summary>
+        /// The vertices grouped by colour, so a renderer can recolour a whole group at once.
+        /// Built from the vertex colours on first use.
+        /// </summary>
+        public ColorInfo[] Colors
+        {
+            get
+            {
+                if (colors == null)
+                    colors = Enumerable.Range(0, Vertex.Length)
+                        .GroupBy(i => ColorDictionary.GetHash(Vertex[i].Color))
+                        .Select(g => new ColorInfo() { color = Vertex[g.First()].Color, Verts = g.Select(i => (byte)i).ToArray() })
+                        .ToArray();
+                return colors;
+            }
+        }
+        ColorInfo[] colors;
 
         /// <summary>
         /// The box around the vertices, in the chunk's own space. CalcCenter clears it.
@@ -155,6 +174,15 @@ namespace Shatter.Chunks
 
             for (int i = 0; i < tLength; i++)
                 Converter.Include(stream, Tris[i], ref index);
+        }
+
+        /// <summary>
+        /// One colour of the chunk and the chunk-local indices of the vertices painted with it.
+        /// </summary>
+        public class ColorInfo
+        {
+            public Color32 color;
+            public byte[] Verts;
         }
 
         /// <summary>

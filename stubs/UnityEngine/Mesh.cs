@@ -1,0 +1,127 @@
+// Stand-in for the Unity engine: meshes, colliders, animators and cameras. Nothing is drawn or
+// simulated here; each keeps its state so a test can read it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ExecuteInEditMode : Attribute
+    {
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector3[] normals { get; set; } = new Vector3[0];
+        public Color32[] colors32 { get; set; } = new Color32[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Bounds bounds { get; set; }
+
+        public int vertexCount => this.vertices.Length;
+
+        public void RecalculateBounds()
+        {
+            var b = new Bounds(this.vertices.Length > 0 ? this.vertices[0] : Vector3.zero, Vector3.zero);
+            foreach (var v in this.vertices)
+            {
+                b.Encapsulate(v);
+            }
+            this.bounds = b;
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+
+        public Mesh mesh
+        {
+            get { return this.sharedMesh ?? (this.sharedMesh = new Mesh()); }
+            set { this.sharedMesh = value; }
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        public bool isTrigger { get; set; }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    /// <summary>
+    /// Keeps its parameters; nothing plays.
+    /// </summary>
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int hash = 23;
+                foreach (char c in name)
+                {
+                    hash = hash * 31 + c;
+                }
+                return hash;
+            }
+        }
+
+        public void SetInteger(int id, int value) { this.parameters[id] = value; }
+
+        public void SetFloat(int id, float value) { this.parameters[id] = value; }
+
+        public int GetInteger(int id) => this.parameters.TryGetValue(id, out var v) ? (int)v : 0;
+
+        public float GetFloat(int id) => this.parameters.TryGetValue(id, out var v) ? (float)v : 0;
+    }
+
+    /// <summary>
+    /// A perspective camera; the main one is the first enabled camera tagged MainCamera.
+    /// </summary>
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60;
+
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        public float farClipPlane { get; set; } = 1000;
+
+        public float aspect => (float)Screen.width / Screen.height;
+
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
+
+        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * this.transform.worldToLocalMatrix;
+
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                float f = 1 / (float)Math.Tan(this.fieldOfView * Mathf.Deg2Rad / 2);
+                float n = this.nearClipPlane, r = this.farClipPlane;
+                return new Matrix4x4 { m00 = f / this.aspect, m11 = f, m22 = -(r + n) / (r - n), m23 = -2 * r * n / (r - n), m32 = -1 };
+            }
+        }
+
+        /// <summary>
+        /// Pixels from the bottom left, and the distance in front of the camera as z.
+        /// </summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var view = this.worldToCameraMatrix.MultiplyPoint3x4(position);
+            var clip = this.projectionMatrix.MultiplyPoint(view);
+            return new Vector3((clip.x + 1) / 2 * Screen.width, (clip.y + 1) / 2 * Screen.height, -view.z);
+        }
+    }
+}
