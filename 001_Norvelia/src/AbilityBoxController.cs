@@ -1,7 +1,7 @@
 using Shatter;
 using System;
 using UnityEngine;
-using Messenger.Events;
+using static Messenger.Events;
 
 public class AbilityBoxController : BasicController
 {

@@ -1,5 +1,5 @@
-using Messenger;
-using Messenger.Events;
+using static Messenger;
+using static Messenger.Events;
 using Shatter;
 using System;
 using UnityEngine;

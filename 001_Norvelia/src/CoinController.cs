@@ -41,11 +41,11 @@ public class CoinController : BasicController
 
         for (int i = 0; i < Nodes.Length; i++)
         {
-            // Only nodes whose existence is None follow the animation; other nodes are skipped.
-            if (Nodes[i].mExistance != Definition.NodeInfo.Existance.None)
+            // Only attached nodes follow the animation; detached ones are left where they are.
+            if (Nodes[i].mExistance != Definition.NodeInfo.Existance.Attached)
                 continue;
             // Each chunk keeps its default position relative to the animated transform.
-            Nodes[i].World = instance.Instance.Base.ChunkReferences[i].Def_Position * Animator.transform.localToWorldMatrix;
+            Nodes[i].World = instance.Instance.Base.ChunkReferences[i].StartPosition * Animator.transform.localToWorldMatrix;
             Nodes[i].UpdateVerts();
         }
     }

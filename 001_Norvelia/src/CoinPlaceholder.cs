@@ -1,16 +1,10 @@
 using TorlaNex.Utilities;
-using Pathfinding.Ionic.Zip;
 using Shatter;
-using Shatter.DDAE;
-using Shatter.Tools;
-using Spine;
-using Spine.Unity;
 using System;
 using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using Units;
 
 public class CoinPlaceholder : IDeserialize, IHaveBounds
 {

@@ -85,7 +85,7 @@ public interface ICreateOnRange {
 
 public interface IDeserialize {
 
-    string name { get; }
+    string name { get; set; }
 
     /// <summary>
     /// index is passed by ref so the reader can move it past the bytes it consumed. Several objects
@@ -229,5 +229,15 @@ public interface IRecievePlayerStatus {
     void ToggleLoad(bool open); 
 
     void Finish();
+
+}
+
+public interface IRemoteCall {
+
+    ushort id { get; }
+
+    Vector3 position { get; }
+
+    void RemoteCall(string command, ushort InnerID, IMessenger player, IDictionary data);
 
 }

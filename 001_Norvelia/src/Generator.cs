@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using UnityEngine;
+using Block = Burrough;
+using BlockHolder = BurroughHolder;
 
 /// <summary>
 /// Streams blocks into a grid keyed by Coord, tracks per-block walk and start data, and queues
@@ -486,6 +488,24 @@ public class Generator
         return UnityEngine.Vector3.zero;
     }
 
+    /// <summary>
+    /// A start position in the block at the centre of the world.
+    /// </summary>
+    public Vector3 ClaimStartPosition()
+    {
+        return ClaimStartPosition(Vector3.zero);
+    }
+
+    /// <summary>
+    /// The cell of a size x size grid that a ratio (0 to 1 on x and z) falls in; outside the
+    /// ratio range the cell is outside the grid.
+    /// </summary>
+    public static void WorldtoLocal(Vector3 ratio, out int x, out int z, float size)
+    {
+        x = (int)Mathf.Floor(ratio.x * size);
+        z = (int)Mathf.Floor(ratio.z * size);
+    }
+
     public Vector3 ClaimStartPosition(Vector3 pos)
     {
         GetCoordAndRatio(pos, out BasePlayerPos, out PlayerPos);
@@ -954,10 +974,9 @@ public static class HeightCollection
             lock (q)
             {
                 q.Enqueue(args);
-                // Set is skipped unless the thread is already waiting. If the thread has just
-                // passed its drain loop, the new job waits until the next Set.
-                if (thread.ThreadState == System.Threading.ThreadState.WaitSleepJoin)
-                    LoadWait.Set();
+                // Set wakes the thread if it waits; a thread that has just passed its drain loop
+                // goes round once more, so no job waits for the next Set.
+                LoadWait.Set();
             }
         }
 

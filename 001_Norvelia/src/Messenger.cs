@@ -187,6 +187,17 @@ public class Messenger
             }
         }
 
+        public static class SpawnEventParticle
+        {
+            /// <summary>
+            /// Shard particles to show, with the palettes the chunks were coloured with.
+            /// </summary>
+            public static EasyDictionary Build(List<ShardOptions> options, ColorDictionary colors = null, ColorDictionary placementColors = null)
+            {
+                return Event("SpawnEventParticle", ("Options", options), ("Colors", colors), ("PlacementColors", placementColors));
+            }
+        }
+
         public static class Tools
         {
             /// <summary>

@@ -66,6 +66,7 @@ public class PlayerController : MonoBehaviour, IHavePlayer, IMessenger, ICollide
 
     public Player _Player;
     public Player Player { get { return _Player; } private set { _Player = value; } }
+    public IPlayerProperties props { get { return Player.props; } }
     public Vector3 position { get { return transform.position; } set { transform.position = value; } }
     public MonoBehaviour Behaviour { get { return this; } }
 

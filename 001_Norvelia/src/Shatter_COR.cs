@@ -1,10 +1,5 @@
-using DarkTonic.MasterAudio;
-using TorlaNex.Collision.Structs;
-using TorlaNex.Collision.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pathfinding.JsonFx;
-using Rampage;
 using Shatter;
 using Shatter.Chunks;
 using Shatter.Chunks.Collision;
@@ -920,7 +915,7 @@ public class Shatter_COR : IRemoteCall, IMessenger
 					GameObject obj = new GameObject("Attachment for " + Instance.Base.name);
 					switch(ChildValue._type)
 					{
-						case PropertySpawn.Type.Resources:
+						case PropertySpawn.Type.Prefab:
 							obj = Resources.Load<GameObject>(ChildValue.Ref);
 							if(obj)
 							{
@@ -928,8 +923,8 @@ public class Shatter_COR : IRemoteCall, IMessenger
 							}
 							break;
 
-						case PropertySpawn.Type.Definition:
-						case PropertySpawn.Type.Chaos:
+						case PropertySpawn.Type.AssetCatalog:
+						case PropertySpawn.Type.AudioLibrary:
 							{
 								ShatterAttachment eAttachment = obj.AddComponent<ShatterAttachment>();
 								eAttachment._Type = ChildValue._type;

@@ -31,6 +31,50 @@ public class WeakReference
     /// <typeparam name="T"></typeparam>
     /// <returns></returns>
     public delegate T CreateObject<T>();
+
+    /// <summary>
+    /// What a reference points at, which picks the object that getObject builds for it.
+    /// </summary>
+    public enum Type
+    {
+        Definition,
+        Collection,
+        Coin,
+        AbilityBox,
+    }
+    [SerializeField] public Type type;
+
+    /// <summary>
+    /// Builds the object for the reference's type and loads it. References read from a stream
+    /// carry no type; theirs comes from the file name: "Coin" and "AbilityBox" are placeholders.
+    /// </summary>
+    public static T getObject<T>(WeakReference reference) where T : class, IDeserialize
+    {
+        return getObject<T>(reference, () => (T)Create(reference));
+    }
+    static IDeserialize Create(WeakReference reference)
+    {
+        Type type = reference.type;
+        if (type == Type.Definition)
+        {
+            string file = reference.ResourcesPath.Substring(reference.ResourcesPath.LastIndexOf('/') + 1);
+            if (file == "Coin")
+                type = Type.Coin;
+            else if (file == "AbilityBox")
+                type = Type.AbilityBox;
+        }
+        switch (type)
+        {
+            case Type.Collection:
+                return DefinitionCollection.Create();
+            case Type.Coin:
+                return new CoinPlaceholder();
+            case Type.AbilityBox:
+                return new AbilityBoxPlaceholder();
+            default:
+                return Definition.Create();
+        }
+    }
     /// <summary>
     /// Caches a data block to be used for one object. Searches for devlecated object by its ID
     /// </summary>
@@ -58,6 +102,7 @@ public class WeakReference
                 //use a super simple Memory stream to load from
                 output.Deserialize(ms);
             }
+            output.name = reference.ResourcesPath;
 
             //add if null, seems redundent, but this should work ok.
             //There aren't any threads, and if there were Lock(Lookup){}
@@ -82,6 +127,10 @@ public class WeakReference
     public WeakReference()
     {
 
+    }
+    public WeakReference(Type type)
+    {
+        this.type = type;
     }
     /// <summary>
     /// Fields are read as ResourcesPath then EditorID, the same order Serialize writes and FileSize

@@ -302,21 +302,40 @@ namespace UnityEngine
             }
         }
 
+        private static MethodInfo MethodWithOne(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var method = t.GetMethods(Flags | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == 1);
+                if (method != null)
+                {
+                    return method;
+                }
+            }
+            return null;
+        }
+
         /// <summary>
         /// Calls a script's message method by name, as the engine does; an exception is logged
-        /// and the frame goes on. A method that returns IEnumerator runs as a coroutine. Tells
-        /// whether the script has the method.
+        /// and the frame goes on. A method that returns IEnumerator runs as a coroutine; one that
+        /// takes a parameter gets the value. Tells whether the script has the method.
         /// </summary>
-        public static bool Call(MonoBehaviour mono, string name)
+        public static bool Call(MonoBehaviour mono, string name, object value = null)
         {
             var method = Method(mono.GetType(), name);
+            object[] arguments = null;
             if (method == null)
             {
-                return false;
+                method = MethodWithOne(mono.GetType(), name);
+                if (method == null)
+                {
+                    return false;
+                }
+                arguments = new[] { value };
             }
             try
             {
-                var result = method.Invoke(mono, null);
+                var result = method.Invoke(mono, arguments);
                 if (result is System.Collections.IEnumerator routine)
                 {
                     mono.StartCoroutine(routine);

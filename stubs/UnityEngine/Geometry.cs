@@ -42,6 +42,14 @@ namespace UnityEngine
             this.Encapsulate(bounds.max);
         }
 
+        /// <summary>
+        /// Grows the size by amount on every axis.
+        /// </summary>
+        public void Expand(float amount)
+        {
+            this.extents += new Vector3(amount, amount, amount) * 0.5f;
+        }
+
         public bool Contains(Vector3 point)
         {
             var min = this.min;

@@ -44,6 +44,11 @@ namespace UnityEngine
         }
     }
 
+    public static class Physics
+    {
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+    }
+
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -63,6 +68,8 @@ namespace UnityEngine
     /// </summary>
     public class Animator : Behaviour
     {
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
         private readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
 
         public static int StringToHash(string name)
@@ -123,5 +130,90 @@ namespace UnityEngine
             var clip = this.projectionMatrix.MultiplyPoint(view);
             return new Vector3((clip.x + 1) / 2 * Screen.width, (clip.y + 1) / 2 * Screen.height, -view.z);
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    /// <summary>
+    /// Plays nothing aloud; keeps what it was told.
+    /// </summary>
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+
+        public bool isPlaying { get; private set; }
+
+        public void Play()
+        {
+            this.isPlaying = true;
+        }
+
+        public void Stop()
+        {
+            this.isPlaying = false;
+        }
+    }
+
+    /// <summary>
+    /// Draws nothing: there is no scene view.
+    /// </summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawCube(Vector3 center, Vector3 size)
+        {
+        }
+    }
+
+    public static class GeometryUtility
+    {
+        /// <summary>
+        /// The six planes of the camera's view, normals pointing inwards: left, right, bottom,
+        /// top, near, far.
+        /// </summary>
+        public static Plane[] CalculateFrustumPlanes(Camera camera)
+        {
+            var m = camera.projectionMatrix * camera.worldToCameraMatrix;
+            Func<int, Vector4> row = r => new Vector4(m[r, 0], m[r, 1], m[r, 2], m[r, 3]);
+            var planes = new Plane[6];
+            var w = row(3);
+            for (int i = 0; i < 3; i++)
+            {
+                var r = row(i);
+                planes[i * 2] = Make(w.x + r.x, w.y + r.y, w.z + r.z, w.w + r.w);
+                planes[i * 2 + 1] = Make(w.x - r.x, w.y - r.y, w.z - r.z, w.w - r.w);
+            }
+            return planes;
+        }
+
+        private static Plane Make(float a, float b, float c, float d)
+        {
+            var normal = new Vector3(a, b, c);
+            float length = normal.magnitude;
+            return new Plane(normal, d / length);
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+        public Vector2 position { get; set; }
+
+        public Vector2 delta { get; set; }
+
+        public int pointerId { get; set; }
     }
 }

@@ -118,9 +118,9 @@ namespace UnityEngine
             return this.gameObject.GetComponent(type);
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return this.gameObject.GetComponentInChildren<T>();
+            return this.gameObject.GetComponentInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -300,9 +300,9 @@ namespace UnityEngine
             return this.components.Where(c => !c.destroyed).OfType<T>().ToArray();
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return this.GetComponentsInChildren<T>().FirstOrDefault();
+            return this.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -324,10 +324,19 @@ namespace UnityEngine
         /// </summary>
         public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
+            this.SendMessage(methodName, null, options);
+        }
+
+        /// <summary>
+        /// Calls the method by that name, with the value when it takes one, on every script of
+        /// this object.
+        /// </summary>
+        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
             bool received = false;
             foreach (var mono in this.GetComponents<MonoBehaviour>())
             {
-                received |= Frames.Call(mono, methodName);
+                received |= Frames.Call(mono, methodName, value);
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {

@@ -165,6 +165,13 @@ namespace UnityEngine
             this.time = time;
             this.value = value;
         }
+
+        /// <summary>
+        /// The tangents are not kept: the curve is straight between keys.
+        /// </summary>
+        public Keyframe(float time, float value, float inTangent, float outTangent) : this(time, value)
+        {
+        }
     }
 
     /// <summary>
@@ -205,6 +212,35 @@ namespace UnityEngine
                 }
             }
             return this.keys[this.keys.Length - 1].value;
+        }
+    }
+
+    public class AnimationClip : Object
+    {
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    /// <summary>
+    /// The legacy animation player: keeps its clips and which one plays.
+    /// </summary>
+    public class Animation : Behaviour
+    {
+        private readonly System.Collections.Generic.Dictionary<string, AnimationClip> clips = new System.Collections.Generic.Dictionary<string, AnimationClip>();
+
+        public string playing { get; private set; }
+
+        public void AddClip(AnimationClip clip, string name)
+        {
+            this.clips[name] = clip;
+        }
+
+        public bool Play(string name)
+        {
+            this.playing = name;
+            return this.clips.ContainsKey(name);
         }
     }
 

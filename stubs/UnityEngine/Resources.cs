@@ -72,11 +72,34 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Loads at once; the request is already done.
+        /// </summary>
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            return new ResourceRequest(Load<T>(path));
+        }
+
+        /// <summary>
         /// Makes an object loadable under a path; a test hands in its input this way.
         /// </summary>
         public static void Register(string path, Object obj)
         {
             registered[path] = obj;
         }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone => true;
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        internal ResourceRequest(Object asset)
+        {
+            this.asset = asset;
+        }
+
+        public Object asset { get; }
     }
 }

@@ -91,6 +91,11 @@ namespace UnityEngine
             return this.localToWorldMatrix.MultiplyPoint3x4(point);
         }
 
+        public Vector3 TransformVector(Vector3 vector)
+        {
+            return this.localToWorldMatrix.MultiplyVector(vector);
+        }
+
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             return this.worldToLocalMatrix.MultiplyPoint3x4(point);

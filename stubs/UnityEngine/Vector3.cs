@@ -291,6 +291,13 @@ namespace UnityEngine
         }
 
         public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
+
+        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+
+        /// <summary>
+        /// w is 0, as in Unity.
+        /// </summary>
+        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
     }
 
     /// <summary>
@@ -369,6 +376,11 @@ namespace UnityEngine
         public static Matrix4x4 Translate(Vector3 v) => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1, m03 = v.x, m13 = v.y, m23 = v.z };
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
+
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            this = TRS(pos, q, s);
+        }
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             this.m00 * p.x + this.m01 * p.y + this.m02 * p.z + this.m03,

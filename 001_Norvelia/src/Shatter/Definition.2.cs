@@ -85,7 +85,7 @@ namespace Shatter
         
 
 
-            public void RemoteCall(string Event, ushort InnerID, IMessenger player, System.Collections.IDictionary data)
+            public void RemoteCall(string Event, ushort InnerID = 0, IMessenger player = null, System.Collections.IDictionary data = null)
             {
                 if (Event == "Respawn") {
                     // When the item is active it is deactivated, regenerated and reactivated;
@@ -179,6 +179,25 @@ namespace Shatter
                     Jobs.Manager.CreateOnRangeJob.Remove(node);
                     node = null;
                 }
+            }
+
+            bool inRange;
+            /// <summary>
+            /// True when the camera has come into or gone out of range since the last check;
+            /// DoToggle then applies it, as CreateOnRangeShatter does.
+            /// </summary>
+            public bool CheckToggle()
+            {
+                bool seen = CameraRampage.Instance.BoundsInPlanes(bounds);
+                if (seen == inRange)
+                    return false;
+                inRange = seen;
+                return true;
+            }
+
+            public void DoToggle()
+            {
+                SetActive(inRange);
             }
 
             public void SetActive(bool t)

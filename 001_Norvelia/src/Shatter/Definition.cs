@@ -4,6 +4,7 @@ namespace Shatter
     using System;
     using System.Collections.Generic;
     using UnityEngine;
+    using WeakReference = global::WeakReference;
 
     /// <summary>
     /// Combines one or more placed configs into a single breakable object and pools the mesh
@@ -75,6 +76,50 @@ namespace Shatter
             get;
             private set;
         }
+
+        #region Shared Renderer
+
+        /// <summary>
+        /// Set to the resource path when loaded through a WeakReference, or by a placeholder.
+        /// </summary>
+        public string name { get; set; }
+
+        [Flags]
+        public enum BuildingType
+        {
+            MarkBounds = 1,
+            Indestructable = 2,
+            NoCollision = 4,
+            DontRespawn = 8,
+        }
+
+        /// <summary>
+        /// Definition-wide values, filled by GenerateChunks.
+        /// </summary>
+        public BuildingType PropertyMask;
+        public int ScorePerChunk;
+        public Chunks.Properties.PropertyArray OverallProperties;
+        public List<int> SupportChunks;
+
+        public ChunkReference[] ChunkReferences
+        {
+            get
+            {
+                if (Info == null)
+                    GenerateChunks();
+                return Info.Chunks;
+            }
+        }
+
+        /// <summary>
+        /// The property a chunk ends up with after defaults and overrides, or null.
+        /// </summary>
+        public T GetProperty<T>(int chunk, Chunks.Properties.Property.ID id) where T : Chunks.Properties.Property
+        {
+            return ChunkReferences[chunk].GetProperty(id) as T;
+        }
+
+        #endregion Shared Renderer
 
         public void Serialize(byte[] stream, ref int index)
         {
@@ -197,6 +242,7 @@ namespace Shatter
                 {
                     Chunk = Info.Chunks[FullCount] = new ChunkReference();
                     Chunk.Reference = collection[j];
+                    Chunk.Instance = References[i];
                     // FullCount is the position in the flattened array; j is the chunk's index
                     // within its own config.
                     Chunk.GeneratePropertyLookup(config.DefaultProperties, config.Overrides, j, Overrides, FullCount);
@@ -212,6 +258,64 @@ namespace Shatter
             }
             Info.TSize = tsize;
             Info.VSize = vsize;
+            GenerateStructure();
+        }
+
+        /// <summary>
+        /// Boxes closer than this touch: neighbouring fragments share their faces.
+        /// </summary>
+        const float Touch = 0.01f;
+
+        /// <summary>
+        /// Fills the tables Shatter_COR reads: the definition-wide properties (the override with
+        /// index 255), the support chunks (those resting on the lowest point, unless a TypeMask
+        /// property says otherwise) and each chunk's connections (chunks whose boxes touch).
+        /// </summary>
+        void GenerateStructure()
+        {
+            OverallProperties = new Chunks.Properties.PropertyArray();
+            for (int i = 0; i < Overrides.Length; i++)
+            {
+                if (Overrides[i].Index != byte.MaxValue)
+                    continue;
+                for (int j = 0; j < Overrides[i].property.Length; j++)
+                    OverallProperties.Add(Overrides[i].property[j]);
+            }
+            Chunks.Properties.Property_Float value;
+            if (OverallProperties.TryGet(Chunks.Properties.Property.ID.PropertyMask, out value))
+                PropertyMask = (BuildingType)(int)value.data;
+            if (OverallProperties.TryGet(Chunks.Properties.Property.ID.ScorePerChunk, out value))
+                ScorePerChunk = (int)value.data;
+
+            ChunkReference[] chunks = Info.Chunks;
+            Bounds[] placed = new Bounds[chunks.Length];
+            float ground = float.MaxValue;
+            for (int i = 0; i < chunks.Length; i++)
+            {
+                Chunks.Chunk.VertexInfo[] v = chunks[i].Reference.Vertex;
+                Matrix4x4 m = chunks[i].StartPosition;
+                placed[i] = new Bounds(m.MultiplyPoint3x4(v.Length > 0 ? v[0].Vertex : Vector3.zero), Vector3.zero);
+                for (int k = 1; k < v.Length; k++)
+                    placed[i].Encapsulate(m.MultiplyPoint3x4(v[k].Vertex));
+                placed[i].Expand(Touch);
+                ground = Mathf.Min(ground, placed[i].min.y);
+            }
+            SupportChunks = new List<int>();
+            for (int i = 0; i < chunks.Length; i++)
+            {
+                Chunk.Properties props = chunks[i].props = new Chunk.Properties();
+                props.TypeMask = placed[i].min.y <= ground + Touch ? 1 : 0;
+                value = chunks[i].GetProperty(Chunks.Properties.Property.ID.TypeMask) as Chunks.Properties.Property_Float;
+                if (value != null)
+                    props.TypeMask = (int)value.data;
+                if ((props.TypeMask & 1) == 1)
+                    SupportChunks.Add(i);
+                for (int j = 0; j < chunks.Length; j++)
+                {
+                    if (j != i && placed[i].Intersects(placed[j]))
+                        props.Connections.Add(j);
+                }
+            }
         }
 
         /// <summary>
@@ -255,11 +359,13 @@ namespace Shatter
 
         public class ChunkReference
         {
-            Dictionary<byte, Chunks.Properties.Property> lookup = new Dictionary<byte, Chunks.Properties.Property>();
+            Dictionary<Chunks.Properties.Property.ID, Chunks.Properties.Property> lookup = new Dictionary<Chunks.Properties.Property.ID, Chunks.Properties.Property>();
             public Matrix4x4 StartPosition;
-            public Chunk Reference;
+            public Chunks.Chunk Reference;
             public int VertStart;
             public int TriStart;
+            public ConfigInstance Instance;
+            public Chunk.Properties props;
 
             /// <summary>
             /// Later writes win: defaults first, then the config's overrides, then the
@@ -305,7 +411,7 @@ namespace Shatter
             /// Replaces an existing entry for the id or adds one, so each id holds at most one
             /// property.
             /// </summary>
-            void OverrideProperty(byte Event, Chunks.Properties.Property p)
+            void OverrideProperty(Chunks.Properties.Property.ID Event, Chunks.Properties.Property p)
             {
                 if(lookup.ContainsKey(Event))
                 {
@@ -320,7 +426,7 @@ namespace Shatter
             /// <summary>
             /// Returns null when no layer set this id.
             /// </summary>
-            public Chunks.Properties.Property GetProperty(byte Event)
+            public Chunks.Properties.Property GetProperty(Chunks.Properties.Property.ID Event)
             {
                 Chunks.Properties.Property rtn = null;
                 lookup.TryGetValue(Event, out rtn);
@@ -338,6 +444,10 @@ namespace Shatter
             public Matrix4x4 TRS;
 
             WeakReference ConfigReference;
+            /// <summary>
+            /// Colour swaps for this placement, applied before the instance palette.
+            /// </summary>
+            public ColorDictionary Colors = new ColorDictionary();
             Vector3 Offset, Scale, Rot;
 
             public ConfigInstance(Config c, Vector3 p, Vector3 r, Vector3 s)
@@ -417,7 +527,7 @@ namespace Shatter
         /// </summary>
         public class Instance
         {
-            Definition Base;
+            public Definition Base;
 
             public Mesh mesh { get; private set; }
             public Bounds localBounds;
@@ -607,6 +717,110 @@ namespace Shatter
                 Base.Return(this);
             }
 
+            #region Shared Renderer
+
+            /// <summary>
+            /// Where the instance stands; each node starts at World times its chunk's start matrix.
+            /// </summary>
+            public Matrix4x4 World;
+            public NodeInfo[] Nodes;
+            /// <summary>
+            /// The palette every chunk is recoloured with after its config's own colours.
+            /// </summary>
+            public ColorDictionary CreatedWithColors;
+            /// <summary>
+            /// The renderer a node is drawn with when it is first shown; null means Renderer.Static.
+            /// </summary>
+            public Renderer DefaultRenderer;
+            bool _enabled;
+
+            /// <summary>
+            /// An instance drawn through the shared Renderer meshes instead of a mesh of its own. It
+            /// starts hidden; enabled shows it.
+            /// </summary>
+            public Instance(Matrix4x4 World, Definition Base)
+            {
+                this.Base = Base;
+                this.World = World;
+                localBounds = Base.bounds;
+                CreatedWithColors = ColorDictionary.defaultValues;
+                RegenerateNodes();
+            }
+
+            /// <summary>
+            /// Shows or hides the chunks still standing; chunks that were detached stay hidden.
+            /// </summary>
+            public bool enabled
+            {
+                get { return _enabled; }
+                set
+                {
+                    _enabled = value;
+                    for (int i = 0; i < Nodes.Length; i++)
+                    {
+                        NodeInfo node = Nodes[i];
+                        if (value && node.renderer == null)
+                            node.renderer = DefaultRenderer ?? Renderer.Static;
+                        node.enabled = value && (node.mExistance == NodeInfo.Existance.Attached || node.mExistance == NodeInfo.Existance.Environment);
+                        node.UpdateColors(CreatedWithColors, Base.ChunkReferences[i].Instance.Colors);
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Puts every chunk back at its start, attached; the old nodes give up their mesh pieces.
+            /// </summary>
+            public void RegenerateNodes()
+            {
+                if (Nodes != null)
+                {
+                    for (int i = 0; i < Nodes.Length; i++)
+                        Nodes[i].enabled = false;
+                }
+                ChunkReference[] chunks = Base.ChunkReferences;
+                Nodes = new NodeInfo[chunks.Length];
+                for (int i = 0; i < Nodes.Length; i++)
+                {
+                    Nodes[i] = new NodeInfo()
+                    {
+                        World = World * chunks[i].StartPosition,
+                        chunk = chunks[i].Reference,
+                        mExistance = NodeInfo.Existance.Attached,
+                    };
+                }
+                enabled = _enabled;
+            }
+
+            public int CountAttached()
+            {
+                int count = 0;
+                for (int i = 0; i < Nodes.Length; i++)
+                {
+                    if (Nodes[i].mExistance == NodeInfo.Existance.Attached)
+                        count++;
+                }
+                return count;
+            }
+
+            /// <summary>
+            /// The mean position of the attached chunks, or the instance origin when none is left.
+            /// </summary>
+            public Vector3 AverageCenter()
+            {
+                Vector3 sum = Vector3.zero;
+                int count = 0;
+                for (int i = 0; i < Nodes.Length; i++)
+                {
+                    if (Nodes[i].mExistance == NodeInfo.Existance.Attached)
+                    {
+                        sum += Nodes[i].World.MultiplyPoint3x4(Vector3.zero);
+                        count++;
+                    }
+                }
+                return count == 0 ? World.MultiplyPoint3x4(Vector3.zero) : sum / count;
+            }
+
+            #endregion Shared Renderer
             #region Internal Functions
 
             void CheckConnections(ShatterInstance.NodeInfo[] Info)
@@ -683,6 +897,79 @@ namespace Shatter
             }
 
             #endregion Internal Functions
+        }
+
+        /// <summary>
+        /// Per-chunk structure used by Shatter_COR; built by GenerateStructure.
+        /// </summary>
+        public static class Chunk
+        {
+            public class Properties
+            {
+                /// <summary>
+                /// Bit 1: a support chunk. Bit 2: encased, so it drops once half its connections
+                /// are gone.
+                /// </summary>
+                public int TypeMask;
+                public List<int> Connections = new List<int>();
+            }
+        }
+
+        /// <summary>
+        /// One chunk of an Instance drawn through the shared Renderer: its world matrix, its state
+        /// and, while enabled, the piece of a Renderer mesh that draws it.
+        /// </summary>
+        public class NodeInfo
+        {
+            public enum Existance
+            {
+                Attached,
+                Off,
+                Environment,
+                Free,
+            }
+
+            public Existance mExistance;
+            public bool HasSupport;
+            public Matrix4x4 World;
+            public Chunks.Chunk chunk;
+            public Collision.Args LastCollision;
+            public Vector3 Velocity, RotationVelocity;
+            public float gravity, PhysicsWait, LifeTime;
+            public Renderer renderer;
+            Renderer.MeshChunk mesh;
+
+            /// <summary>
+            /// Enabling takes a piece of renderer's mesh at World; disabling gives it back.
+            /// </summary>
+            public bool enabled
+            {
+                get { return mesh != null; }
+                set
+                {
+                    if (value && mesh == null)
+                    {
+                        renderer.SubChunk(chunk, World, out mesh);
+                    }
+                    else if (!value && mesh != null)
+                    {
+                        mesh.Dispose();
+                        mesh = null;
+                    }
+                }
+            }
+
+            public void UpdateVerts()
+            {
+                if (mesh != null)
+                    mesh.UpdateVerts(World);
+            }
+
+            public void UpdateColors(ColorDictionary Def, ColorDictionary Ref)
+            {
+                if (mesh != null)
+                    mesh.UpdateColors(Def, Ref);
+            }
         }
         #endregion Instancing Data
 
