@@ -94,12 +94,13 @@ public class GameServicesTests : System.IDisposable
         Assert.NotSame(first, ColliderPool.Claim(Matrix4x4.identity, new Bounds(Vector3.zero, Vector3.one)));
     }
 
-    [Fact]
-    public void ScoreHitsCloseTogetherAddUpInOnePopup()
+    /// <summary>
+    /// The score popup's prefab and the canvas it shows on, built in place of the scene's.
+    /// </summary>
+    public static void ScoreHandlePrefab()
     {
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(CanvasInstance));
         ((RectTransform)canvas.transform).sizeDelta = new Vector2(1040, 800);
-        var camera = new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
         var prefab = new GameObject("ScoreHandle", typeof(RectTransform));
         prefab.SetActive(false);
         var handle = prefab.AddComponent<ScoreHandle>();
@@ -107,6 +108,13 @@ public class GameServicesTests : System.IDisposable
         handle.Text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
         handle.Text.transform.SetParent(prefab.transform);
         Resources.Register("UI/Widgets/ScoreHandle", prefab);
+    }
+
+    [Fact]
+    public void ScoreHitsCloseTogetherAddUpInOnePopup()
+    {
+        new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
+        ScoreHandlePrefab();
 
         ScoreHandle.Increment(10, new Vector3(5, 3, 5));
         ScoreHandle.Increment(5, new Vector3(8, 0, 5));

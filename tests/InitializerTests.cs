@@ -58,8 +58,8 @@ public class InitializerTests : ServerTest
         var first = new GameObject("Initializer").AddComponent<Initializer>();
         Assert.True(Frames.RunUntil(() => Shows("button", "Facebook - Create")));
         Click("Facebook - Create", "Login Info successfully stored!");
-        Frames.Quit();
         Norvelia.Manager.Shutdown();
+        Object.DestroyImmediate(first.gameObject);
 
         new GameObject("Initializer").AddComponent<Initializer>();
         Assert.True(Frames.RunUntil(() => Shows("label", "Bindings [1]: Facebook,")));

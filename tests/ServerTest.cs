@@ -25,7 +25,7 @@ public abstract class ServerTest : IDisposable
     public void Dispose()
     {
         Norvelia.Manager.Shutdown();
-        Frames.Quit();
+        Frames.UnloadScene();
         this.server.Dispose();
     }
 

@@ -267,6 +267,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             component.name = this.name;
+            Serialized(component);
             if (component is Transform && this.components.Count > 0 && this.components[0].GetType() == typeof(Transform))
             {
                 this.components[0] = component;
@@ -276,6 +277,22 @@ namespace UnityEngine
                 this.components.Add(component);
             }
             return component;
+        }
+
+        /// <summary>
+        /// As the engine's serializer does, a public field of a [Serializable] class is never
+        /// null on a new component.
+        /// </summary>
+        private static void Serialized(Component component)
+        {
+            foreach (var field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                var type = field.FieldType;
+                if (type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && !type.IsArray && field.GetValue(component) == null && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    field.SetValue(component, Activator.CreateInstance(type));
+                }
+            }
         }
 
         public T GetComponent<T>()

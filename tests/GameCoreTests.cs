@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Norvelia.Core.Shared.Models.Client;
+using Shatter;
+using Shatter.Chunks;
+using Shatter.Chunks.Properties;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game core on inputs the tests make: buildings written by the project's serializers, a
+/// height map, and objects built in place of the scene's prefabs.
+/// </summary>
+public class GameCoreTests : IDisposable
+{
+    public GameCoreTests()
+    {
+        Environment.SetEnvironmentVariable("NORVELIA_PERSISTENT_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "norvelia-tests-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("NORVELIA_SCENE", "Test");
+        PlayerPrefs.Reload();
+        Frames.Boot();
+        EventBroadcaster.active = new EventBroadcaster.SinglePlayerBroadcaster();
+    }
+
+    private readonly List<BasicController> buildings = new List<BasicController>();
+
+    private T Built<T>(T building) where T : BasicController
+    {
+        this.buildings.Add(building);
+        return building;
+    }
+
+    public void Dispose()
+    {
+        this.buildings.ForEach(b => b.Destroy());
+        Generator.active?.Dispose();
+        Frames.UnloadScene();
+        Player.Local = null;
+    }
+
+    public static global::WeakReference Reference(string path)
+    {
+        var bytes = new byte[Converter.SizeOf_string(path) * 2];
+        int index = 0;
+        bytes.Include(path, ref index);
+        bytes.Include(path, ref index);
+        index = 0;
+        return new global::WeakReference(bytes, ref index);
+    }
+
+    public static global::WeakReference Asset(string path, int size, Action<byte[], Func<int>, Action<int>> write)
+    {
+        var bytes = new byte[size];
+        int index = 0;
+        write(bytes, () => index, i => index = i);
+        Resources.Register(path, new TextAsset(null, bytes));
+        return Reference(path);
+    }
+
+    private static global::WeakReference Write(string path, IDeserialize item, int size, Action<byte[], int> serialize)
+    {
+        var bytes = new byte[size];
+        serialize(bytes, 0);
+        Resources.Register(path, new TextAsset(null, bytes));
+        return Reference(path);
+    }
+
+    /// <summary>
+    /// A building of unit cubes at the given places, whose chunks drop when they detach, written
+    /// and loaded as the game loads one; scorePerChunk rides in its definition-wide override.
+    /// </summary>
+    public static Definition Building(string path, float scorePerChunk, params Vector3[] cubes)
+    {
+        var config = new Config(cubes.Select(c => ShatterDataTests.Cube(c, new Color32(200, 10, 10, 255))).ToArray());
+        var onDetach = new PropertyOnDetach();
+        ((PropertyArray)onDetach.Default).Add(new PropertyFly { id = Property.ID.Array, Type = PropertyFly.FlyType.Drop });
+        config.DefaultProperties.Add(onDetach);
+        var configBytes = new byte[config.FileSize];
+        int index = 0;
+        config.Serialize(configBytes, ref index);
+        Resources.Register(path + "_Config", new TextAsset(null, configBytes));
+
+        var definition = new Definition(new[] { new Definition.ConfigInstance(Reference(path + "_Config"), Vector3.zero, Vector3.zero, Vector3.one) });
+        var overall = new PropertyOverrides { Index = 255 };
+        overall.property.Add(new Property_Float(Property.ID.ScorePerChunk, scorePerChunk));
+        var bytes = new byte[definition.FileSize + overall.FileSize];
+        index = 0;
+        definition.Serialize(bytes, ref index);
+        bytes[index - 1] = 1;
+        overall.Serialize(bytes, ref index);
+        Resources.Register(path, new TextAsset(null, bytes));
+        return (Definition)global::WeakReference.getObject<IDeserialize>(Reference(path));
+    }
+
+    /// <summary>
+    /// The local player with a small collision box, and the camera that follows it.
+    /// </summary>
+    public static PlayerController LocalPlayer(Vector3 at)
+    {
+        new GameObject("Camera", typeof(CameraRampage)) { tag = "MainCamera" };
+        GameServicesTests.ScoreHandlePrefab();
+        var body = new GameObject("Player");
+        body.transform.position = new Vector3(1000, 0, 1000);
+        var player = body.AddComponent<PlayerController>();
+        Frames.Step();
+        player.BaseCollision.CollisionScale = Vector3.one * 0.3f;
+        player.position = at - Vector3.up * 0.3f;
+        return player;
+    }
+
+    [Fact]
+    public void AHitChunkDetachesTheOnesAboveFallAndTheScoreReachesThePlayer()
+    {
+        var tower = this.Built(new BasicController(Reference("Test/Tower"), 0, Building("Test/Tower", 10, new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 2, 0)), Matrix4x4.identity));
+        var nodes = tower.instance.Instance.Nodes;
+        Assert.Equal(new List<int> { 0 }, tower.instance.Instance.Base.SupportChunks);
+        Assert.All(nodes, n => Assert.True(n.enabled));
+
+        var player = LocalPlayer(new Vector3(0.5f, 1.5f, 0.5f));
+        float topStart = nodes[2].World.GetPosition().y;
+        Assert.True(Frames.RunUntil(() => nodes[1].mExistance != Definition.NodeInfo.Existance.Attached, 3));
+        player.position = new Vector3(100, 0, 100);
+        Frames.Run(20);
+
+        Assert.Equal(Definition.NodeInfo.Existance.Attached, nodes[0].mExistance);
+        Assert.Equal(Definition.NodeInfo.Existance.Free, nodes[2].mExistance);
+        Assert.True(nodes[2].World.GetPosition().y < topStart);
+        Assert.Equal(1, tower.instance.Instance.CountAttached());
+        Assert.Equal(10, player.Score);
+    }
+
+    [Fact]
+    public void ACoinTouchedGivesOneCoin()
+    {
+        // The coin's spin animation is art that is missing, so its animator stays at the world's
+        // origin and the coin's chunks with it.
+        this.Built(new CoinController(Reference("Test/CoinShape"), new CoinPlaceholder { Coin = Building("Test/CoinShape", 0, Vector3.zero) }, 1, Matrix4x4.identity));
+        var player = LocalPlayer(new Vector3(0.5f, 0.5f, 0.5f));
+        int before = SaveData.Coins;
+
+        Assert.True(Frames.RunUntil(() => player.props.Coins == 1, 3));
+        Frames.Run(5);
+        Assert.Equal(1, player.props.Coins);
+        Assert.Equal(before + 1, SaveData.Coins);
+    }
+
+    [Fact]
+    public void AnAbilityBoxBrokenGivesAnAbility()
+    {
+        var box = this.Built(new AbilityBoxController(Reference("Test/BoxShape"), new AbilityBoxPlaceholder { Box = Building("Test/BoxShape", 0, Vector3.zero) }, 2, Matrix4x4.Translate(new Vector3(-20, 0, 0))));
+        var player = LocalPlayer(new Vector3(-19.5f, 0.5f, 0.5f));
+
+        Assert.True(Frames.RunUntil(() => player.Player.ActiveAbility != null || player.props.RampageMeterTotal > 0, 3));
+    }
+}
