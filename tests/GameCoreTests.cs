@@ -153,4 +153,133 @@ public class GameCoreTests : IDisposable
 
         Assert.True(Frames.RunUntil(() => player.Player.ActiveAbility != null || player.props.RampageMeterTotal > 0, 3));
     }
+
+    private class Forward : GameInput
+    {
+        public override Vector3 getMovement(Matrix4x4 camera)
+        {
+            return Vector3.forward;
+        }
+    }
+
+    private class Hud : MonoBehaviour, IRecievePlayerStatus
+    {
+        public int finished;
+        public void EnableRampageMeter(IHavePlayer player) { }
+        public void SetCurrentScore(IHavePlayer player, float score) { }
+        public void SetRampageMeter(IHavePlayer player, float ratio) { }
+        public void SetCoins(IHavePlayer player, int coins) { }
+        public void SetAbilityTimer(IHavePlayer player, float time, int colorMod) { }
+        public void OnHealthUpdated(IHavePlayer player, int Health) { }
+        public void TryShock(Vector3 pos, float magnitude) { }
+        public void ToggleLoad(bool open) { }
+        public void Finish() { this.finished++; }
+    }
+
+    /// <summary>
+    /// The tutorial block: its layout with start positions, its prefab and a height map of
+    /// 600 x 600 cells whose height is x / 10 + y / 1000.
+    /// </summary>
+    private static void TutorialBlock()
+    {
+        var layout = new DefinitionCollection { StartPosition = new[] { new Vector3(10, 0, 0), new Vector3(0, 0, 20) }, Items = new DefinitionCollection.Item[0], ItemReferences = new global::WeakReference[0], Groups = new DefinitionCollection.Group[0] };
+        var bytes = new byte[layout.FileSize];
+        int index = 0;
+        layout.Serialize(bytes, ref index);
+        Resources.Register("Test/TutorialLayout", new TextAsset(null, bytes));
+        var prefab = new GameObject("Burrough_Tutorial");
+        prefab.SetActive(false);
+        var reference = Reference("Test/TutorialLayout");
+        reference.type = global::WeakReference.Type.Collection;
+        prefab.AddComponent<Burrough>().Reference = reference;
+        Resources.Register("GameAssets/Prefabs/Burroughs/Burrough_Tutorial", prefab);
+
+        var heights = new System.IO.MemoryStream();
+        var writer = new System.IO.BinaryWriter(heights);
+        for (int x = 0; x < 600; x++)
+        {
+            for (int y = 0; y < 600; y++)
+            {
+                writer.Write(x / 10f + y / 1000f);
+            }
+        }
+        Resources.Register("Cache/HeightMap/Burrough_Tutorial", new TextAsset(null, heights.ToArray()));
+    }
+
+    [Fact]
+    public void TheGeneratorAnswersHeightsAndWalkabilityAndHandsOutStartPositions()
+    {
+        TutorialBlock();
+        var generator = new Generator(7);
+        generator.BeginLoadBlock(new Generator.BlockGenArgs { position = new Generator.Coord(0, 0), First = true });
+        Assert.True(Frames.RunUntil(() => generator.Loaders == 0));
+
+        Assert.Equal(30.3f, generator.getHeight(Vector3.zero), 3);
+        Assert.Equal(-76f, generator.getHeight(new Vector3(1000, 0, 0)));
+        Assert.True(generator.getNode(Vector3.zero).walkable);
+        generator.MarkBounds(new Bounds(Vector3.zero, new Vector3(10, 10, 10)), false, false);
+        Assert.False(generator.getNode(Vector3.zero).walkable);
+        Assert.True(generator.getNode(new Vector3(50, 0, 50)).walkable);
+
+        var start = generator.ClaimStartPosition();
+        Assert.True((start - new Vector3(0, 0, 10)).magnitude < 1e-3f, start.ToString());
+    }
+
+    [Fact]
+    public void APlayerMovesWithItsInputAndABotsLogicSteersIt()
+    {
+        new GameObject("Pad").AddComponent<Forward>();
+        var player = LocalPlayer(new Vector3(0, 0, 300));
+        var from = player.position;
+        Frames.Run(10);
+        Assert.True(player.position.z - from.z > 1, player.position.ToString());
+        Assert.True(Mathf.Abs(player.position.x - from.x) < 1e-3f);
+
+        EventBroadcaster.active = new ArenaController.NetBroad();
+        var bot = new GameObject("Bot").AddComponent<PlayerController>();
+        bot.position = new Vector3(300, 0, 300);
+        bot.SetupAsNet(new System.Random(3));
+        var headings = new List<Vector3>();
+        for (int i = 0; i < 30; i++)
+        {
+            var before = bot.position;
+            Frames.Run(4);
+            headings.Add((bot.position - before).normalized);
+        }
+        Assert.Contains(bot.Name, new[] { "Rex", "Kaiju", "Stomper", "Crusher" });
+        Assert.All(headings, h => Assert.True(h.sqrMagnitude > 0.5f));
+        Assert.True(headings.Distinct().Count() > 1);
+    }
+
+    [Fact]
+    public void AnArenaSpawnsItsPlayersFromTheGroupAndPlaysTheRoundToItsEnd()
+    {
+        var prefab = new GameObject("OmniPlayer");
+        prefab.SetActive(false);
+        prefab.AddComponent<PlayerController>();
+        Resources.Register("GameAssets/Prefabs/Players/OmniPlayer", prefab);
+        var hud = new GameObject("Hud").AddComponent<Hud>();
+        GameMenuInstance.active = hud;
+        new Generator(1);
+        var arena = new GameObject("Arena").AddComponent<ArenaController>();
+        var group = new GroupModel { Id = "g1", SharedData = "{\"s\":5}", Members = new List<GroupMemberModel> { new GroupMemberModel { Id = "me", Data = "{\"c\":3,\"n\":\"Ada\"}" } } };
+
+        arena.SetData(group, "me");
+        Assert.Equal(9, arena.Players.Count);
+        Assert.Equal("Ada", arena.Players[0].Name);
+        Assert.True(arena.Players[0].isLocalPlayer);
+        Assert.Single(arena.Players, p => p.isLocalPlayer);
+        Assert.All(arena.Players, p => Assert.Equal("me", p.CurrentOwner));
+
+        arena.BeginGame();
+        var deadline = DateTime.Now.AddSeconds(arena.secondsPerRound + 10);
+        while (hud.finished < 9 && DateTime.Now < deadline)
+        {
+            Frames.Step();
+            System.Threading.Thread.Sleep(100);
+        }
+        Assert.Equal(9, hud.finished);
+        Assert.Equal(0, arena.SecondsLeft);
+        GameMenuInstance.active = null;
+    }
 }

@@ -154,6 +154,11 @@ namespace UnityEngine
             objects.Add(obj);
         }
 
+        internal static void Unregister(GameObject obj)
+        {
+            objects.Remove(obj);
+        }
+
         internal static IEnumerable<GameObject> AllObjects()
         {
             return objects.Where(o => !o.destroyed).ToArray();

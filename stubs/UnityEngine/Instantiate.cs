@@ -94,6 +94,32 @@ namespace UnityEngine
             return copy;
         }
 
+        /// <summary>
+        /// Serialized data is copied, not shared, as the engine's serializer does: arrays, lists
+        /// and [Serializable] objects get copies of their own.
+        /// </summary>
+        private static object CopyValue(object value)
+        {
+            if (value == null || value is string)
+            {
+                return value;
+            }
+            var type = value.GetType();
+            if (value is Array array)
+            {
+                return array.Clone();
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return Activator.CreateInstance(type, value);
+            }
+            if (type.IsClass && type.IsSerializable && !(value is Delegate))
+            {
+                return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+            }
+            return value;
+        }
+
         private static void CopyFields(Component original, Component copy, Dictionary<Object, Object> map)
         {
             for (var type = original.GetType(); type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour); type = type.BaseType)
@@ -105,7 +131,7 @@ namespace UnityEngine
                         continue;
                     }
                     var value = field.GetValue(original);
-                    field.SetValue(copy, value is Object o && map.TryGetValue(o, out var mapped) ? mapped : value);
+                    field.SetValue(copy, value is Object o ? (map.TryGetValue(o, out var mapped) ? mapped : value) : CopyValue(value));
                 }
             }
         }

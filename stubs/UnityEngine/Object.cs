@@ -230,6 +230,19 @@ namespace UnityEngine
             Frames.ActiveChanged(this, wasActive);
         }
 
+        /// <summary>
+        /// Makes this object an asset, as a prefab is: out of the scene, active, and woken only
+        /// in its copies.
+        /// </summary>
+        internal void MakeAsset()
+        {
+            foreach (var t in this.GetComponentsInChildren<Transform>(true))
+            {
+                Frames.Unregister(t.gameObject);
+            }
+            this.selfActive = true;
+        }
+
         public T AddComponent<T>() where T : Component
         {
             return (T)this.AddComponent(typeof(T));

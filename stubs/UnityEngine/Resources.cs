@@ -80,10 +80,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Makes an object loadable under a path; a test hands in its input this way.
+        /// Makes an object loadable under a path; a test hands in its input this way. A
+        /// GameObject becomes an asset: built inactive, it leaves the scene and is active in
+        /// the copies Instantiate makes.
         /// </summary>
         public static void Register(string path, Object obj)
         {
+            (obj as GameObject)?.MakeAsset();
             registered[path] = obj;
         }
     }
