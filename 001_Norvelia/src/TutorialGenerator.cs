@@ -12,7 +12,7 @@ public class TutorialGenerator : MonoBehaviour
         // A random seed, so the tutorial layout can change between runs.
         g = new Generator(Random.Range(-2147483638, 2147483637), null);
 
-        Generator.BurroughGenArgs bargs = new Generator.BurroughGenArgs();
+        Generator.BlockGenArgs bargs = new Generator.BlockGenArgs();
         bargs.CharacterID = CharacterManager.Current.myIndex;
         bargs.position = new Generator.Coord(0, 0);
         // BurroughT is placed at the origin with no rotation, using the current character.
