@@ -180,7 +180,7 @@ public class GameCoreTests : IDisposable
     /// The tutorial block: its layout with start positions, its prefab and a height map of
     /// 600 x 600 cells whose height is x / 10 + y / 1000.
     /// </summary>
-    private static void TutorialBlock()
+    public static void TutorialBlock()
     {
         var layout = new DefinitionCollection { StartPosition = new[] { new Vector3(10, 0, 0), new Vector3(0, 0, 20) }, Items = new DefinitionCollection.Item[0], ItemReferences = new global::WeakReference[0], Groups = new DefinitionCollection.Group[0] };
         var bytes = new byte[layout.FileSize];

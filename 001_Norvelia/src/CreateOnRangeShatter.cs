@@ -28,7 +28,7 @@ public class CreateOnRangeShatter : Shatter.ShatterInstance, IHaveBounds, IRemot
             Generator.active.SubforBlock(this, transform.position);
     }
     void CacheBounds() {
-        Shatter.Definition deff = Reference.getObject<Shatter.Definition>(Shatter.Definition.Create);
+        Shatter.Definition deff = WeakReference.getObject(Reference, Shatter.Definition.Create);
         if(deff!=null) {
             GridBounds = Rampage_Tools.LocalBoundsToWorld(deff.bounds, transform);
             // The view bounds are four times the grid extents, so the piece switches on before the
@@ -38,6 +38,8 @@ public class CreateOnRangeShatter : Shatter.ShatterInstance, IHaveBounds, IRemot
 	}
 	LinkedListNode<ICreateOnRange> CurrentNode;
 	public bool AllowRespawn{get{return false;}}
+	public ushort id{get;set;}
+	public Vector3 position{get{return transform.position;}}
 	public bool isSubbed;
     public void SetThreadSub(bool sub) {
 		// Returns quietly if the GameObject is already destroyed.
@@ -47,10 +49,10 @@ public class CreateOnRangeShatter : Shatter.ShatterInstance, IHaveBounds, IRemot
 			// Keeps at most one list node per piece, so repeated calls with the same value neither
 			// add duplicates nor remove twice.
 			if((CurrentNode!=null)&&(!sub)) {
-				Cor_Handle.RemoveActiveCor(CurrentNode);
+				Jobs.Manager.CreateOnRangeJob.Remove(CurrentNode);
 				CurrentNode = null;
 			} else if((CurrentNode==null)&&(sub)) {
-				CurrentNode = Cor_Handle.AddActiveCor(this);
+				CurrentNode = Jobs.Manager.CreateOnRangeJob.Add(this);
 			}
 			isSubbed = (CurrentNode!=null);
 		}
@@ -115,7 +117,7 @@ public class CreateOnRangeShatter : Shatter.ShatterInstance, IHaveBounds, IRemot
         }
 		ClearNodes();
     }
-    public void RemoteCall(string command, IMessenger player, IDictionary Data) {
+    public void RemoteCall(string command, ushort InnerID, IMessenger player, IDictionary Data) {
         switch (command) {
             case "Respawn":
                 ResetSpawnedItem();

@@ -7,22 +7,11 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Norvelia;
 using System.Text.RegularExpressions;
-using Shatter.Tools;
-using Pathfinding.Ionic.Zip;
 using System;
-using Spine.Unity;
 using Shatter;
-using Spine;
 using TorlaNex.Utilities;
 using System.IO.Compression;
 using UnityEngine.Networking;
-using Pathfinding;
-using Units;
-using Security;
-using Shatter.DDAE;
-using ScoreAnalysis = Units.ScoreAnalysis;
-using Ingame;
-using UnityEngine.UI.Extensions;
 using System.Security.Cryptography;
 
 /// <summary>

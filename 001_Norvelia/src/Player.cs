@@ -18,6 +18,7 @@ public class Player
 
     public const int MaxHealth = 3;
     public const float AbilityTime = 10;
+    public const float RampageTime = 8;
     public const float RespawnProtection = 2;
 
     public PlayerController Component { get; private set; }
@@ -61,6 +62,14 @@ public class Player
 
     public readonly List<Collider> IterationHits = new List<Collider>();
 
+    /// <summary>
+    /// The rampage's hammer, the coin magnet's pile and the speed boost's shell, while they run.
+    /// </summary>
+    public HammerHeadController Hammer;
+    public MagnetController Magnet;
+    public BoostShell Shell;
+    private float rampageTimeLeft;
+
     private bool inRound;
 
     public void Start(PlayerController component)
@@ -100,6 +109,7 @@ public class Player
         {
             this.inRound = false;
             this.EndAbility();
+            this.EndRampage();
             this.props.EndGame();
         }
     }
@@ -127,6 +137,15 @@ public class Player
             if (this.AbilityTimeLeft <= 0)
             {
                 this.props.AbilityEndLocal(false);
+            }
+        }
+        if (this.rampageTimeLeft > 0)
+        {
+            this.rampageTimeLeft -= delta;
+            this.Hammer?.UpdateTime(Mathf.Max(0, this.rampageTimeLeft));
+            if (this.rampageTimeLeft <= 0)
+            {
+                this.EndRampage();
             }
         }
         var move = new Vector3(input.x, 0, input.z);
@@ -160,10 +179,50 @@ public class Player
         float radius = rampage ? 40 : 10;
         var center = this.Component.position;
         Messenger.Global.SendMessageInRange(center, radius, this.Component, Messenger.Events.RecieveDamage.Build(1, center, radius, rampage ? 20 : 5, rampage ? "Explosion_Rampage" : "MiniRampage"));
-        this.props.IsRampaging = rampage;
         this.props.RampageMeterTotal = 0;
         this.props.Charge = 0;
         this.props.NotifyRampageMeter(0);
+        if (rampage)
+        {
+            this.StartRampage();
+        }
+    }
+
+    /// <summary>
+    /// A rampage swings the hammer: it breaks what it touches and sheds its chunks as the time
+    /// runs out.
+    /// </summary>
+    private void StartRampage()
+    {
+        this.EndRampage();
+        this.props.IsRampaging = true;
+        this.props.DamageType = "Collide_PlayerRampage";
+        this.rampageTimeLeft = RampageTime;
+        this.Hammer = this.AbilityObject<HammerHeadController>("HammerHead");
+        if (this.Hammer != null)
+        {
+            this.Hammer.runTime = RampageTime;
+            this.Hammer.UpdateTime(RampageTime);
+        }
+    }
+
+    private void EndRampage()
+    {
+        this.props.IsRampaging = false;
+        this.props.DamageType = "Collide_Player";
+        this.rampageTimeLeft = 0;
+        this.Hammer?.Deactivate();
+        this.Hammer = null;
+    }
+
+    /// <summary>
+    /// The ability's prefab from Resources/GameAssets/Prefabs/Abilities, on the player; null
+    /// where its art is missing.
+    /// </summary>
+    private T AbilityObject<T>(string name) where T : Component
+    {
+        var prefab = Resources.Load<GameObject>("GameAssets/Prefabs/Abilities/" + name);
+        return prefab == null ? null : UnityEngine.Object.Instantiate(prefab, this.transform).GetComponentInChildren<T>();
     }
 
     public void AddIterationHit(Collider hit)
@@ -192,6 +251,12 @@ public class Player
         else if (ability == "SpeedBoost")
         {
             this.props.SpeedAdd = 0.5f;
+            this.Shell = this.AbilityObject<BoostShell>("BoostShell");
+            this.Shell?.Link(new Bounds(Vector3.zero, new Vector3(4, 4, 4)), this, Shatter.Collision.ColliderType.None, "Collide_PlayerBoost");
+        }
+        else if (ability == "CoinMagnet")
+        {
+            this.Magnet = this.AbilityObject<MagnetController>("CoinMagnet");
         }
         GameMenuInstance.active?.SetAbilityTimer(this.Component, AbilityTime, 0);
     }
@@ -202,6 +267,13 @@ public class Player
         {
             this.props.SpeedAdd = 0;
         }
+        if (this.Shell != null)
+        {
+            UnityEngine.Object.Destroy(this.Shell.gameObject);
+            this.Shell = null;
+        }
+        this.Magnet?.Deactivate();
+        this.Magnet = null;
         this.ActiveAbility = null;
         this.AbilityTimeLeft = 0;
     }
@@ -210,6 +282,7 @@ public class Player
     {
         int amount = data.Get<int>("Amount");
         this.props.Coins += amount;
+        this.Magnet?.IncrementCoinCount(amount);
         if (this.Component.isLocalPlayer)
         {
             SaveData.Coins += amount;

@@ -66,6 +66,7 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 ForEachScript(mono => Call(mono, "FixedUpdate"));
+                Physics.Simulate();
                 ForEachScript(mono => Resume(mono, Coroutine.Phase.FixedUpdate), false);
             }
             ForEachScript(mono =>

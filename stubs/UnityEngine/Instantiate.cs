@@ -58,7 +58,7 @@ namespace UnityEngine
             {
                 CopyFields((Component)pair.Key, (Component)pair.Value, map);
             }
-            copy.transform.SetParent(parent);
+            copy.transform.SetParent(parent, false);
             if (root.activeSelf)
             {
                 copy.SetActive(true);

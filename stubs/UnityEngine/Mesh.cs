@@ -44,9 +44,52 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// Plain physics: each fixed step, colliders whose boxes overlap, one of them a trigger, tell
+    /// the scripts on both objects OnTriggerEnter, then OnTriggerStay while they overlap, and
+    /// OnTriggerExit when they part.
+    /// </summary>
     public static class Physics
     {
+        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+
+        internal static void Simulate()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                for (int j = i + 1; j < colliders.Length; j++)
+                {
+                    var a = colliders[i];
+                    var b = colliders[j];
+                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && a.bounds.Intersects(b.bounds))
+                    {
+                        now.Add((a, b));
+                    }
+                }
+            }
+            foreach (var pair in now)
+            {
+                Tell(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            }
+            foreach (var pair in touching.Where(p => !now.Contains(p)).ToArray())
+            {
+                Tell(pair, "OnTriggerExit");
+            }
+            touching = now;
+        }
+
+        private static void Tell((Collider A, Collider B) pair, string message)
+        {
+            if (pair.A != null && pair.B != null)
+            {
+                pair.A.gameObject.SendMessage(message, pair.B, SendMessageOptions.DontRequireReceiver);
+                pair.B.gameObject.SendMessage(message, pair.A, SendMessageOptions.DontRequireReceiver);
+            }
+        }
     }
 
     public class Collider : Component
@@ -54,6 +97,11 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
 
         public bool isTrigger { get; set; }
+
+        /// <summary>
+        /// The box in the world that holds the collider, rotation left out.
+        /// </summary>
+        public virtual Bounds bounds => new Bounds(this.transform.position, Vector3.zero);
     }
 
     public class BoxCollider : Collider
@@ -61,6 +109,16 @@ namespace UnityEngine
         public Vector3 center { get; set; }
 
         public Vector3 size { get; set; } = Vector3.one;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                var scale = this.transform.lossyScale;
+                var size = Vector3.Scale(this.size, scale);
+                return new Bounds(this.transform.TransformPoint(this.center), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
+            }
+        }
     }
 
     /// <summary>

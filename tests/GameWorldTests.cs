@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Shatter;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The world drivers, the older building component, bots' personalities and the three abilities.
+/// </summary>
+public class GameWorldTests : IDisposable
+{
+    public GameWorldTests()
+    {
+        Environment.SetEnvironmentVariable("NORVELIA_PERSISTENT_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "norvelia-tests-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("NORVELIA_SCENE", "Test");
+        PlayerPrefs.Reload();
+        Frames.Boot();
+        EventBroadcaster.active = new EventBroadcaster.SinglePlayerBroadcaster();
+    }
+
+    public void Dispose()
+    {
+        this.buildings.ForEach(b => b.Destroy());
+        Frames.UnloadScene();
+        Generator.active?.Dispose();
+        Player.Local = null;
+    }
+
+    private readonly List<BasicController> buildings = new List<BasicController>();
+
+    private BasicController Building(string path, Vector3 at)
+    {
+        var building = new BasicController(GameCoreTests.Reference(path), 0, GameCoreTests.Building(path, 0, Vector3.zero, Vector3.up), Matrix4x4.Translate(at));
+        this.buildings.Add(building);
+        return building;
+    }
+
+    private static byte[] Bytes(Definition definition)
+    {
+        var bytes = new byte[definition.FileSize];
+        int index = 0;
+        definition.Serialize(bytes, ref index);
+        return bytes;
+    }
+
+    [Fact]
+    public void TheTutorialAndOpenWorldGeneratorsLoadTheirBlock()
+    {
+        GameCoreTests.TutorialBlock();
+        foreach (var driver in new[] { typeof(TutorialGenerator), typeof(OpenWorldGenerator) })
+        {
+            var host = new GameObject(driver.Name);
+            host.AddComponent(driver);
+            var generator = Generator.active;
+            Assert.True(Frames.RunUntil(() => generator.Loaders == 0));
+            Assert.NotNull(generator.CurrentLoadedGrid[new Generator.Coord(0, 0)].CreatedBlock);
+            UnityEngine.Object.DestroyImmediate(host);
+            Assert.Null(Generator.active);
+        }
+    }
+
+    [Fact]
+    public void TheViewerBuildsADefinitionsMeshAndTakesItApart()
+    {
+        var definition = GameCoreTests.Building("Test/Viewed", 0, new Vector3(2, 0, 0), new Vector3(2, 1, 0));
+        var viewer = new GameObject("Viewer").AddComponent<Viewer>();
+        var bytes = Bytes(definition);
+        int index = 0;
+        viewer.LoadBytes(bytes, ref index);
+        var mesh = viewer.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(8, mesh.vertexCount);
+        Assert.Equal(new Vector3(3, 1, 1), mesh.vertices[3]);
+
+        viewer.TestTakeApart(0.5f);
+        Assert.Equal(new Vector3(5, 1, 1), mesh.vertices[3]);
+        Assert.Equal(new Vector3(5, 3, 1), mesh.vertices[7]);
+    }
+
+    [Fact]
+    public void ARangedBuildingWakesInViewAndBreaksWhatEntersItsTrigger()
+    {
+        GameCoreTests.Building("Test/Ranged", 0, Vector3.zero);
+        var camera = new GameObject("Camera", typeof(CameraRampage)) { tag = "MainCamera" };
+        camera.transform.position = new Vector3(0.5f, 0.5f, -20);
+        var building = new GameObject("Ranged");
+        building.SetActive(false);
+        var ranged = building.AddComponent<CreateOnRangeShatter>();
+        ranged.Reference = GameCoreTests.Reference("Test/Ranged");
+        building.SetActive(true);
+        Frames.Step();
+
+        Assert.True(ranged.CheckToggle());
+        ranged.DoToggle();
+        Assert.True(ranged.GetComponent<BoxCollider>().isTrigger);
+        var mesh = ranged.GetComponent<MeshFilter>().sharedMesh;
+        Assert.NotEqual(mesh.vertices[0], mesh.vertices[3]);
+
+        var visitor = new GameObject("Visitor", typeof(BoxCollider));
+        visitor.transform.position = new Vector3(0.5f, 0.5f, 0.5f);
+        Assert.True(Frames.RunUntil(() => mesh.vertices[0] == mesh.vertices[3], 2));
+        camera.transform.position = new Vector3(0, 0, 5000);
+        Assert.True(ranged.CheckToggle());
+    }
+
+    [Fact]
+    public void ABotsPersonalityPicksPathsByTheirWeights()
+    {
+        var settings = ScriptableObject.CreateInstance<BotSettings>();
+        settings.communalInputPaths.Add(new InputPath { tag = "never", chooseOdds = 0 });
+        settings.communalInputPaths.Add(new InputPath { tag = "shared", chooseOdds = 1 });
+        var personality = new BotPersonality { uniquePaths = new[] { new InputPath { tag = "own", chooseOdds = 3 } } };
+        personality.advanced.inputPathOddsMultiplier = 1;
+
+        var picks = Enumerable.Range(0, 400).Select(_ => personality.RetrieveInputPath(settings)).ToList();
+        Assert.DoesNotContain(picks, p => p.tag == "never");
+        int own = picks.Count(p => p.tag == null);
+        Assert.InRange(own, 240, 360);
+    }
+
+    private static GameObject Prefab(string name, params Type[] components)
+    {
+        var prefab = new GameObject(name);
+        prefab.SetActive(false);
+        foreach (var component in components)
+        {
+            prefab.AddComponent(component);
+        }
+        return prefab;
+    }
+
+    [Fact]
+    public void TheRampageHammerBreaksWhatItTouchesAndShedsItsChunksUntilItsTimeIsUp()
+    {
+        var prefab = Prefab("HammerHead", typeof(BoxCollider), typeof(AnimationEventListener), typeof(HammerHeadController));
+        var hammer = prefab.GetComponent<HammerHeadController>();
+        hammer.chunkingCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        hammer.impactPoint = prefab.transform;
+        hammer.baseHammer = new GameObject("Base").transform;
+        hammer.baseHammer.SetParent(prefab.transform);
+        for (int i = 0; i < 4; i++)
+        {
+            var chunk = new GameObject("Chunk" + i);
+            chunk.transform.SetParent(prefab.transform);
+            hammer.chunks.Add(chunk);
+        }
+        Resources.Register("GameAssets/Prefabs/Abilities/HammerHead", prefab);
+        var player = GameCoreTests.LocalPlayer(new Vector3(50, 0.5f, 50));
+        player.props.InVulnerable = 1000;
+
+        player.BoomBlast(true);
+        var swung = player.Player.Hammer;
+        Assert.NotNull(swung);
+        var building = this.Building("Test/Hammered", new Vector3(49.5f, 0, 49.5f));
+        Assert.True(Frames.RunUntil(() => building.instance.Instance.CountAttached() == 0, 2));
+
+        var listener = swung.GetComponent<AnimationEventListener>();
+        var shown = new List<int>();
+        while (player.Player.Hammer != null)
+        {
+            listener.Trigger(new AnimationEvent { stringParameter = "Impact" });
+            shown.Add(swung.chunks.Count);
+            Frames.Run(30);
+        }
+        Assert.Equal(4, shown.First());
+        Assert.True(shown.Zip(shown.Skip(1), (a, b) => a >= b).All(x => x));
+        Assert.True(shown.Last() < 4);
+        Assert.Empty(swung.chunks);
+        Assert.False(swung.enabled);
+    }
+
+    [Fact]
+    public void TheBoostShellBreaksWhatItTouches()
+    {
+        Resources.Register("GameAssets/Prefabs/Abilities/BoostShell", Prefab("BoostShell", typeof(BoxCollider), typeof(BoostShell)));
+        var player = GameCoreTests.LocalPlayer(new Vector3(-50, 0.5f, 50));
+        player.props.InVulnerable = 1000;
+        player.Player.StartAbility("SpeedBoost");
+        Assert.NotNull(player.Player.Shell);
+
+        var building = this.Building("Test/Boosted", new Vector3(-50.5f, 0, 49.5f));
+        Assert.True(Frames.RunUntil(() => building.instance.Instance.CountAttached() == 0, 2));
+    }
+
+    private class Giver : IMessenger
+    {
+        public Giver()
+        {
+            this.messenger = new Messenger(this);
+        }
+
+        public string name => "giver";
+        public Vector3 position => Vector3.zero;
+        public Messenger messenger { get; }
+    }
+
+    [Fact]
+    public void TheMagnetFillsItsPileAsCoinsComeAndEmptiesItAtTheEnd()
+    {
+        var prefab = Prefab("CoinMagnet", typeof(MagnetController));
+        var layer = new MagnetController.CoinLayer { maxCoins = 3, AppearanceCurve = AnimationCurve.Linear(0, 0, 1, 1), coinHideDelayMin = 0.01f, coinHideDelayMax = 0.02f };
+        layer.coins = Enumerable.Range(0, 3).Select(i => new GameObject("Coin" + i)).ToArray();
+        foreach (var coin in layer.coins)
+        {
+            coin.transform.SetParent(prefab.transform);
+        }
+        prefab.GetComponent<MagnetController>().Layers = new[] { layer };
+        Resources.Register("GameAssets/Prefabs/Abilities/CoinMagnet", prefab);
+        var player = GameCoreTests.LocalPlayer(new Vector3(0, 0.5f, -50));
+        player.Player.StartAbility("CoinMagnet");
+        var pile = player.Player.Magnet;
+        Frames.Step();
+        Func<int> shown = () => pile.Layers[0].coins.Count(c => c.activeSelf);
+        Assert.Equal(0, shown());
+
+        var giver = new Giver();
+        giver.messenger.SendEvent(player, Messenger.Events.RecieveCoins.Build(1, 0));
+        Assert.Equal(1, shown());
+        giver.messenger.SendEvent(player, Messenger.Events.RecieveCoins.Build(2, 0));
+        Assert.Equal(3, shown());
+
+        player.props.AbilityEndLocal(false);
+        Assert.True(Frames.RunUntil(() => shown() == 0, 2));
+    }
+}
