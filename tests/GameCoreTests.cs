@@ -12,33 +12,8 @@ using Xunit;
 /// The game core on inputs the tests make: buildings written by the project's serializers, a
 /// height map, and objects built in place of the scene's prefabs.
 /// </summary>
-public class GameCoreTests : IDisposable
+public class GameCoreTests : GameTest
 {
-    public GameCoreTests()
-    {
-        Environment.SetEnvironmentVariable("NORVELIA_PERSISTENT_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "norvelia-tests-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("NORVELIA_SCENE", "Test");
-        PlayerPrefs.Reload();
-        Frames.Boot();
-        EventBroadcaster.active = new EventBroadcaster.SinglePlayerBroadcaster();
-    }
-
-    private readonly List<BasicController> buildings = new List<BasicController>();
-
-    private T Built<T>(T building) where T : BasicController
-    {
-        this.buildings.Add(building);
-        return building;
-    }
-
-    public void Dispose()
-    {
-        this.buildings.ForEach(b => b.Destroy());
-        Generator.active?.Dispose();
-        Frames.UnloadScene();
-        Player.Local = null;
-    }
-
     public static global::WeakReference Reference(string path)
     {
         var bytes = new byte[Converter.SizeOf_string(path) * 2];
@@ -47,23 +22,6 @@ public class GameCoreTests : IDisposable
         bytes.Include(path, ref index);
         index = 0;
         return new global::WeakReference(bytes, ref index);
-    }
-
-    public static global::WeakReference Asset(string path, int size, Action<byte[], Func<int>, Action<int>> write)
-    {
-        var bytes = new byte[size];
-        int index = 0;
-        write(bytes, () => index, i => index = i);
-        Resources.Register(path, new TextAsset(null, bytes));
-        return Reference(path);
-    }
-
-    private static global::WeakReference Write(string path, IDeserialize item, int size, Action<byte[], int> serialize)
-    {
-        var bytes = new byte[size];
-        serialize(bytes, 0);
-        Resources.Register(path, new TextAsset(null, bytes));
-        return Reference(path);
     }
 
     /// <summary>

@@ -8,32 +8,11 @@ using Xunit;
 /// <summary>
 /// The world drivers, the older building component, bots' personalities and the three abilities.
 /// </summary>
-public class GameWorldTests : IDisposable
+public class GameWorldTests : GameTest
 {
-    public GameWorldTests()
-    {
-        Environment.SetEnvironmentVariable("NORVELIA_PERSISTENT_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "norvelia-tests-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("NORVELIA_SCENE", "Test");
-        PlayerPrefs.Reload();
-        Frames.Boot();
-        EventBroadcaster.active = new EventBroadcaster.SinglePlayerBroadcaster();
-    }
-
-    public void Dispose()
-    {
-        this.buildings.ForEach(b => b.Destroy());
-        Frames.UnloadScene();
-        Generator.active?.Dispose();
-        Player.Local = null;
-    }
-
-    private readonly List<BasicController> buildings = new List<BasicController>();
-
     private BasicController Building(string path, Vector3 at)
     {
-        var building = new BasicController(GameCoreTests.Reference(path), 0, GameCoreTests.Building(path, 0, Vector3.zero, Vector3.up), Matrix4x4.Translate(at));
-        this.buildings.Add(building);
-        return building;
+        return this.Built(new BasicController(GameCoreTests.Reference(path), 0, GameCoreTests.Building(path, 0, Vector3.zero, Vector3.up), Matrix4x4.Translate(at)));
     }
 
     private static byte[] Bytes(Definition definition)
