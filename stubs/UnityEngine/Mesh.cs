@@ -275,3 +275,10 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; }
     }
 }
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixer : Object
+    {
+    }
+}
