@@ -115,6 +115,7 @@ public class GameServicesTests : System.IDisposable
     {
         new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
         ScoreHandlePrefab();
+        Assert.True(Frames.RunUntil(() => ScoreHandlePoolItem.Active.Count == 0, 3));
 
         ScoreHandle.Increment(10, new Vector3(5, 3, 5));
         ScoreHandle.Increment(5, new Vector3(8, 0, 5));
