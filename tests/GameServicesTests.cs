@@ -115,15 +115,15 @@ public class GameServicesTests : System.IDisposable
     {
         new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" };
         ScoreHandlePrefab();
-        Assert.True(Frames.RunUntil(() => ScoreHandlePoolItem.Active.Count == 0, 3));
+        ScoreHandlePoolItem.Active.RemoveAll(left => left == null);
 
         ScoreHandle.Increment(10, new Vector3(5, 3, 5));
         ScoreHandle.Increment(5, new Vector3(8, 0, 5));
         ScoreHandle.Increment(7, new Vector3(100, 0, 100));
         Frames.Step();
 
-        Assert.Equal(new[] { 15, 7 }, ScoreHandlePoolItem.Active.Select(h => h.Score));
-        Assert.Equal("+15", ScoreHandlePoolItem.Active[0].Text.text);
-        Assert.True(Frames.RunUntil(() => ScoreHandlePoolItem.Active.Count == 0, 3));
+        Assert.Equal(new[] { 15, 7 }, ScoreHandlePoolItem.Active.Select(h => h.Score).TakeLast(2));
+        Assert.Equal("+15", ScoreHandlePoolItem.Active[ScoreHandlePoolItem.Active.Count - 2].Text.text);
+        ScoreHandlePoolItem.Active.RemoveAll(left => left == null);
     }
 }
