@@ -159,9 +159,9 @@ public class SdkTests : ServerTest
         Start();
         Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create(AuthenticationMethods.Device, h));
 
-        Assert.True(Await<bool>(h => Localization.SetLanguage(Languages.Spanish, h)));
-        Assert.Equal(Languages.Spanish, Localization.CurrentLanguage);
-        Assert.Equal("Jugar", Localization.Utils.GetString(1));
+        Assert.True(Await<bool>(h => Norvelia.Localization.SetLanguage(Languages.Spanish, h)));
+        Assert.Equal(Languages.Spanish, Norvelia.Localization.CurrentLanguage);
+        Assert.Equal("Jugar", Norvelia.Localization.Utils.GetString(1));
 
         Assert.True(Await<bool>(h => Reports.Submit(ReportType.Bug, "the tower did not fall", "a@example.org", h)));
         Assert.Contains("the tower did not fall", Assert.Single(this.server.Reports));

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using MEC;
 
 public class LockedGamePad : GameInput
 {
@@ -80,7 +79,7 @@ public class LockedGamePad : GameInput
         if (!DragValid)
             return;
 
-        Vector2 p = LocalPoint(eventData.position) - (Vector2)Center.transform.localPosition;
+        Vector2 p = (Vector2)LocalPoint(eventData.position) - (Vector2)Center.transform.localPosition;
         // Velocity is unit length, or zero when p is near zero, so drag distance never changes
         // speed.
         Velocity = p.normalized;

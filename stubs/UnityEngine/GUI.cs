@@ -52,11 +52,18 @@ namespace UnityEngine
         public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
 
+    public enum ScreenOrientation
+    {
+        Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation
+    }
+
     public static class Screen
     {
         public static int width => 1040;
 
         public static int height => 800;
+
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
     }
 
     public static class GUI

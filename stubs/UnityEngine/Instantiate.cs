@@ -30,6 +30,15 @@ namespace UnityEngine
             return clone;
         }
 
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            var clone = Instantiate(original, parent);
+            var transform = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
+            transform.position = position;
+            transform.rotation = rotation;
+            return clone;
+        }
+
         public static Object Instantiate(Object original)
         {
             return Clone(original, null);

@@ -271,6 +271,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        public Camera worldCamera { get; set; }
     }
 }
 
@@ -279,6 +280,8 @@ namespace UnityEngine.UI
     public class CanvasScaler : Behaviour
     {
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+
+        public float matchWidthOrHeight { get; set; }
     }
 }
 

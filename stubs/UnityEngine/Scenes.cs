@@ -27,14 +27,31 @@ namespace UnityEngine
         None, Space, Escape, Return
     }
 
+    public enum DeviceOrientation
+    {
+        Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown
+    }
+
     /// <summary>
-    /// No keyboard is attached: no key is ever down.
+    /// No keyboard or sensor is attached: a key is down only in the frame after a host presses
+    /// it, and the device is held as a host sets it.
     /// </summary>
     public static class Input
     {
+        private static KeyCode pressed;
+        private static int pressedFrame = -1;
+
+        public static DeviceOrientation deviceOrientation { get; set; }
+
+        public static void PressKey(KeyCode key)
+        {
+            pressed = key;
+            pressedFrame = Time.frameCount + 1;
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return key == pressed && Time.frameCount == pressedFrame;
         }
     }
 

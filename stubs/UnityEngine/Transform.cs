@@ -148,5 +148,23 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; }
 
         public Vector2 pivot { get; set; }
+
+        public Vector2 offsetMin { get; set; }
+
+        public Vector2 offsetMax { get; set; }
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>
+        /// The screen point in the rectangle's own plane, from its pivot; the UI here has no
+        /// camera of its own, so the point is taken from the rectangle's place on the screen.
+        /// </summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera camera, out Vector2 localPoint)
+        {
+            var local = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, 0));
+            localPoint = new Vector2(local.x, local.y);
+            return true;
+        }
     }
 }

@@ -123,6 +123,17 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0, 0);
 
+        public float sqrMagnitude => this.x * this.x + this.y * this.y;
+
+        public Vector2 normalized
+        {
+            get
+            {
+                float m = (float)Math.Sqrt(this.sqrMagnitude);
+                return m > 1e-5f ? this / m : zero;
+            }
+        }
+
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 
         public void Scale(Vector2 scale)
@@ -500,6 +511,7 @@ namespace UnityEngine
         public static float Max(float a, float b) => Math.Max(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
         public static float Floor(float f) => (float)Math.Floor(f);
+        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0, 1);
