@@ -25,6 +25,7 @@ public abstract class ServerTest : IDisposable
     public void Dispose()
     {
         Norvelia.Manager.Shutdown();
+        Norvelia.Localization.CurrentLanguage = Norvelia.Core.Shared.Models.Client.Languages.NONE;
         Frames.UnloadScene();
         this.server.Dispose();
     }

@@ -186,9 +186,14 @@ namespace UnityEngine
 
         internal static void ActiveChanged(GameObject obj, bool wasActive)
         {
-            foreach (var mono in obj.GetComponentsInChildren<MonoBehaviour>())
+            foreach (var mono in obj.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                if (!mono.gameObject.activeSelf)
+                var between = mono.transform;
+                while (between != obj.transform && between.gameObject.activeSelf)
+                {
+                    between = between.parent;
+                }
+                if (between != obj.transform)
                 {
                     continue;
                 }

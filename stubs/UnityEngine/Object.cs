@@ -293,14 +293,18 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// As the engine's serializer does, a public field of a [Serializable] class is never
-        /// null on a new component.
+        /// As the engine's serializer does, a public string or [Serializable] class field is
+        /// never null on a new component.
         /// </summary>
         private static void Serialized(Component component)
         {
             foreach (var field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
             {
                 var type = field.FieldType;
+                if (type == typeof(string) && field.GetValue(component) == null)
+                {
+                    field.SetValue(component, string.Empty);
+                }
                 if (type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type) && type != typeof(string) && !type.IsArray && field.GetValue(component) == null && type.GetConstructor(Type.EmptyTypes) != null)
                 {
                     field.SetValue(component, Activator.CreateInstance(type));
