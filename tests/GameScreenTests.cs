@@ -198,6 +198,35 @@ public class GameScreenTests : GameTest
     }
 
     [Fact]
+    public void AChallengeBannerShowsItsChallengeWholeOrAsVerbAndNoun()
+    {
+        new ChallengeRefData(1, 0, 10).Enable(0);
+        var banner = new GameObject("Banner").AddComponent<ChallengeBanner>();
+        banner.dynamicText = Text(banner.transform);
+        var data = new TallyBannerData { cachedData = ChallengeManager.Challenges.Count - 1 };
+        banner.LoadInData(data);
+        Assert.Equal("Break buildings", banner.dynamicText.text);
+
+        banner.verb = Text(banner.transform);
+        banner.noun = Text(banner.transform);
+        banner.LoadInData(data);
+        Assert.Equal(("", "Break", "buildings"), (banner.dynamicText.text, banner.verb.text, banner.noun.text));
+        ChallengeManager.Challenges.Clear();
+    }
+
+    [Fact]
+    public void TheSplashClearsAwayAfterItExplodes()
+    {
+        var splash = new GameObject("Splash").AddComponent<Splash>();
+        var trigger = new GameObject("Trigger").AddComponent<SplashAnimationTrigger>();
+        trigger.s = splash;
+        trigger.Explode();
+        Frames.Run(10);
+        Assert.True(splash.gameObject.activeSelf);
+        Assert.True(Frames.RunUntil(() => !splash.gameObject.activeSelf, 2));
+    }
+
+    [Fact]
     public void TheLeaderboardScreenClosesOnCloseAndOnEscape()
     {
         var canvas = Canvas();
