@@ -86,6 +86,21 @@ public static class CharacterEventManager
 }
 
 /// <summary>
+/// Characters that unlock by progress: the TV set counts the rewarded videos watched while its
+/// unlock is on.
+/// </summary>
+public static class CharacterUnlockManager
+{
+    public class Progress
+    {
+        public bool enabled = true;
+        public int currentValue;
+    }
+
+    public static readonly Progress TVsetUnlock = new Progress();
+}
+
+/// <summary>
 /// Challenges the player works through: each counts the buildings of its stage that are broken.
 /// </summary>
 public static class ChallengeManager

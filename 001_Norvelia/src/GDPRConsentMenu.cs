@@ -4,7 +4,6 @@ using UnityEngine.Events;
 using System.Collections;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
-using Tapjoy;
 using TMPro;
 using UnityEngine.Networking;
 using System.Collections.Generic;

@@ -68,7 +68,7 @@ public interface IAnalytics : IPluginInitalize {
 
     void ValidateReceipt(string productId, decimal price, string isoCurrencyCode, string receipt, string signature);
 
-    void TrackEvent(string subject, string SubEvent, int Agg1, int Agg2);
+    void TrackPurchase(UnityEngine.Purchasing.Product purchasedProduct, string productName, string productType, string purchaseContext);
 
 }
 

@@ -37,10 +37,12 @@ public static class SaveData
         set { PlayerPrefs.SetInt("NoAds", value ? 1 : 0); }
     }
 
+    /// <summary>
+    /// Known once whether the player is subject to GDPR has been stored.
+    /// </summary>
     public static bool GDPRStatusKnown
     {
-        get { return PlayerPrefs.GetInt("GDPRStatusKnown", 0) == 1; }
-        set { PlayerPrefs.SetInt("GDPRStatusKnown", value ? 1 : 0); }
+        get { return PlayerPrefs.HasKey("GDPRConsentRequired"); }
     }
 
     public static bool GDPRConsentRequired

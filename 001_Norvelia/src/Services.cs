@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -165,20 +166,89 @@ public static class NotificationBanner
 }
 
 /// <summary>
-/// Sends game events to the analytics plug-ins that are running.
+/// The plug-in manager: it asks for the GDPR consent, then starts the ad and analytics plug-ins
+/// once, sends game events to the analytics ones and tells the plug-ins when the app pauses.
 /// </summary>
-public static class PM
+public class PM : MonoBehaviour
 {
     public static readonly List<IPluginInitalize> Plugins = new List<IPluginInitalize>();
 
-    public static void BroadcastAnalytics(string eventName, Dictionary<string, string> parameters)
+    private void Start()
     {
+        StartCoroutine(GDPRConsentMenu.ConsentCheck(null, subjectToGDPR => StartPlugins()));
+    }
+
+    private static void StartPlugins()
+    {
+        if (Plugins.Count > 0)
+        {
+            return;
+        }
+        Plugins.AddRange(new IPluginInitalize[] { new TapDaq_Wrapper(), new FirebaseAnalytics(), new GoogleAnalytics(), new AdjustAnalytics(), new Facebook_Analytics() });
         foreach (var plugin in Plugins)
         {
-            if (plugin is IAnalyticsEvent analytics && plugin.InitalizeState == InitalizeState.Initalized)
-            {
-                analytics.TrackEvent(eventName, parameters);
-            }
+            plugin.InitalizePlugin();
         }
+    }
+
+    private void OnApplicationPause(bool isPaused)
+    {
+        foreach (var plugin in Plugins.OfType<IPluginPause>())
+        {
+            plugin.OnApplicationPause(isPaused);
+        }
+    }
+
+    /// <summary>
+    /// Each analytics plug-in decides what to do with an event it is not ready for.
+    /// </summary>
+    public static void BroadcastAnalytics(string eventName, Dictionary<string, string> parameters)
+    {
+        foreach (var analytics in Plugins.OfType<IAnalyticsEvent>())
+        {
+            analytics.TrackEvent(eventName, parameters);
+        }
+    }
+}
+
+/// <summary>
+/// Shows ads: whether one of a kind is ready, and running one.
+/// </summary>
+public interface IServiceAds
+{
+    bool AdReady(ServiceAdsArgs.AdType type);
+
+    void RunAd(ServiceAdsArgs args);
+}
+
+/// <summary>
+/// One ad asked for: its kind, where it showed, how it ended, and whom to tell when it has.
+/// </summary>
+public class ServiceAdsArgs
+{
+    public enum AdType
+    {
+        InterstialStatic,
+        InterstialVideo,
+        Rewarded,
+        Offerwall
+    }
+
+    private readonly Action<ServiceAdsArgs> onDone;
+
+    public ServiceAdsArgs(AdType adType, Action<ServiceAdsArgs> onDone)
+    {
+        this.adType = adType;
+        this.onDone = onDone;
+    }
+
+    public AdType adType;
+    public string placement;
+    public bool Completed;
+    public string errorMessage;
+
+    public void Invoke()
+    {
+        this.onDone?.Invoke(this);
     }
 }

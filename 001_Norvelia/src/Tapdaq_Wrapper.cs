@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TapjoyUnity;
 using UnityEngine;
-using DaldeRen;
 using Tapdaq;
 
 /// <summary>
@@ -267,7 +266,7 @@ public class TapDaq_Wrapper : IServiceAds, IPluginInitalize, IPluginPause
                 placement.ShowContent();
                 break;
             default:
-                args.placement = "video-interstial";
+                args.placement = "video-interstitial";
                 adtype = "Interstitial";
                 Tapdaq.AdManager.ShowVideo("video-interstitial");
                 break;

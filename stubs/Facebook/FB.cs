@@ -1,5 +1,5 @@
-// Stand-in for the Facebook SDK for Unity: sign-in only, answered at once as the local player of
-// this machine, who is always signed in.
+// Stand-in for the Facebook SDK for Unity: sign-in, answered at once as the local player of this
+// machine, who is always signed in, and app events, which are logged and kept. Nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -38,6 +38,28 @@ namespace Facebook.Unity
         {
             var id = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes("facebook:" + Environment.MachineName)));
             callback?.Invoke(new LoginResult { AccessToken = new AccessToken { UserId = id, TokenString = Guid.NewGuid().ToString("N") } });
+        }
+
+        /// <summary>
+        /// Every app event and purchase logged.
+        /// </summary>
+        public static readonly List<string> Logged = new List<string>();
+
+        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        {
+            Log(logEvent + " " + valueToSum, parameters);
+        }
+
+        public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
+        {
+            Log("purchase " + logPurchase + " " + currency, parameters);
+        }
+
+        private static void Log(string logged, Dictionary<string, object> parameters)
+        {
+            logged = logged.TrimEnd() + (parameters == null ? "" : " " + string.Join(", ", parameters));
+            Logged.Add(logged);
+            Console.WriteLine("Facebook: " + logged);
         }
 
         private class LoginResult : ILoginResult

@@ -1,8 +1,10 @@
-// Stand-in for the Firebase SDK for Unity (app, analytics, messaging): the app is always
-// available, events are logged and kept, and no message or token ever arrives.
+// Stand-in for the Firebase SDK for Unity (app, analytics, messaging): the dependency check
+// answers that the app is available on the next frame, events are logged and kept, and no
+// message or token ever arrives.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using UnityEngine;
 
 namespace Firebase
 {
@@ -15,7 +17,20 @@ namespace Firebase
     {
         public static Task<DependencyStatus> CheckAndFixDependenciesAsync()
         {
-            return Task.FromResult(DependencyStatus.Available);
+            var check = new GameObject("Firebase Dependency Check").AddComponent<DependencyCheck>();
+            UnityEngine.Object.DontDestroyOnLoad(check.gameObject);
+            return check.Status.Task;
+        }
+
+        private class DependencyCheck : MonoBehaviour
+        {
+            public readonly TaskCompletionSource<DependencyStatus> Status = new TaskCompletionSource<DependencyStatus>();
+
+            private void Update()
+            {
+                this.Status.TrySetResult(DependencyStatus.Available);
+                Destroy(this.gameObject);
+            }
         }
     }
 }
@@ -42,13 +57,18 @@ namespace Firebase.Analytics
         /// </summary>
         public static readonly List<KeyValuePair<string, Parameter[]>> Logged = new List<KeyValuePair<string, Parameter[]>>();
 
+        public static void LogEvent(string name, string parameterName, int parameterValue)
+        {
+            LogEvent(name, new Parameter(parameterName, parameterValue.ToString()));
+        }
+
         public static void LogEvent(string name, params Parameter[] parameters)
         {
             lock (Logged)
             {
                 Logged.Add(new KeyValuePair<string, Parameter[]>(name, parameters));
             }
-            Console.WriteLine("Firebase: " + name);
+            Debug.Log("Firebase: " + name);
         }
     }
 }
@@ -62,7 +82,12 @@ namespace Firebase.Messaging
 
     public class MessageReceivedEventArgs : EventArgs
     {
-        public object Message { get; set; }
+        public FirebaseMessage Message { get; set; }
+    }
+
+    public class FirebaseMessage
+    {
+        public string From { get; set; }
     }
 
     public static class FirebaseMessaging

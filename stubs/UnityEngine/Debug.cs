@@ -15,6 +15,8 @@ namespace UnityEngine
         /// </summary>
         public static Action<LogType, string> Logged = (type, text) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
 
+        public static bool isDebugBuild => true;
+
         public static void Log(object message)
         {
             Logged(LogType.Log, message?.ToString() ?? "Null");

@@ -29,7 +29,7 @@ namespace UnityEngine
             }
             booted = true;
             Time.Reset();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine")).ToArray())
+            foreach (var assembly in GameAssemblies())
             {
                 Type[] types;
                 try
@@ -51,6 +51,28 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The assemblies built on the engine, and those they reference in turn (the plug-ins'),
+        /// loaded as the engine loads them all at start.
+        /// </summary>
+        private static List<Assembly> GameAssemblies()
+        {
+            bool OnEngine(Assembly a) => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine");
+            var found = AppDomain.CurrentDomain.GetAssemblies().Where(OnEngine).ToList();
+            for (int i = 0; i < found.Count; i++)
+            {
+                foreach (var name in found[i].GetReferencedAssemblies().Where(r => found.All(a => a.GetName().Name != r.Name)))
+                {
+                    var referenced = Assembly.Load(name);
+                    if (OnEngine(referenced))
+                    {
+                        found.Add(referenced);
+                    }
+                }
+            }
+            return found;
         }
 
         /// <summary>
@@ -134,6 +156,7 @@ namespace UnityEngine
                     DestroyNow(obj);
                 }
             }
+            SceneManagement.SceneManager.Unloaded();
         }
 
         /// <summary>

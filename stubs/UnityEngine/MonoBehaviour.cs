@@ -234,6 +234,9 @@ namespace UnityEngine
                     case CustomYieldInstruction customYield:
                         this.custom = customYield;
                         return;
+                    case AsyncOperation operation:
+                        this.custom = new WaitUntil(() => operation.isDone);
+                        return;
                     case IEnumerator nested:
                         this.stack.Push(nested);
                         continue;

@@ -46,6 +46,22 @@ namespace UnityEngine
         public static bool isPlaying => true;
 
         public static string version => "1.0";
+
+        /// <summary>
+        /// No browser is attached: the address is logged.
+        /// </summary>
+        public static void OpenURL(string url)
+        {
+            Debug.Log("Open URL: " + url);
+        }
+    }
+
+    public static class JsonUtility
+    {
+        public static string ToJson(object obj)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
+        }
     }
 
     public static class SystemInfo

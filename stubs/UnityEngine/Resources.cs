@@ -93,7 +93,7 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
+        public virtual bool isDone => true;
     }
 
     public class ResourceRequest : AsyncOperation

@@ -1,21 +1,60 @@
 // Stand-in for the Unity engine: scenes, input and character physics.
 using System;
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
+    public enum LoadSceneMode
+    {
+        Single, Additive
+    }
+
+    /// <summary>
+    /// The one scene there is: it has no file and is first in the build.
+    /// </summary>
     public struct Scene
     {
         public string name { get; internal set; }
+
+        public int buildIndex => 0;
+
+        public string path => string.Empty;
+
+        public bool IsValid()
+        {
+            return this.name != null;
+        }
     }
 
     public static class SceneManager
     {
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        /// <summary>
+        /// Raised when a host unloads the scene (Frames.UnloadScene).
+        /// </summary>
+        public static event UnityAction<Scene> sceneUnloaded;
+
+        public static int sceneCount => 1;
+
         /// <summary>
         /// The scene the host started, named by NORVELIA_SCENE (default "Main").
         /// </summary>
         public static Scene GetActiveScene()
         {
             return new Scene { name = Environment.GetEnvironmentVariable("NORVELIA_SCENE") ?? "Main" };
+        }
+
+        public static Scene GetSceneAt(int index)
+        {
+            return index == 0 ? GetActiveScene() : default(Scene);
+        }
+
+        internal static void Unloaded()
+        {
+            sceneUnloaded?.Invoke(GetActiveScene());
         }
     }
 }

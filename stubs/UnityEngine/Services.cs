@@ -108,6 +108,32 @@ namespace UnityEngine.Purchasing
     {
         Consumable, NonConsumable, Subscription
     }
+
+    /// <summary>
+    /// A product the store sold; no store is attached, so only a caller fills one in.
+    /// </summary>
+    public class Product
+    {
+        public ProductDefinition definition { get; set; } = new ProductDefinition();
+
+        public ProductMetadata metadata { get; set; } = new ProductMetadata();
+
+        public string transactionID { get; set; }
+    }
+
+    public class ProductDefinition
+    {
+        public string id { get; set; }
+
+        public string storeSpecificId { get; set; }
+    }
+
+    public class ProductMetadata
+    {
+        public decimal localizedPrice { get; set; }
+
+        public string isoCurrencyCode { get; set; }
+    }
 }
 
 namespace UnityEngine.Advertisements

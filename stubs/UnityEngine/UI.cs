@@ -9,6 +9,14 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => this.transform as RectTransform ?? this.gameObject.AddComponent<RectTransform>();
     }
 
+    public class Image : Graphic
+    {
+    }
+
+    public class Button : Behaviour
+    {
+    }
+
     public class Text : Graphic
     {
         public string text { get; set; }

@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using System.Linq;
+using TapjoyUnity;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The ad and analytics plug-ins as the plug-in manager starts them (once a run), and the GDPR
+/// consent popup.
+/// </summary>
+public class PluginTests : GameTest
+{
+    /// <summary>
+    /// Starts the plug-in manager; where the region cannot be looked up it starts the plug-ins,
+    /// and Firebase is ready a frame later.
+    /// </summary>
+    private static IServiceAds StartPlugins()
+    {
+        new GameObject("Plugins").AddComponent<PM>();
+        Assert.True(Frames.RunUntil(() => PM.Plugins.OfType<FirebaseAnalytics>().Any(p => p.InitalizeState == InitalizeState.Initalized)));
+        return PM.Plugins.OfType<IServiceAds>().Single();
+    }
+
+    private static ServiceAdsArgs RunAd(IServiceAds ads, ServiceAdsArgs.AdType type, List<ServiceAdsArgs> done)
+    {
+        var args = new ServiceAdsArgs(type, done.Add);
+        ads.RunAd(args);
+        return args;
+    }
+
+    private static bool FirebaseLogged(string name)
+    {
+        lock (Firebase.Analytics.FirebaseAnalytics.Logged)
+        {
+            return Firebase.Analytics.FirebaseAnalytics.Logged.Any(e => e.Key == name);
+        }
+    }
+
+    [Fact]
+    public void ThePluginsStartAndTheGamesEventsReachFirebase()
+    {
+        StartPlugins();
+        Assert.Contains(com.adjust.sdk.Adjust.Tracked, e => e.eventToken == AdjustAnalytics.AppLaunchHash);
+        Assert.True(Tapjoy.IsConnected);
+        Assert.Equal(InitalizeState.Initalized, PM.Plugins.OfType<GoogleAnalytics>().Single().InitalizeState);
+
+        PM.BroadcastAnalytics("level_up", new Dictionary<string, string> { { "level", "2" } });
+        Assert.True(Frames.RunUntil(() => FirebaseLogged("level_up")));
+    }
+
+    [Fact]
+    public void TapjoyIsToldOfTheScenes()
+    {
+        new GameObject("Tapjoy").AddComponent<TapjoyUnity.Internal.TapjoyUnityInit>();
+        Assert.Equal("Test", TapjoyUnity.Internal.UnityDependency.GetActiveScene().name);
+        Assert.Equal(1, TapjoyUnity.Internal.UnityDependency.sceneCount());
+    }
+
+    [Fact]
+    public void AnEventIsHeldUntilFirebaseIsReady()
+    {
+        var firebase = new FirebaseAnalytics();
+        firebase.InitalizePlugin();
+        firebase.TrackEvent("held_event", new Dictionary<string, string>());
+        Assert.False(FirebaseLogged("held_event"));
+        Assert.True(Frames.RunUntil(() => FirebaseLogged("held_event")));
+    }
+
+    [Fact]
+    public void ARewardedAdCallsBackWhenWatchedAndRestoresTheAudio()
+    {
+        var ads = StartPlugins();
+        var unlocks = CharacterUnlockManager.TVsetUnlock.currentValue;
+        var done = new List<ServiceAdsArgs>();
+        Assert.True(ads.AdReady(ServiceAdsArgs.AdType.Rewarded));
+        var args = RunAd(ads, ServiceAdsArgs.AdType.Rewarded, done);
+        Assert.True(AudioManager.TempMute);
+
+        var second = RunAd(ads, ServiceAdsArgs.AdType.Rewarded, done);
+        Assert.Equal(new[] { second }, done);
+        Assert.Equal("Duplicate Ad", second.errorMessage);
+
+        Assert.True(Frames.RunUntil(() => done.Count == 2));
+        Assert.Same(args, done[1]);
+        Assert.True(args.Completed);
+        Assert.False(AudioManager.TempMute);
+        Assert.Equal(unlocks + 1, CharacterUnlockManager.TVsetUnlock.currentValue);
+    }
+
+    [Fact]
+    public void AnInterstitialCompletesOnCloseAndReportsItsPlacement()
+    {
+        var ads = StartPlugins();
+        var done = new List<ServiceAdsArgs>();
+        Assert.True(ads.AdReady(ServiceAdsArgs.AdType.InterstialVideo));
+        var args = RunAd(ads, ServiceAdsArgs.AdType.InterstialVideo, done);
+
+        Assert.True(Frames.RunUntil(() => done.Count == 1));
+        Assert.True(args.Completed);
+        lock (Firebase.Analytics.FirebaseAnalytics.Logged)
+        {
+            var requested = Firebase.Analytics.FirebaseAnalytics.Logged.Last(e => e.Key == "ad_requested").Value;
+            Assert.Contains(requested, p => p.Name == "ad_placement" && p.Value == "video-interstitial");
+        }
+    }
+
+    [Fact]
+    public void TheOfferwallTurnsItsEarningsIntoCoins()
+    {
+        var ads = StartPlugins();
+        var done = new List<ServiceAdsArgs>();
+        Assert.True(ads.AdReady(ServiceAdsArgs.AdType.Offerwall));
+        Tapjoy.Balance = 30;
+        var args = RunAd(ads, ServiceAdsArgs.AdType.Offerwall, done);
+
+        Assert.True(Frames.RunUntil(() => done.Count == 1));
+        Assert.True(args.Completed);
+        Assert.Equal(30, SaveData.Coins);
+        Assert.Equal(0, Tapjoy.Balance);
+        Assert.True(ads.AdReady(ServiceAdsArgs.AdType.Offerwall));
+    }
+
+    [Fact]
+    public void InTheEuTheConsentIsStoredOnlyWhenTickedThenThePluginsStart()
+    {
+        new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasController));
+        var popup = new GameObject("Pop22_GDPR", typeof(RectTransform));
+        var menu = popup.AddComponent<GDPRConsentMenu>();
+        menu.checkIcon = popup.AddComponent<Image>();
+        menu.continueButton = new GameObject("Continue", typeof(Button)).GetComponent<Button>();
+        menu.continueButton.transform.SetParent(popup.transform);
+        new GameObject("Label", typeof(TextMeshProUGUI)).transform.SetParent(menu.continueButton.transform);
+        Resources.Register("UI/Screens/Pop22_GDPR", popup);
+        TapDaq_Wrapper.SubjectToGDPR = true;
+        TapDaq_Wrapper.trueInitRun = false;
+
+        new GameObject("Plugins").AddComponent<PM>();
+        Frames.Run(3);
+        var shown = CanvasController.self.GetComponentInChildren<GDPRConsentMenu>();
+        Assert.False(shown.continueButton.enabled);
+        shown.ContinueButton();
+        Frames.Run(3);
+        Assert.True(shown.gameObject.activeSelf);
+        Assert.False(TapDaq_Wrapper.trueInitRun);
+
+        shown.ToggleCheck();
+        Assert.False(SaveData.GDPRConsentGiven);
+        shown.ContinueButton();
+        Frames.Run(3);
+        Assert.False(shown.gameObject.activeSelf);
+        Assert.True(SaveData.GDPRConsentGiven);
+        Assert.True(Tapdaq.AdManager.ConsentGiven);
+        Assert.True(TapDaq_Wrapper.trueInitRun);
+    }
+}
