@@ -30,11 +30,14 @@ public class PluginTests : GameTest
         return args;
     }
 
-    private static bool FirebaseLogged(string name)
+    /// <summary>
+    /// The parameters of the last event of that name Firebase logged, or null.
+    /// </summary>
+    private static Firebase.Analytics.Parameter[] FirebaseLogged(string name)
     {
         lock (Firebase.Analytics.FirebaseAnalytics.Logged)
         {
-            return Firebase.Analytics.FirebaseAnalytics.Logged.Any(e => e.Key == name);
+            return Firebase.Analytics.FirebaseAnalytics.Logged.LastOrDefault(e => e.Key == name).Value;
         }
     }
 
@@ -47,7 +50,7 @@ public class PluginTests : GameTest
         Assert.Equal(InitalizeState.Initalized, PM.Plugins.OfType<GoogleAnalytics>().Single().InitalizeState);
 
         PM.BroadcastAnalytics("level_up", new Dictionary<string, string> { { "level", "2" } });
-        Assert.True(Frames.RunUntil(() => FirebaseLogged("level_up")));
+        Assert.True(Frames.RunUntil(() => FirebaseLogged("level_up") != null));
     }
 
     [Fact]
@@ -64,8 +67,8 @@ public class PluginTests : GameTest
         var firebase = new FirebaseAnalytics();
         firebase.InitalizePlugin();
         firebase.TrackEvent("held_event", new Dictionary<string, string>());
-        Assert.False(FirebaseLogged("held_event"));
-        Assert.True(Frames.RunUntil(() => FirebaseLogged("held_event")));
+        Assert.Null(FirebaseLogged("held_event"));
+        Assert.True(Frames.RunUntil(() => FirebaseLogged("held_event") != null));
     }
 
     [Fact]
@@ -99,11 +102,7 @@ public class PluginTests : GameTest
 
         Assert.True(Frames.RunUntil(() => done.Count == 1));
         Assert.True(args.Completed);
-        lock (Firebase.Analytics.FirebaseAnalytics.Logged)
-        {
-            var requested = Firebase.Analytics.FirebaseAnalytics.Logged.Last(e => e.Key == "ad_requested").Value;
-            Assert.Contains(requested, p => p.Name == "ad_placement" && p.Value == "video-interstitial");
-        }
+        Assert.Contains(FirebaseLogged("ad_requested"), p => p.Name == "ad_placement" && p.Value == "video-interstitial");
     }
 
     [Fact]
