@@ -25,6 +25,7 @@ public class ComponentTests : ServerTest
             return account != null;
         }));
         Assert.Equal("Player", account.Name);
+        Assert.Equal(U42.AuthState.Authorized, U42.authState);
         var first = Norvelia.Manager.GetSession().Id;
         Assert.Equal((int)AuthenticationMethods.Anonymous, Await<U42.LoginInfo>(h => Data.Utils.LoadLocal<U42.LoginInfo>("login", (c, l) => h(l))).Method);
 

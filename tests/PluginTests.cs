@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
+using Norvelia.StandIn.Server;
 using TapjoyUnity;
 using TMPro;
 using UnityEngine;
@@ -45,6 +48,7 @@ public class PluginTests : GameTest
     public void ThePluginsStartAndTheGamesEventsReachFirebase()
     {
         StartPlugins();
+        Assert.Contains(com.adjust.sdk.Adjust.Tracked, e => e.eventToken == AdjustAnalytics.AppInstallHash);
         Assert.Contains(com.adjust.sdk.Adjust.Tracked, e => e.eventToken == AdjustAnalytics.AppLaunchHash);
         Assert.True(Tapjoy.IsConnected);
         Assert.Equal(InitalizeState.Initalized, PM.Plugins.OfType<GoogleAnalytics>().Single().InitalizeState);
@@ -122,35 +126,53 @@ public class PluginTests : GameTest
     }
 
     [Fact]
-    public void InTheEuTheConsentIsStoredOnlyWhenTickedThenThePluginsStart()
+    public void TheRegionLookupDecidesThePopupAndInTheEuTheConsentIsStoredOnlyWhenTicked()
     {
-        new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasController));
-        var popup = new GameObject("Pop22_GDPR", typeof(RectTransform));
-        var menu = popup.AddComponent<GDPRConsentMenu>();
-        menu.checkIcon = popup.AddComponent<Image>();
-        menu.continueButton = new GameObject("Continue", typeof(Button)).GetComponent<Button>();
-        menu.continueButton.transform.SetParent(popup.transform);
-        new GameObject("Label", typeof(TextMeshProUGUI)).transform.SetParent(menu.continueButton.transform);
-        Resources.Register("UI/Screens/Pop22_GDPR", popup);
-        TapDaq_Wrapper.SubjectToGDPR = true;
-        TapDaq_Wrapper.trueInitRun = false;
+        using var server = new StandInServer();
+        server.Start(0, 0);
+        Environment.SetEnvironmentVariable("NORVELIA_HOSTS", "www.geoplugin.net=127.0.0.1:" + server.WebPort);
+        try
+        {
+            new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasController));
+            var popup = new GameObject("Pop22_GDPR", typeof(RectTransform));
+            var menu = popup.AddComponent<GDPRConsentMenu>();
+            menu.checkIcon = popup.AddComponent<Image>();
+            menu.continueButton = new GameObject("Continue", typeof(Button)).GetComponent<Button>();
+            menu.continueButton.transform.SetParent(popup.transform);
+            new GameObject("Label", typeof(TextMeshProUGUI)).transform.SetParent(menu.continueButton.transform);
+            Resources.Register("UI/Screens/Pop22_GDPR", popup);
 
-        new GameObject("Plugins").AddComponent<PM>();
-        Frames.Run(3);
-        var shown = CanvasController.self.GetComponentInChildren<GDPRConsentMenu>();
-        Assert.False(shown.continueButton.enabled);
-        shown.ContinueButton();
-        Frames.Run(3);
-        Assert.True(shown.gameObject.activeSelf);
-        Assert.False(TapDaq_Wrapper.trueInitRun);
+            new GameObject("Plugins").AddComponent<PM>();
+            Assert.True(Frames.RunUntil(() => SaveData.GDPRStatusKnown));
+            Assert.False(TapDaq_Wrapper.SubjectToGDPR);
+            Assert.Null(CanvasController.self.GetComponentInChildren<GDPRConsentMenu>());
 
-        shown.ToggleCheck();
-        Assert.False(SaveData.GDPRConsentGiven);
-        shown.ContinueButton();
-        Frames.Run(3);
-        Assert.False(shown.gameObject.activeSelf);
-        Assert.True(SaveData.GDPRConsentGiven);
-        Assert.True(Tapdaq.AdManager.ConsentGiven);
-        Assert.True(TapDaq_Wrapper.trueInitRun);
+            PlayerPrefs.DeleteAll();
+            server.Regions["127.0.0.1"] = new JObject { ["geoplugin_countryCode"] = "DE", ["geoplugin_inEU"] = 1 };
+            TapDaq_Wrapper.trueInitRun = false;
+            new GameObject("Plugins").AddComponent<PM>();
+            Assert.True(Frames.RunUntil(() => CanvasController.self.GetComponentInChildren<GDPRConsentMenu>() != null));
+            var shown = CanvasController.self.GetComponentInChildren<GDPRConsentMenu>();
+            Assert.True(TapDaq_Wrapper.SubjectToGDPR);
+            Assert.False(shown.continueButton.enabled);
+            shown.ContinueButton();
+            Frames.Run(3);
+            Assert.True(shown.gameObject.activeSelf);
+            Assert.False(TapDaq_Wrapper.trueInitRun);
+
+            shown.ToggleCheck();
+            Assert.False(SaveData.GDPRConsentGiven);
+            shown.ContinueButton();
+            Frames.Run(3);
+            Assert.False(shown.gameObject.activeSelf);
+            Assert.True(SaveData.GDPRConsentGiven);
+            Assert.True(Tapdaq.AdManager.ConsentGiven);
+            Assert.Equal(Tapdaq.TDStatus.TRUE, Tapdaq.AdManager.UserSubjectToGDPR);
+            Assert.True(TapDaq_Wrapper.trueInitRun);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("NORVELIA_HOSTS", null);
+        }
     }
 }

@@ -66,6 +66,7 @@ public class SdkTests : ServerTest
     {
         Start();
         Assert.Equal(ResponseTypes.SUCCESS, Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create("a@example.org", "right", h)).Status);
+        Assert.Equal(ResponseTypes.FAILED_SERVER_ERROR, Await<Accounts.AuthenticationResponseModel>(h => Accounts.Bind("", "", h)).Status);
         Await<ResponseTypes>(h => Accounts.Logout(h));
 
         Assert.Equal(ResponseTypes.FAILED_USER_EXISTS, Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create("a@example.org", "other", h)).Status);
@@ -86,6 +87,7 @@ public class SdkTests : ServerTest
         };
         foreach (var method in logins.Keys)
         {
+            Assert.Equal(ResponseTypes.FAILED_BAD_DATA, Await(logins[method]).Status);
             var created = Await<Accounts.AuthenticationResponseModel>(h => (method == AuthenticationMethods.Custom ? (Action)(() => Accounts.Create("custom-7", h)) : () => Accounts.Create(method, h))());
             Assert.Equal(ResponseTypes.SUCCESS, created.Status);
             Await<ResponseTypes>(h => Accounts.Logout(h));

@@ -9,8 +9,8 @@ public class AdjustAnalytics : IAnalyticsToken {
     public static string IAPPurchase = "ADJUST_IAP_PURCHASE_EVENT_TOKEN";
 
     public static bool firstRun {
-        // Stored as an int in PlayerPrefs because they have no bool type; absent means false.
-        get => PlayerPrefs.GetInt("AA_FR", 0) == 1;
+        // Stored as an int in PlayerPrefs because they have no bool type; absent means a first run.
+        get => PlayerPrefs.GetInt("AA_FR", 1) == 1;
         set => PlayerPrefs.SetInt("AA_FR", value ? 1 : 0);
     }
 

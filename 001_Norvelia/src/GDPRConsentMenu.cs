@@ -55,6 +55,7 @@ public class GDPRConsentMenu : MonoBehaviour
                 TapDaq_Wrapper.ConsentToGDPR = false;
                 PlayerPrefs.Save();
             }
+            TapDaq_Wrapper.SubjectToGDPR = true;
             var self = Instantiate(Resources.Load<GameObject>("UI/Screens/Pop22_GDPR"), CanvasController.self.transform).GetComponent<GDPRConsentMenu>();
             self.Open();
             onScreenOpen?.Invoke();

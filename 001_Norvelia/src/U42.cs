@@ -273,6 +273,8 @@ public class U42_Handle<LoginData, MetaData, AccountData>
                     //Download or Create Data
                     Data.Utils.LoadMetadata<MetaData>(Data.DataTypes.Cloud, "metadata", OnCloudMetadataLoaded);
                 }
+                // Subscribers hear again once the created account is signed in, or not.
+                OnLogin(r.Status);
             });
         }
         // Subscribers hear the original status right away, even while account creation is still

@@ -103,10 +103,17 @@ namespace Norvelia.StandIn.Server
                 try
                 {
                     var text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                    var op = JsonConvert.DeserializeObject<JObject>(text) ?? throw new Reply(HttpStatusCode.BadRequest, "no operation");
-                    lock (this.store)
+                    if (context.Request.Url.AbsolutePath == "/json.gp")
                     {
-                        body = this.Answer(op);
+                        body = this.Locate(context.Request.Url.Query.TrimStart('?'), context.Request.RemoteEndPoint.Address.ToString());
+                    }
+                    else
+                    {
+                        var op = JsonConvert.DeserializeObject<JObject>(text) ?? throw new Reply(HttpStatusCode.BadRequest, "no operation");
+                        lock (this.store)
+                        {
+                            body = this.Answer(op);
+                        }
                     }
                 }
                 catch (Reply reply)
@@ -215,14 +222,40 @@ namespace Norvelia.StandIn.Server
             return this.users.Values.FirstOrDefault(u => u.Bindings.TryGetValue(method, out var binding) && binding.Id == id);
         }
 
-        private string CreateUser(JObject info)
+        /// <summary>
+        /// The region lookup: the country of the address asked about (the query, else the asker's),
+        /// from the seed's table of regions; an address the table does not hold is not found.
+        /// </summary>
+        private string Locate(string query, string asker)
         {
-            int method = (int)info["Method"];
-            string id = (string)info["Id"];
+            var address = this.Regions[query] != null ? query : asker;
+            var answer = new JObject { ["geoplugin_request"] = address, ["geoplugin_status"] = 404 };
+            if (this.Regions[address] is JObject region)
+            {
+                answer["geoplugin_status"] = 200;
+                answer.Merge(region);
+            }
+            return answer.ToString(Formatting.None);
+        }
+
+        /// <summary>
+        /// The region lookup's table: an address and its geoplugin_countryCode and geoplugin_inEU.
+        /// </summary>
+        public JObject Regions => (JObject)this.seed["Regions"];
+
+        private static void RequireUsableId(int method, string id)
+        {
             if (string.IsNullOrEmpty(id) || (method == EmailMethod && !id.Contains('@')))
             {
                 throw new Reply(HttpStatusCode.BadRequest, "no usable id");
             }
+        }
+
+        private string CreateUser(JObject info)
+        {
+            int method = (int)info["Method"];
+            string id = (string)info["Id"];
+            RequireUsableId(method, id);
             if (this.FindUser(method, id) != null)
             {
                 throw new Reply(HttpStatusCode.ExpectationFailed, "the account exists");
@@ -250,6 +283,7 @@ namespace Norvelia.StandIn.Server
         private string Bind(User user, JObject info)
         {
             int method = (int)info["Method"];
+            RequireUsableId(method, (string)info["Id"]);
             if (user.Bindings.ContainsKey(method) || this.FindUser(method, (string)info["Id"]) != null)
             {
                 throw new Reply(HttpStatusCode.ExpectationFailed, "the binding exists");

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: web requests. A request to this machine is sent through
-// System.Net.Http; this machine has no route outside, so a request to any other host fails at
-// once, as it does with no network, and nothing is sent.
+// System.Net.Http, and so is one to a host that NORVELIA_HOSTS maps to this machine
+// ("host=127.0.0.1:port", comma-separated); this machine has no route outside, so a request to any
+// other host fails at once, as it does with no network, and nothing is sent.
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -18,6 +19,14 @@ namespace UnityEngine.Networking
         private UnityWebRequest(string url)
         {
             this.uri = new Uri(url);
+            foreach (var entry in (Environment.GetEnvironmentVariable("NORVELIA_HOSTS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var pair = entry.Split('=', 2);
+                if (pair.Length == 2 && string.Equals(pair[0].Trim(), this.uri.Host, StringComparison.OrdinalIgnoreCase))
+                {
+                    this.uri = new Uri(this.uri.Scheme + "://" + pair[1].Trim() + this.uri.PathAndQuery);
+                }
+            }
         }
 
         public static UnityWebRequest Get(string url)

@@ -81,7 +81,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
                         if (response.Contains("500"))
                             returnResponse.Status = ResponseTypes.FAILED_SERVER_ERROR;
                         else if (response.Contains("417"))
-                            returnResponse.Status = bind ? ResponseTypes.FAILED_BINDING_EXISTS : ResponseTypes.FAILED_USER_EXISTS;
+                            returnResponse.Status = bind ? ResponseTypes.FAILED_BINDING_EXISTS : action == "User_Create" ? ResponseTypes.FAILED_USER_EXISTS : ResponseTypes.FAILED_BAD_DATA;
                         else
                             returnResponse.Status = bind ? ResponseTypes.FAILED_SERVER_ERROR : ResponseTypes.FAILED_BAD_DATA;
                     }
