@@ -30,9 +30,21 @@ public class GameCoreTests : GameTest
     /// </summary>
     public static Definition Building(string path, float scorePerChunk, params Vector3[] cubes)
     {
+        return Building(path, scorePerChunk, null, cubes);
+    }
+
+    /// <summary>
+    /// The same, with a property every chunk also gets when it detaches.
+    /// </summary>
+    public static Definition Building(string path, float scorePerChunk, Property always, params Vector3[] cubes)
+    {
         var config = new Config(cubes.Select(c => ShatterDataTests.Cube(c, new Color32(200, 10, 10, 255))).ToArray());
         var onDetach = new PropertyOnDetach();
         ((PropertyArray)onDetach.Default).Add(new PropertyFly { id = Property.ID.Array, Type = PropertyFly.FlyType.Drop });
+        if (always != null)
+        {
+            ((PropertyArray)onDetach.Always).Add(always);
+        }
         config.DefaultProperties.Add(onDetach);
         var configBytes = new byte[config.FileSize];
         int index = 0;
@@ -58,7 +70,7 @@ public class GameCoreTests : GameTest
     {
         new GameObject("Camera", typeof(CameraRampage)) { tag = "MainCamera" };
         GameServicesTests.ScoreHandlePrefab();
-        var body = new GameObject("Player");
+        var body = new GameObject("Player", typeof(CharacterController));
         body.transform.position = new Vector3(1000, 0, 1000);
         var player = body.AddComponent<PlayerController>();
         Frames.Step();
@@ -91,10 +103,8 @@ public class GameCoreTests : GameTest
     [Fact]
     public void ACoinTouchedGivesOneCoin()
     {
-        // The coin's spin animation is art that is missing, so its animator stays at the world's
-        // origin and the coin's chunks with it.
-        this.Built(new CoinController(Reference("Test/CoinShape"), new CoinPlaceholder { Coin = Building("Test/CoinShape", 0, Vector3.zero) }, 1, Matrix4x4.identity));
-        var player = LocalPlayer(new Vector3(0.5f, 0.5f, 0.5f));
+        this.Built(new CoinController(Reference("Test/CoinShape"), new CoinPlaceholder { Coin = Building("Test/CoinShape", 0, Vector3.zero) }, 1, Matrix4x4.Translate(new Vector3(0, 0, 30))));
+        var player = LocalPlayer(new Vector3(0.5f, 0.5f, 30.5f));
         int before = SaveData.Coins;
 
         Assert.True(Frames.RunUntil(() => player.props.Coins == 1, 3));
@@ -104,12 +114,52 @@ public class GameCoreTests : GameTest
     }
 
     [Fact]
-    public void AnAbilityBoxBrokenGivesAnAbility()
+    public void AnAbilityBoxBrokenGivesAnAbilityAndShowsItsBannerButNotWhenABlastOpensIt()
     {
-        var box = this.Built(new AbilityBoxController(Reference("Test/BoxShape"), new AbilityBoxPlaceholder { Box = Building("Test/BoxShape", 0, Vector3.zero) }, 2, Matrix4x4.Translate(new Vector3(-20, 0, 0))));
-        var player = LocalPlayer(new Vector3(-19.5f, 0.5f, 0.5f));
+        var placeholder = new AbilityBoxPlaceholder { Box = Building("Test/BoxShape", 0, Vector3.zero) };
+        this.Built(new AbilityBoxController(Reference("Test/BoxShape"), placeholder, 2, Matrix4x4.Translate(new Vector3(-20, 0, 0))));
+        var blasted = this.Built(new AbilityBoxController(Reference("Test/BoxShape"), placeholder, 3, Matrix4x4.Translate(new Vector3(-60, 0, 0))));
+        var player = LocalPlayer(new Vector3(-55, 0.5f, 0.5f));
+        player.BoomBlast();
+        Frames.Run(3);
+        Assert.NotEqual(Definition.NodeInfo.Existance.Attached, blasted.instance.Instance.Nodes[0].mExistance);
+        Assert.Null(player.Player.ActiveAbility);
+        Assert.Equal(0, player.props.RampageMeterTotal);
 
-        Assert.True(Frames.RunUntil(() => player.Player.ActiveAbility != null || player.props.RampageMeterTotal > 0, 3));
+        var lines = new List<string>();
+        var console = Debug.Logged;
+        Debug.Logged = (type, text) => lines.Add(text);
+        try
+        {
+            player.position = new Vector3(-19.5f, 0.2f, 0.5f);
+            Assert.True(Frames.RunUntil(() => player.Player.ActiveAbility != null || player.props.RampageMeterTotal > 0, 3));
+        }
+        finally
+        {
+            Debug.Logged = console;
+        }
+        Assert.Contains(lines, l => l.StartsWith("Banner: ") && l.EndsWith("!"));
+    }
+
+    [Fact]
+    public void APlayerRunningIntoAnotherHurtsItAndTheHudShowsItWholeAfterItsRespawn()
+    {
+        new GameObject("Pad").AddComponent<Forward>();
+        var hud = new GameObject("Hud").AddComponent<Hud>();
+        GameMenuInstance.active = hud;
+        var player = LocalPlayer(new Vector3(0, 0, 100));
+        EventBroadcaster.active = new ArenaController.NetBroad();
+        var other = new GameObject("Other", typeof(CharacterController)).AddComponent<PlayerController>();
+        other.position = new Vector3(0, 0, 105);
+        other.SetupAsNet(new System.Random(3));
+        other.Player.BaseSpeed = 0;
+        other.props.Health = 1;
+
+        Func<IEnumerable<int>> shown = () => hud.health.Where(h => h.Item1 == other).Select(h => h.Item2);
+        Assert.True(Frames.RunUntil(() => shown().Count() == 2, 3));
+        Assert.Equal(new[] { 0, Player.MaxHealth }, shown());
+        Assert.True(other.Player.isVulnerable);
+        GameMenuInstance.active = null;
     }
 
     private class Forward : GameInput
@@ -128,26 +178,28 @@ public class GameCoreTests : GameTest
         public void SetRampageMeter(IHavePlayer player, float ratio) { }
         public void SetCoins(IHavePlayer player, int coins) { }
         public void SetAbilityTimer(IHavePlayer player, float time, int colorMod) { }
-        public void OnHealthUpdated(IHavePlayer player, int Health) { }
+        public readonly List<(IHavePlayer, int)> health = new List<(IHavePlayer, int)>();
+        public void OnHealthUpdated(IHavePlayer player, int Health) { this.health.Add((player, Health)); }
         public void TryShock(Vector3 pos, float magnitude) { }
         public void ToggleLoad(bool open) { }
         public void Finish() { this.finished++; }
     }
 
     /// <summary>
-    /// The tutorial block: its layout with start positions, its prefab and a height map of
-    /// 600 x 600 cells whose height is x / 10 + y / 1000.
+    /// The tutorial block: its layout with start positions (and the item at the path given, at
+    /// itemAt), its prefab and a height map of 600 x 600 cells whose height is x / 10 + y / 1000.
     /// </summary>
-    public static void TutorialBlock()
+    public static void TutorialBlock(string item = null, Vector3 itemAt = default)
     {
-        var layout = new DefinitionCollection { StartPosition = new[] { new Vector3(10, 0, 0), new Vector3(0, 0, 20) }, Items = new DefinitionCollection.Item[0], ItemReferences = new global::WeakReference[0], Groups = new DefinitionCollection.Group[0] };
+        var items = item == null ? new DefinitionCollection.Item[0] : new[] { new DefinitionCollection.Item { bounds = new Bounds(Vector3.zero, Vector3.one), TRS = Matrix4x4.Translate(itemAt) } };
+        var layout = new DefinitionCollection { StartPosition = new[] { new Vector3(10, 0, 0), new Vector3(0, 0, 20) }, Items = items, ItemReferences = item == null ? new global::WeakReference[0] : new[] { Reference(item) }, Groups = new DefinitionCollection.Group[0] };
         var bytes = new byte[layout.FileSize];
         int index = 0;
         layout.Serialize(bytes, ref index);
-        Resources.Register("Test/TutorialLayout", new TextAsset(null, bytes));
+        Resources.Register("Test/TutorialLayout" + item, new TextAsset(null, bytes));
         var prefab = new GameObject("Burrough_Tutorial");
         prefab.SetActive(false);
-        var reference = Reference("Test/TutorialLayout");
+        var reference = Reference("Test/TutorialLayout" + item);
         reference.type = global::WeakReference.Type.Collection;
         prefab.AddComponent<Burrough>().Reference = reference;
         Resources.Register("GameAssets/Prefabs/Burroughs/Burrough_Tutorial", prefab);
@@ -194,7 +246,7 @@ public class GameCoreTests : GameTest
         Assert.True(Mathf.Abs(player.position.x - from.x) < 1e-3f);
 
         EventBroadcaster.active = new ArenaController.NetBroad();
-        var bot = new GameObject("Bot").AddComponent<PlayerController>();
+        var bot = new GameObject("Bot", typeof(CharacterController)).AddComponent<PlayerController>();
         bot.position = new Vector3(300, 0, 300);
         bot.SetupAsNet(new System.Random(3));
         var headings = new List<Vector3>();
@@ -214,6 +266,7 @@ public class GameCoreTests : GameTest
     {
         var prefab = new GameObject("OmniPlayer");
         prefab.SetActive(false);
+        prefab.AddComponent<CharacterController>();
         prefab.AddComponent<PlayerController>();
         Resources.Register("GameAssets/Prefabs/Players/OmniPlayer", prefab);
         var hud = new GameObject("Hud").AddComponent<Hud>();

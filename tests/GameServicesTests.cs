@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Shatter.Chunks.Collision;
 using TMPro;
@@ -90,7 +91,15 @@ public class GameServicesTests : System.IDisposable
 
         first.Return();
         Assert.False(first.gameObject.activeSelf);
-        Assert.Same(first, ColliderPool.Claim(Matrix4x4.identity, new Bounds(Vector3.zero, Vector3.one)));
+        // Colliders other tests gave back are claimed first, in the order they came back.
+        var claimed = new List<Shatter.Chunks.Collision.Collider>();
+        do
+        {
+            claimed.Add(ColliderPool.Claim(Matrix4x4.identity, new Bounds(Vector3.zero, Vector3.one)));
+        }
+        while (claimed[claimed.Count - 1] != first && claimed.Count < 1000);
+        Assert.Same(first, claimed[claimed.Count - 1]);
+        Assert.True(first.gameObject.activeSelf);
         Assert.NotSame(first, ColliderPool.Claim(Matrix4x4.identity, new Bounds(Vector3.zero, Vector3.one)));
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Shatter;
+using Shatter.Chunks.Properties;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,37 @@ public class GameWorldTests : GameTest
     }
 
     [Fact]
+    public void TheSubBlocksAroundTheLocalPlayerCreateTheirItems()
+    {
+        GameCoreTests.Building("Test/Item", 0, Vector3.zero);
+        GameCoreTests.TutorialBlock("Test/Item", new Vector3(12, 0, 12));
+        new GameObject("TutorialGenerator").AddComponent<TutorialGenerator>();
+        var player = GameCoreTests.LocalPlayer(Vector3.zero);
+        var block = Generator.active.CurrentLoadedGrid[new Generator.Coord(0, 0)];
+        Assert.True(Frames.RunUntil(() => block.CreatedBlock?.Instance?.Cors[0].ValidTarget == true));
+    }
+
+    [Fact]
+    public void TheMenuPatrolWalksFromNodeToNode()
+    {
+        Environment.SetEnvironmentVariable("NORVELIA_SCENE", "Main");
+        GameCoreTests.TutorialBlock();
+        new GameObject("TutorialGenerator").AddComponent<TutorialGenerator>();
+        var patrol = new GameObject("Patrol").AddComponent<PatrolManager>();
+        patrol.nodes.AddRange(new[] { new PNode { pos = new Vector3(0, 0, 0) }, new PNode { pos = new Vector3(0, 0, 30) } });
+        new PLink(patrol.nodes[0], patrol.nodes[1]);
+        var player = GameCoreTests.LocalPlayer(Vector3.zero);
+        player.Player.Anim = player.gameObject.AddComponent<Animator>();
+        Assert.True(Frames.RunUntil(() => player.GetComponent<PlayerPather>() != null));
+
+        var seen = new List<float>();
+        Frames.RunUntil(() => { seen.Add(player.position.z); return false; }, 3);
+        Assert.All(seen, z => Assert.InRange(z, -1e-3f, 30.001f));
+        int far = seen.FindIndex(z => z > 29);
+        Assert.True(far > 0 && seen.Skip(far).Any(z => z < 2));
+    }
+
+    [Fact]
     public void TheViewerBuildsADefinitionsMeshAndTakesItApart()
     {
         var definition = GameCoreTests.Building("Test/Viewed", 0, new Vector3(2, 0, 0), new Vector3(2, 1, 0));
@@ -54,6 +86,16 @@ public class GameWorldTests : GameTest
         viewer.TestTakeApart(0.5f);
         Assert.Equal(new Vector3(5, 1, 1), mesh.vertices[3]);
         Assert.Equal(new Vector3(5, 3, 1), mesh.vertices[7]);
+
+        index = 0;
+        var shared = new Definition(bytes, ref index);
+        viewer.LoadDefinition(shared);
+        viewer.enabled = false;
+        viewer.enabled = true;
+        var second = new GameObject("Second").AddComponent<Viewer>();
+        second.LoadDefinition(shared);
+        Assert.NotSame(viewer.GetComponent<MeshFilter>().sharedMesh, second.GetComponent<MeshFilter>().sharedMesh);
+        UnityEngine.Object.DestroyImmediate(viewer.gameObject);
     }
 
     [Fact]
@@ -192,9 +234,13 @@ public class GameWorldTests : GameTest
         Func<int> shown = () => pile.Layers[0].coins.Count(c => c.activeSelf);
         Assert.Equal(0, shown());
 
-        var giver = new Giver();
-        giver.messenger.SendEvent(player, Messenger.Events.RecieveCoins.Build(1, 0));
+        var drawn = this.Built(new CoinController(GameCoreTests.Reference("Test/MagnetCoin"), new CoinPlaceholder { Coin = GameCoreTests.Building("Test/MagnetCoin", 0, new PropertyFly { id = Property.ID.Array, Type = PropertyFly.FlyType.Coin }, Vector3.zero) }, 1, Matrix4x4.Translate(new Vector3(15, 0, -50))));
+        Assert.True(Frames.RunUntil(() => player.props.Coins == 1, 2));
         Assert.Equal(1, shown());
+        var chunk = drawn.instance.Instance.Nodes[0];
+        Assert.True(Frames.RunUntil(() => chunk.World.GetPosition().x < 5, 4));
+
+        var giver = new Giver();
         giver.messenger.SendEvent(player, Messenger.Events.RecieveCoins.Build(2, 0));
         Assert.Equal(3, shown());
 

@@ -13,6 +13,11 @@ public class ArenaGenerator : MonoBehaviour
         this.generator.BeginLoadBlock(new Generator.BlockGenArgs { position = new Generator.Coord(0, 0), First = true });
     }
 
+    private void Update()
+    {
+        this.generator?.Update();
+    }
+
     private void OnDestroy()
     {
         this.generator?.Dispose();

@@ -25,7 +25,7 @@ public class CoinController : BasicController
         // The chunk nodes are moved along with the animator every frame.
         helper.Event_OnUpdate += UpdateNodes;
         Animator.hideFlags = HideFlags.DontSave;
-        Animator.transform.parent = Top.transform;
+        Animator.transform.SetParent(Top.transform, false);
         Animator.gameObject.AddComponent<UnityEngine.Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("GameAssets/Prefabs/Collectables/Coin");
 
         // Consuming the coin calls CoinPlaceholder.Call. OnDestroy unsubscribes it.

@@ -20,6 +20,10 @@ public class Player
     public const float AbilityTime = 10;
     public const float RampageTime = 8;
     public const float RespawnProtection = 2;
+    /// <summary>
+    /// Half the size of the box around the player in which the coin magnet takes coins.
+    /// </summary>
+    public const float MagnetRange = 20;
 
     public PlayerController Component { get; private set; }
     public IPlayerProperties props { get; private set; }
@@ -68,13 +72,16 @@ public class Player
     public HammerHeadController Hammer;
     public MagnetController Magnet;
     public BoostShell Shell;
+    private Shatter.Collision.Args magnetField;
     private float rampageTimeLeft;
 
     private bool inRound;
+    private CharacterController controller;
 
     public void Start(PlayerController component)
     {
         this.Component = component;
+        this.controller = component.GetComponent<CharacterController>();
         this.props = new PlayerProperties(this);
         this.Anim = component.GetComponentInChildren<Animator>();
         this.nameTag = component.transform.Find("NameTag")?.gameObject;
@@ -151,10 +158,14 @@ public class Player
         var move = new Vector3(input.x, 0, input.z);
         if (move.sqrMagnitude > 0 && !this.props.isDead)
         {
-            this.Component.position += move * this.FinalSpeed * delta;
+            this.controller.Move(move * this.FinalSpeed * delta);
             this.transform.rotation = Quaternion.LookRotation(move);
         }
         this.props.position = this.Component.position;
+        if (isLocal)
+        {
+            Generator.active?.UpdatePlayerPosition(this.Component.position);
+        }
         this.Anim?.SetFloat(SpeedHash, move.magnitude);
     }
 
@@ -257,6 +268,8 @@ public class Player
         else if (ability == "CoinMagnet")
         {
             this.Magnet = this.AbilityObject<MagnetController>("CoinMagnet");
+            this.magnetField = new Shatter.Collision.Args { CollideType = Shatter.Collision.ColliderType.CoinMagnet, Consume = true, CollisionScale = Vector3.one * MagnetRange, Source = this.Component };
+            this.Component.Colliders = new List<Shatter.Collision.Args>(this.Component.Colliders) { this.magnetField };
         }
         GameMenuInstance.active?.SetAbilityTimer(this.Component, AbilityTime, 0);
     }
@@ -274,6 +287,11 @@ public class Player
         }
         this.Magnet?.Deactivate();
         this.Magnet = null;
+        if (this.magnetField != null)
+        {
+            this.Component.Colliders = this.Component.Colliders.FindAll(c => c != this.magnetField);
+            this.magnetField = null;
+        }
         this.ActiveAbility = null;
         this.AbilityTimeLeft = 0;
     }
@@ -385,6 +403,7 @@ public class PlayerProperties : IPlayerProperties
         this.player.Component.position = pos;
         this.isDead = false;
         this.Health = Player.MaxHealth;
+        GameMenuInstance.active?.OnHealthUpdated(this.player.Component, this.Health);
         this.InVulnerable = Player.RespawnProtection;
     }
 

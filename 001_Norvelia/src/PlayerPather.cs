@@ -101,6 +101,7 @@ public class PlayerPather : MonoBehaviour
         // Overshooting the last waypoint chains onto the next link from the arrival node.
         if (dist > d && cIndex == activePath.Length - 1)
         {
+            var reached = new Vector3(activePath[cIndex].x, lastPos.y, activePath[cIndex].z);
             activeLink = activeNode.GetNext(PatrolManager.TraverseType.All, activeLink);
             SetPath(activeLink.GeneratePath(activeNode, false).ToArray());
             if (activeNode == activeLink.A)
@@ -108,8 +109,8 @@ public class PlayerPather : MonoBehaviour
             else
                 activeNode = activeLink.A;
 
-            // The leftover distance starts from the new path's first point.
-            CalculateNextPos(dist - d, new Vector3(activePath[cIndex].x, lastPos.y, activePath[cIndex].z));
+            // The leftover distance starts from the point reached, the end of the last path.
+            CalculateNextPos(dist - d, reached);
 
             return;
         }

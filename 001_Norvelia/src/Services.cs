@@ -151,7 +151,7 @@ public static class NotificationBanner
 
     private static IEnumerator Show(BannerData data)
     {
-        Debug.Log("Banner: " + data.textID);
+        Debug.Log("Banner: " + Localization.Manager.Get(data.textID));
         yield return new WaitForSeconds(data.minimumLife);
         showing = null;
         Leave();

@@ -277,17 +277,18 @@ public class Shatter_COR : IRemoteCall, IMessenger
 	#endregion
 	#region Events
 
-	private void BroadcastDetach(int index, IMessenger Iteration, Args args)
+	private void BroadcastDetach(int index, IMessenger Iteration, Args args, EasyDictionary data = null)
 	{
 		if(EventBroadcaster.active != null)
 		{
 			// The direction and collide type travel as separate floats and a byte so RemoteCall
-			// can rebuild the Args on every receiver.
+			// can rebuild the Args on every receiver; the damage type that broke it goes along.
 			EventBroadcaster.active.BroadcastWithLocal(this, "Detach", (ushort)index, Iteration, new Hashtable{
 				{"t", (byte)args.CollideType},
 				{"dx", args.Direction.x},
 				{"dy", args.Direction.y},
 				{"dz", args.Direction.z},
+				{"DamageType", data?.Get<string>("DamageType", "") ?? ""},
 			});
 			// Score goes only to player-backed senders; the local score counter moves only for the
 			// local player, while the score event goes to the sender either way.
@@ -874,7 +875,7 @@ public class Shatter_COR : IRemoteCall, IMessenger
 		{
 			if(Info.mExistance == Definition.NodeInfo.Existance.Attached)
 			{
-				BroadcastDetach(i, args.Source, args);
+				BroadcastDetach(i, args.Source, args, data);
 			}
 			// Consume only follows on chunks still enabled, so a chunk already consumed is not
 			// consumed twice.

@@ -96,6 +96,7 @@ public class Viewer : MonoBehaviour
         if (Mesh != null)
         {
             Mesh.Return();
+            Mesh = null;
         }
     }
 

@@ -268,6 +268,9 @@ namespace UnityEngine
             }
             if (obj is GameObject go)
             {
+                // As the engine does, every script of the object and its children is disabled
+                // before any part of them is destroyed.
+                go.SetActive(false);
                 foreach (var child in go.transform.children.ToArray())
                 {
                     DestroyNow(child.gameObject);

@@ -122,6 +122,42 @@ namespace UnityEngine
     }
 
     /// <summary>
+    /// Moves its object by the motion asked for, then tells the object's scripts
+    /// OnControllerColliderHit for each other solid collider its box overlaps; nothing stops it.
+    /// </summary>
+    public class CharacterController : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public float radius { get; set; } = 0.5f;
+
+        public float height { get; set; } = 2;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                var scale = this.transform.lossyScale;
+                var size = Vector3.Scale(new Vector3(this.radius * 2, this.height, this.radius * 2), scale);
+                return new Bounds(this.transform.TransformPoint(this.center), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
+            }
+        }
+
+        public void Move(Vector3 motion)
+        {
+            this.transform.position += motion;
+            var box = this.bounds;
+            foreach (var other in Object.FindObjectsOfType<Collider>())
+            {
+                if (other.enabled && !other.isTrigger && other.gameObject != this.gameObject && box.Intersects(other.bounds))
+                {
+                    this.gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = other, point = other.bounds.center }, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+        }
+    }
+
+    /// <summary>
     /// Keeps its parameters; nothing plays.
     /// </summary>
     public class Animator : Behaviour
