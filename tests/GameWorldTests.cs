@@ -139,6 +139,105 @@ public class GameWorldTests : GameTest
         Assert.InRange(own, 240, 360);
     }
 
+    /// <summary>
+    /// A bot, set up as the arena sets up its players.
+    /// </summary>
+    private static PlayerController Bot(Vector3 at, int seed)
+    {
+        EventBroadcaster.active = new ArenaController.NetBroad();
+        var bot = new GameObject("Bot", typeof(CharacterController)).AddComponent<PlayerController>();
+        bot.position = at;
+        bot.SetupAsNet(new System.Random(seed));
+        return bot;
+    }
+
+    /// <summary>
+    /// Runs the body with the bots' settings holding only this personality and a path that goes
+    /// straight on.
+    /// </summary>
+    private static void WithPersonality(BotPersonality personality, Action body)
+    {
+        var shipped = Resources.Load<BotSettings>("Settings/Bots");
+        var settings = ScriptableObject.CreateInstance<BotSettings>();
+        settings.personalities.Add(personality);
+        settings.communalInputPaths.Add(new InputPath { fullPath = new[] { new InputPath.PathAction { rotationTime = 1, waitTime = 10 } } });
+        Resources.Register("Settings/Bots", settings);
+        try
+        {
+            body();
+        }
+        finally
+        {
+            Resources.Register("Settings/Bots", shipped);
+        }
+    }
+
+    [Fact]
+    public void BotsGoForABuildingInTheirSearchRangeAndBreakIt()
+    {
+        var tower = this.Building("Test/BotTower", Vector3.zero);
+        var bots = new[] { Bot(new Vector3(30, 0, 0), 1), Bot(new Vector3(-30, 0, 0), 2), Bot(new Vector3(0, 0, -30), 3) };
+        var closest = bots.Select(b => float.MaxValue).ToArray();
+        Assert.True(Frames.RunUntil(() =>
+        {
+            for (int i = 0; i < bots.Length; i++)
+            {
+                closest[i] = Mathf.Min(closest[i], new Vector3(bots[i].position.x, 0, bots[i].position.z).magnitude);
+            }
+            return tower.instance.Instance.CountAttached() == 0;
+        }, 5));
+        Assert.All(closest, d => Assert.True(d < 10));
+    }
+
+    [Fact]
+    public void ABotTurnsOnAPlayerInItsAggroRangeByItsRampageOdds()
+    {
+        var personality = new BotPersonality { playerAggroRange = 50, initialAggroOdds = 0 };
+        personality.advanced.rampageAggroInitialOdds = 1;
+        personality.advanced.rampagePerPlayerAggroOdds = AnimationCurve.Linear(0, 1, 1, 1);
+        WithPersonality(personality, () =>
+        {
+            var player = GameCoreTests.LocalPlayer(Vector3.zero);
+            var bot = Bot(new Vector3(0, 0, 8), 1);
+            Frames.Run(20);
+            Assert.True(bot.position.z > 12);
+
+            bot.props.IsRampaging = true;
+            Assert.True(Frames.RunUntil(() => (bot.position - player.position).magnitude < 3, 3));
+        });
+    }
+
+    [Fact]
+    public void ADistractedBotFollowsItsPathInsteadOfTheBuilding()
+    {
+        this.Building("Test/Passed", new Vector3(0, 0, -20));
+        var personality = new BotPersonality { distractionOdds = 1, distractionTimeMin = 10, distractionTimeMax = 10 };
+        personality.advanced.distractionRerollMin = personality.advanced.distractionRerollMax = 0;
+        WithPersonality(personality, () =>
+        {
+            var bot = Bot(Vector3.zero, 1);
+            Frames.Run(30);
+            Assert.True(bot.position.z > 10);
+        });
+    }
+
+    [Fact]
+    public void ABotWanderingTurnsBackAtTheEdgeOfTheWorld()
+    {
+        GameCoreTests.TutorialBlock();
+        var generator = new Generator(7);
+        generator.BeginLoadBlock(new Generator.BlockGenArgs { position = new Generator.Coord(0, 0), First = true });
+        Assert.True(Frames.RunUntil(() => generator.Loaders == 0));
+        WithPersonality(new BotPersonality(), () =>
+        {
+            var bot = Bot(new Vector3(0, 0, 250), 1);
+            var seen = new List<float>();
+            Frames.RunUntil(() => { seen.Add(bot.position.z); return false; }, 3);
+            Assert.InRange(seen.Max(), 275, 300);
+            Assert.True(seen.Last() < seen.Max() - 10);
+        });
+    }
+
     private static GameObject Prefab(string name, params Type[] components)
     {
         var prefab = new GameObject(name);
