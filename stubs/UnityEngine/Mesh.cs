@@ -102,6 +102,15 @@ namespace UnityEngine
         /// The box in the world that holds the collider, rotation left out.
         /// </summary>
         public virtual Bounds bounds => new Bounds(this.transform.position, Vector3.zero);
+
+        /// <summary>
+        /// A box of this size around a local centre, as it stands in the world.
+        /// </summary>
+        protected Bounds WorldBox(Vector3 center, Vector3 size)
+        {
+            var scaled = Vector3.Scale(size, this.transform.lossyScale);
+            return new Bounds(this.transform.TransformPoint(center), new Vector3(Math.Abs(scaled.x), Math.Abs(scaled.y), Math.Abs(scaled.z)));
+        }
     }
 
     public class BoxCollider : Collider
@@ -110,15 +119,7 @@ namespace UnityEngine
 
         public Vector3 size { get; set; } = Vector3.one;
 
-        public override Bounds bounds
-        {
-            get
-            {
-                var scale = this.transform.lossyScale;
-                var size = Vector3.Scale(this.size, scale);
-                return new Bounds(this.transform.TransformPoint(this.center), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
-            }
-        }
+        public override Bounds bounds => this.WorldBox(this.center, this.size);
     }
 
     /// <summary>
@@ -133,15 +134,7 @@ namespace UnityEngine
 
         public float height { get; set; } = 2;
 
-        public override Bounds bounds
-        {
-            get
-            {
-                var scale = this.transform.lossyScale;
-                var size = Vector3.Scale(new Vector3(this.radius * 2, this.height, this.radius * 2), scale);
-                return new Bounds(this.transform.TransformPoint(this.center), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
-            }
-        }
+        public override Bounds bounds => this.WorldBox(this.center, new Vector3(this.radius * 2, this.height, this.radius * 2));
 
         public void Move(Vector3 motion)
         {
