@@ -77,7 +77,7 @@ public class BotLogic
 
         this.Aggro(delta, rampage, position);
         this.Distract(delta);
-        if (this.prey == null && this.distractionLeft <= 0 && !this.Standing(this.building, position, this.personality.maxBuildingSearchRange))
+        if (this.prey == null && this.distractionLeft <= 0 && !(this.Standing(this.building) && Shatter.Collision.Manager.AllActive.Contains(this.building) && Distance(this.building, position) <= this.personality.maxBuildingSearchRange))
         {
             this.building = this.FindBuilding(position);
         }
@@ -186,14 +186,18 @@ public class BotLogic
     }
 
     /// <summary>
-    /// Whether a building is still active, breakable, has chunks left and lies within range.
+    /// Whether a building is breakable and has chunks left.
     /// </summary>
-    private bool Standing(Shatter_COR target, Vector3 position, float range)
+    private bool Standing(Shatter_COR target)
     {
-        return target != null && Shatter.Collision.Manager.AllActive.Contains(target)
+        return target != null
             && (target.LoadedDefinition.PropertyMask & Shatter.Definition.BuildingType.Indestructable) == 0
-            && target.Instance.CountAttached() > 0
-            && Flat(target.Instance.AverageCenter() - position).magnitude <= range;
+            && target.Instance.CountAttached() > 0;
+    }
+
+    private static float Distance(Shatter_COR target, Vector3 position)
+    {
+        return Flat(target.Instance.AverageCenter() - position).magnitude;
     }
 
     /// <summary>
@@ -202,20 +206,16 @@ public class BotLogic
     /// </summary>
     private Shatter_COR FindBuilding(Vector3 position)
     {
-        foreach (float range in new[] { this.personality.minBuildingSearchRange, this.personality.maxBuildingSearchRange })
-        {
-            var found = Shatter.Collision.Manager.AllActive
-                .Where(b => this.Standing(b, position, range))
-                .Select(b => (Building: b, Distance: Flat(b.Instance.AverageCenter() - position).magnitude))
-                .OrderByDescending(b => b.Building.LoadedDefinition.ScorePerChunk * b.Building.Instance.CountAttached() * this.personality.advanced.buildingDistHeuristic.Evaluate(Mathf.Clamp01(b.Distance / this.personality.maxBuildingSearchRange)))
-                .ThenBy(b => b.Distance)
-                .FirstOrDefault().Building;
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
+        var inRange = Shatter.Collision.Manager.AllActive
+            .Where(this.Standing)
+            .Select(b => (Building: b, Distance: Distance(b, position)))
+            .Where(b => b.Distance <= this.personality.maxBuildingSearchRange)
+            .ToList();
+        var near = inRange.Where(b => b.Distance <= this.personality.minBuildingSearchRange).ToList();
+        return (near.Count > 0 ? near : inRange)
+            .OrderByDescending(b => b.Building.LoadedDefinition.ScorePerChunk * b.Building.Instance.CountAttached() * this.personality.advanced.buildingDistHeuristic.Evaluate(Mathf.Clamp01(b.Distance / this.personality.maxBuildingSearchRange)))
+            .ThenBy(b => b.Distance)
+            .FirstOrDefault().Building;
     }
 
     /// <summary>
