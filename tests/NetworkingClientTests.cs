@@ -113,4 +113,62 @@ public class NetworkingClientTests
         client.Stop();
         listener.Stop();
     }
+
+    private class HeldClient : DualStackClient
+    {
+        public Socket TcpSocket => tcpClient.Client;
+        public Socket UdpSocket => udpClient.Client;
+    }
+
+    /// <summary>
+    /// A send thread that ends closes the sockets of its own connection, even one the peer
+    /// dropped, and leaves those of a connection made again in the meantime.
+    /// </summary>
+    [Fact]
+    public void AnEndingSendThreadClosesOnlyItsOwnConnection()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new HeldClient { GetSupportedAddressFamily = () => IPv6SupportType.IPv4 };
+        var ended = new ManualResetEventSlim();
+        bool connected = false, reconnecting = false;
+        byte reason = 0;
+        client.OnConnected = () => connected = true;
+        client.OnDisconnected = r => reason = r;
+        client.OnDebugMessage = m =>
+        {
+            if (m == "Ending Send Thread") ended.Set();
+            if (m.StartsWith("Beginning") && reconnecting) ended.Wait(5000);
+        };
+        client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        var peer = listener.AcceptTcpClient();
+        Assert.True(Pump(client, () => connected));
+        Socket tcp = client.TcpSocket, udp = client.UdpSocket;
+
+        peer.LingerState = new LingerOption(true, 0);
+        peer.Close();
+        Assert.True(Pump(client, () => reason == 254));
+        Assert.True(ended.Wait(5000));
+        Assert.True(tcp.SafeHandle.IsClosed);
+        Assert.True(udp.SafeHandle.IsClosed);
+        listener.Stop();
+
+        using var server = new StandInServer();
+        server.Start(0, 0);
+        var received = new List<string>();
+        client.OnMessage = m => received.Add(Encoding.UTF8.GetString((byte[])m, 0, m.Length));
+        connected = false;
+        client.Connect("127.0.0.1", server.SocketPort);
+        Assert.True(Pump(client, () => connected));
+        ended.Reset();
+        reconnecting = true;
+        client.Disconnect(1);
+        client.Connect("127.0.0.1", server.SocketPort);
+        Assert.True(Pump(client, () => client.isConnected));
+        Assert.True(ended.IsSet);
+        client.SendData(Message("after reconnecting"), MessageProtocol.Tcp);
+        Assert.True(Pump(client, () => received.Count == 1));
+        Assert.Equal("after reconnecting", received[0]);
+        client.Stop();
+    }
 }

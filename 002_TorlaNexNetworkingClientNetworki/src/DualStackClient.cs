@@ -195,6 +195,8 @@ namespace TorlaNex.Networking.Client.Networking
 			catch (Exception e)
 			{
 				this.RaiseError(e);
+				((TcpClient)result.AsyncState).Close();
+				this.udpClient.Close();
 				this.Disconnect(253);
 			}
 		}
@@ -304,7 +306,9 @@ namespace TorlaNex.Networking.Client.Networking
 			{
 				if (messageRead <= 0)
 				{
-					this.Disconnect(254);// Stale Connection
+					// Stale Connection; an earlier connection closed by its send thread leaves the
+					// current one alone.
+					if (client == this.tcpClient) this.Disconnect(254);
 				}
 				else
 				{
@@ -336,13 +340,17 @@ namespace TorlaNex.Networking.Client.Networking
 		{
 			// Each datagram starts with a 16-byte session GUID, which is skipped before
 			// decryption.
-			this.udpClient = result.AsyncState as UdpClient;
+			var udpClient = result.AsyncState as UdpClient;
 			byte[] data = null;
 			try
 			{
 				IPEndPoint remoteEndPoint = null;
-				data = this.udpClient.EndReceive(result, ref remoteEndPoint);
-				this.udpClient.BeginReceive(OnEndRecieveUdp, this.udpClient);
+				data = udpClient.EndReceive(result, ref remoteEndPoint);
+				udpClient.BeginReceive(OnEndRecieveUdp, udpClient);
+			}
+			catch (ObjectDisposedException)
+			{
+				// Closed with its connection by the send thread.
 			}
 			catch (Exception e)
 			{
@@ -435,17 +443,15 @@ namespace TorlaNex.Networking.Client.Networking
 							outputIndex++;
 						}
 
+						udpClient.BeginSend(udpRecievedBytes, udpRecievedBytes.Length, OnEndSendUdp, udpClient);
+
 						ObjectPool<ByteArr>.Return(bytes);
-
-						bytes = udpRecievedBytes;
-
-						udpClient.BeginSend(bytes, bytes.Length, OnEndSendUdp, udpClient);
 						return;
 					}
 					catch(Exception e)
 					{
 						// If building or sending the datagram fails, execution falls through and
-						// the message is queued for TCP.
+						// the message, without the session prefix, is queued for TCP.
 						this.RaiseError(e);
 					}
 				}
@@ -483,6 +489,8 @@ namespace TorlaNex.Networking.Client.Networking
 		protected void ProcessOutgoingMessageQueue()
 		{
 			this.OnDebugMessage("Starting Send Thread");
+			var client = this.tcpClient;
+			var udp = this.udpClient;
 			// Keeps running after disconnect until the queue is empty, flushing pending messages
 			// before closing.
 			while (this.mState == ConnectionState.Connected || outgoingTcpMessageQueue.Count > 0)
@@ -513,24 +521,22 @@ namespace TorlaNex.Networking.Client.Networking
 				if (D_Send) this.OnDebugMessage(this.mState + ":" + outgoingTcpMessageQueue.Count + (DualStackClient.Current == this).ToString());
 			}
 
-			if (this.tcpClient != null)
+			if (client != null)
 			{
 				try
 				{
-					if (tcpClient.Connected)
-					{
-						this.tcpClient.Close();
-					}
+					client.Close();
+					udp.Close();
 				}
 				catch
 				{
 				}
 			}
-			this.tcpClient = null;
+			Interlocked.CompareExchange(ref this.tcpClient, null, client);
 			this.OnDebugMessage("Disconnected from Server");
 			this.OnDebugMessage("Ending Send Thread");
 
-			sendQueueProcessorThread = null;
+			Interlocked.CompareExchange(ref sendQueueProcessorThread, null, Thread.CurrentThread);
 		}
 
 		public void DebugSendThread()
