@@ -98,6 +98,10 @@ public class GameWorldTests : GameTest
         UnityEngine.Object.DestroyImmediate(viewer.gameObject);
     }
 
+    /// <summary>
+    /// A ranged building wakes in view and breaks what enters its trigger; an item link not yet
+    /// woken takes a respawn call.
+    /// </summary>
     [Fact]
     public void ARangedBuildingWakesInViewAndBreaksWhatEntersItsTrigger()
     {
@@ -122,6 +126,11 @@ public class GameWorldTests : GameTest
         Assert.True(Frames.RunUntil(() => mesh.vertices[0] == mesh.vertices[3], 2));
         camera.transform.position = new Vector3(0, 0, 5000);
         Assert.True(ranged.CheckToggle());
+
+        var link = new DefinitionCollection.CreateOnRangeLink(GameCoreTests.Reference("Test/Ranged"), new Bounds(Vector3.zero, Vector3.one * 1000), Matrix4x4.identity, 1);
+        link.RemoteCall("Respawn");
+        Assert.False(link.ValidTarget);
+        link.Clean();
     }
 
     [Fact]

@@ -54,6 +54,37 @@ public class ShatterDataTests
         Assert.Equal(new Bounds(new Vector3(0.5f, 0.5f, 0.5f), Vector3.one), loaded.Collection[0].Bounds);
     }
 
+    /// <summary>
+    /// A definition of two placed configs: its own override for a chunk goes to that chunk of the
+    /// flattened table, and a config's override to that chunk of the config.
+    /// </summary>
+    [Fact]
+    public void ADefinitionsOverridesReachTheChunksTheyName()
+    {
+        var config = new Config(new[] { Cube(Vector3.zero, new Color32(1, 1, 1, 255)), Cube(Vector3.up, new Color32(1, 1, 1, 255)) });
+        var drop = new PropertyOverrides { Index = 1 };
+        drop.property.Add(new Property_Bool(Property.ID.DisableNotifications, true));
+        config.Overrides = new[] { drop };
+        var configBytes = new byte[config.FileSize];
+        int index = 0;
+        config.Serialize(configBytes, ref index);
+        Resources.Register("Test/PairConfig", new TextAsset(null, configBytes));
+        var placed = new[] { Vector3.zero, Vector3.right * 3 }.Select(at => new Definition.ConfigInstance(GameCoreTests.Reference("Test/PairConfig"), at, Vector3.zero, Vector3.one)).ToArray();
+        var definition = new Definition(placed);
+        var own = new PropertyOverrides { Index = 2 };
+        own.property.Add(new Property_Float(Property.ID.ScorePerChunk, 7));
+        var bytes = new byte[definition.FileSize + own.FileSize];
+        index = 0;
+        definition.Serialize(bytes, ref index);
+        bytes[index - 1] = 1;
+        own.Serialize(bytes, ref index);
+
+        index = 0;
+        var loaded = new Definition(bytes, ref index);
+        Assert.Equal(new[] { false, false, true, false }, Enumerable.Range(0, 4).Select(i => loaded.GetProperty<Property_Float>(i, Property.ID.ScorePerChunk) != null));
+        Assert.Equal(new[] { false, true, false, true }, Enumerable.Range(0, 4).Select(i => loaded.GetProperty<Property_Bool>(i, Property.ID.DisableNotifications) != null));
+    }
+
     [Fact]
     public void APropertyTreeWithNestedAndRandomArraysRoundTrips()
     {

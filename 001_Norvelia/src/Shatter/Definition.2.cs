@@ -99,7 +99,7 @@ namespace Shatter
                         ActiveThreadState = false;
                         SetActive(true);
                     }
-                    else
+                    else if (Controller != null)
                     {
                         Controller.instance.RegenerateNodes();
                     }
@@ -126,8 +126,9 @@ namespace Shatter
                 b = Rampage_Tools.LocalBoundsToWorld(b, pos);
                 grid = b;
 
-                // The activation range is the world bounds with extents scaled by 2 when x extent
-                // is over 100, else by 4; an x extent of 50 gives 200, one of 150 gives 300.
+                // The activation range takes the world extents times 2 as its size when the x
+                // extent is over 100, else times 4, as the view ranges do; an x extent of 50 gives
+                // a range 200 wide, one of 150 gives 300.
                 bounds = new Bounds(b.center, b.extents * (b.extents.x  > 100 ? 2 : 4));
                 // Outside play mode or on a networked session the item is activated at once
                 // instead of waiting on range checks.

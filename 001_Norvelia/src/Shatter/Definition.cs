@@ -172,7 +172,8 @@ namespace Shatter
             }
 
             // Written as center then full size; Deserialize passes the size straight to the Bounds
-            // constructor.
+            // constructor. A definition built from configs takes the same bounds.
+            bounds = creator;
             creator.center.Serialize(stream, ref index);
             (creator.extents * 2).Serialize(stream, ref index);
 
@@ -394,9 +395,11 @@ namespace Shatter
                         }
                     }
                 }
+                // The definition's overrides are matched against ChunkID, the chunk's index in the
+                // flattened table.
                 for (I = 0; I < Def.Length; I++)
                 {
-                    if (Def[I].Index == configID)
+                    if (Def[I].Index == ChunkID)
                     {
                         array = Def[I].property;
                         for (int j = 0; j < array.Length; j++)

@@ -55,12 +55,10 @@ namespace Shatter
             public MeshInstance(int NeededV, int NeededT)
             {
                 int vs = Mathf.Max(NeededV, MeshInstance.vertSize);
-                // The triangle floor reuses vertSize, not TriSize, so a default mesh holds 10000
-                // indices, not 18000.
-                int ts = Mathf.Max(NeededT, MeshInstance.vertSize);
+                int ts = Mathf.Max(NeededT, MeshInstance.TriSize);
 
                 // Rounds up so whole triangles fit; a length already divisible by 3 still gains 3,
-                // e.g. 10000 becomes 10002 and 9999 becomes 10002.
+                // e.g. 18000 becomes 18003 and 17999 becomes 18003.
                 ts += 3 - (ts % 3);
 
                 m = new Mesh();
@@ -226,6 +224,9 @@ namespace Shatter
                 }
 
                 i = 0;
+                // Colours are read from a copy, so a new range laid over another piece's old one
+                // cannot overwrite colours not yet copied.
+                Color32[] oldColors = (Color32[])Colors.Clone();
                 foreach (MeshChunk ai in AllChunks)
                 {
                     c = newChunk[i];
@@ -235,9 +236,7 @@ namespace Shatter
 
                     for (int v = c.Start, n = ai.Verticies.Start; v <= c.End; v++, n++)
                     {
-                        // If the new range overlaps the old one at a higher offset, earlier writes
-                        // overwrite colours not yet copied.
-                        Colors[n] = Colors[v];
+                        Colors[n] = oldColors[v];
                     }
                 }
             }

@@ -90,7 +90,8 @@ namespace Shatter
         
         void Update()
         {
-            if (Nodes != null)
+            // Detached chunks wait while the instance is deactivated.
+            if (Instance != null && Nodes != null)
             {
                 NodeInfo info;
                 // Runs backwards because entries are removed during the loop.
@@ -105,10 +106,10 @@ namespace Shatter
                         physics += info.Velocity * Time.deltaTime;
                         
 
-                        // When the terrain height at this object's position is more than 50 above
-                        // the chunk's y, the chunk is collapsed, disabled and dropped from the
-                        // list.
-                        if (Generator.active.getHeight(transform.position) > physics.y + 50)
+                        // When the terrain height under the chunk is more than 50 above the chunk's
+                        // world y, the chunk is collapsed, disabled and dropped from the list.
+                        Vector3 world = transform.TransformPoint(physics);
+                        if (Generator.active.getHeight(world) > world.y + 50)
                         {
                             info.TRS *= Matrix4x4.Scale(Vector3.zero);
                             info.Enabled = false;
