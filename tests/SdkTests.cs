@@ -42,6 +42,9 @@ public class SdkTests : ServerTest
     [Fact]
     public void DeviceAccountCreatesLogsInBindsUnbindsAndLogsOut()
     {
+        var lines = new List<string>();
+        var console = Debug.Logged;
+        Debug.Logged = (type, text) => { lines.Add(text); console(type, text); };
         Start();
         Assert.Equal(ResponseTypes.FAILED_BAD_DATA, Await<Accounts.AuthenticationResponseModel>(h => Accounts.Login(AuthenticationMethods.Device, h)).Status);
         var created = Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create(AuthenticationMethods.Device, h));
@@ -59,6 +62,8 @@ public class SdkTests : ServerTest
         Assert.Equal(ResponseTypes.SUCCESS, again.Status);
         Assert.Equal(created.Session.Id, again.Session.Id);
         Assert.False(again.Session.IsNewAccount);
+        Debug.Logged = console;
+        Assert.DoesNotContain(lines, l => l.Contains(SystemInfo.deviceUniqueIdentifier));
     }
 
     [Fact]
@@ -149,8 +154,11 @@ public class SdkTests : ServerTest
         Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create(AuthenticationMethods.Device, h));
         Assert.Equal(1, Await<int>(h => Data.Utils.GetCloudMetadataVersion("metadata", (c, v) => h(v))));
         Assert.Equal(50, Await<Metadata>(h => Data.Utils.UpdateMetadata<Metadata>("metadata", (c, m) => h(m))).MaxLevel);
+        Data.Utils.GetCloudMetadataVersions(new List<string> { "metadata" }, null);
+        Frames.Run(30);
 
         this.server.Dispose();
+        Assert.Equal(1, Await<int>(h => Data.Utils.GetCloudMetadataVersion("metadata", (c, v) => h(v))));
         Assert.Null(Await<Metadata>(h => Data.Utils.LoadMetadata<Metadata>(Data.DataTypes.Cloud, "metadata", (c, m) => h(m))));
         Assert.Equal(50, Await<Metadata>(h => Data.Utils.LoadMetadata<Metadata>(Data.DataTypes.Local, "metadata", (c, m) => h(m))).MaxLevel);
     }
@@ -164,6 +172,14 @@ public class SdkTests : ServerTest
         Assert.True(Await<bool>(h => Norvelia.Localization.SetLanguage(Languages.Spanish, h)));
         Assert.Equal(Languages.Spanish, Norvelia.Localization.CurrentLanguage);
         Assert.Equal("Jugar", Norvelia.Localization.Utils.GetString(1));
+        Assert.True(Await<bool>(h => Norvelia.Localization.SetLanguage(Languages.Spanish, h)));
+        Norvelia.Localization.SetLanguage(Languages.English, null);
+        Assert.True(Frames.RunUntil(() => Norvelia.Localization.Utils.GetString(1) == "Play"));
+        Resources.Register("Data/lexiconFrench", new TextAsset("{\"Strings\":[{\"Id\":1,\"String\":\"Jouer\"}]}", null));
+        Assert.True(Await<bool>(h => Norvelia.Localization.Utils.LoadLanguage(Languages.French, h)));
+        Assert.Equal("Jouer", Norvelia.Localization.Utils.GetString(1));
+        Resources.Register("Data/langinfo", new TextAsset("[{\"Id\":3}]", null));
+        Assert.Equal(3, Await<LanguageModel>(h => Norvelia.Localization.GetLanguageInfo(Languages.French, h)).Id);
 
         Assert.True(Await<bool>(h => Reports.Submit(ReportType.Bug, "the tower did not fall", "a@example.org", h)));
         Assert.Contains("the tower did not fall", Assert.Single(this.server.Reports));
@@ -207,6 +223,36 @@ public class SdkTests : ServerTest
         Assert.True(Frames.RunUntil(() => { second.Update(); return heard.Contains(friend.Id + " left"); }));
         Assert.Single(Groups.Utils.GetGroup(group).Members);
         second.Disconnect();
+    }
+
+    /// <summary>
+    /// A socket client connected again reads every message of the new connection, and nothing
+    /// of a frame the old one left half read.
+    /// </summary>
+    [Fact]
+    public void ASocketClientConnectedAgainReadsTheNewConnectionWhole()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var client = new JsonTCPClient<SocketOpModel>();
+        var heard = new List<string>();
+        client.OnMessageRecieved = op => heard.Add(op.Data);
+        Func<string, byte[]> frame = data => { var body = System.Text.Encoding.UTF8.GetBytes(CoreManager.Serialize(new SocketOpModel { Data = data })); return BitConverter.GetBytes(body.Length).Concat(body).ToArray(); };
+        foreach (var round in new[] { "first", "second" })
+        {
+            client.Connect("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            using var peer = listener.AcceptTcpClient();
+            Assert.True(Frames.RunUntil(() => { client.Update(); return client.isConnected; }));
+            peer.GetStream().Write(frame(round + " 1"));
+            Assert.True(Frames.RunUntil(() => { client.Update(); return heard.Contains(round + " 1"); }));
+            peer.GetStream().Write(frame(round + " 2"));
+            Assert.True(Frames.RunUntil(() => { client.Update(); return heard.Contains(round + " 2"); }));
+            peer.GetStream().Write(frame("never whole").Take(10).ToArray());
+            Frames.Run(5);
+            client.Disconnect();
+        }
+        Assert.Equal(new[] { "first 1", "first 2", "second 1", "second 2" }, heard);
+        listener.Stop();
     }
 
     [Fact]

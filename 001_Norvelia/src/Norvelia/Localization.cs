@@ -37,10 +37,13 @@ namespace Norvelia
         /// <param name="responseHandler">Called when the operation is complete. Returns immediately if the specified language is already loaded.</param>
         public static void SetLanguage(Languages language, Action<bool> responseHandler)
         {
-            // Returns without calling responseHandler when the language is already current, so
-            // callers waiting on the callback for that case never hear back.
+            // The language already current is reported loaded at once.
             if (CurrentLanguage == language)
+            {
+                if (responseHandler != null)
+                    responseHandler(true);
                 return;
+            }
 
             // When online the language is always downloaded fresh, skipping any local copy; the
             // disk and resource copies are only used offline.
@@ -70,7 +73,7 @@ namespace Norvelia
                     if (data == null)
                     {
                         //Check for a default in our resources.
-                        var res = Resources.Load(string.Format("Data\\{0}", container), typeof(TextAsset)) as TextAsset;
+                        var res = Resources.Load(string.Format("Data/{0}", container), typeof(TextAsset)) as TextAsset;
 
                         // No disk copy and no bundled default, so fetch from the server. The retry
                         // runs whether or not the download worked; if it failed, the lookup below
@@ -177,6 +180,7 @@ namespace Norvelia
             /// <param name="responseHandler">Called when the language has finished loading or when it fails.</param>
             public static void LoadLanguage(Languages language, Action<bool> responseHandler)
             {
+                responseHandler = responseHandler ?? (_ => { });
                 // The cache key is "lexicon" plus the enum name, and the same key is used when
                 // DownloadLanguage saves, so both paths share one local file.
                 Data.Utils.LoadLocal<LocalizedAppStringsModel>(string.Format("lexicon{0}", language.ToString()), (container, data) =>
@@ -185,7 +189,7 @@ namespace Norvelia
                     if (data == null)
                     {
                         //Check for a default in our resources.
-                        var res = Resources.Load(string.Format("Data\\{0}", container), typeof(TextAsset)) as TextAsset;
+                        var res = Resources.Load(string.Format("Data/{0}", container), typeof(TextAsset)) as TextAsset;
 
                         // The download path runs Validate and can fail, so an offline load with no
                         // local or bundled copy reports false through the handler.
@@ -204,9 +208,12 @@ namespace Norvelia
                             //Save it so we don't have to re-deserialize. We also need to save it so we can medify it with newly downloaded strings that don't exist.
                             Data.Utils.SaveLocal<LocalizedAppStringsModel>(container, d, (localContainer, success) =>
                             {
-                                // The reload runs even if the save failed; if the save keeps
-                                // failing this loops, since LoadLocal finds nothing each time.
-                                LoadLanguage(language, responseHandler);
+                                // A failed save reports false, as reloading would find nothing
+                                // again.
+                                if (success)
+                                    LoadLanguage(language, responseHandler);
+                                else
+                                    responseHandler(false);
                             });
                         }
 
@@ -228,8 +235,6 @@ namespace Norvelia
                     if (OnLanguageLoaded != null)
                         OnLanguageLoaded();
 
-                    // Called here without a null check, unlike in DownloadLanguage, so a null
-                    // handler throws after the language is already applied.
                     responseHandler(true);
 
                 });
@@ -242,6 +247,7 @@ namespace Norvelia
             /// <param name="responseHandler">Called when the operation has completed and returns success or failure.</param>
             public static void DownloadLanguage(Languages language, Action<bool> responseHandler)
             {
+                responseHandler = responseHandler ?? (_ => { });
                 // Online and a session are required but the socket is not; this goes through the
                 // web API.
                 if (Manager.Validate(Manager.ValidationOptions.Required, Manager.ValidationOptions.Required, Manager.ValidationOptions.Optional) != Manager.ResponseTypes.SUCCESS)
@@ -283,8 +289,8 @@ namespace Norvelia
                     })
                 }, (success, response) =>
                 {
-                    // All work, including applying and saving the strings, runs inside the handler
-                    // null check; with a null handler the download is thrown away.
+                    // A null handler was replaced by one that does nothing, so the strings are
+                    // still applied and saved.
                     if (responseHandler != null)
                     {
                         if (!success)

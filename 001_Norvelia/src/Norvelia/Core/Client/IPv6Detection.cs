@@ -50,19 +50,18 @@ namespace Norvelia.Core.Client
                             return false;
                         }
 
-                        // Ping.time is the round trip in milliseconds, so more than 3 counts as a
-                        // reply; the two branches below pair a reply with the other family's name
-                        // as written.
-                        if (ipv6Ping.time > 3 && ipv4Ping.time > 3)
+                        // Ping.time is the round trip in milliseconds and -1 without a reply, so 0
+                        // or more counts as a reply, however fast.
+                        if (ipv6Ping.time >= 0 && ipv4Ping.time >= 0)
                         {
                             Result = IPv6SupportType.IPv4and6;
                         }
-                        else if (ipv6Ping.time > 3 && ipv4Ping.time <= 3)
+                        else if (ipv6Ping.time >= 0 && ipv4Ping.time < 0)
                         {
                             Result = IPv6SupportType.IPv6;
                             Debug.Log("IPv4 test failed");
                         }
-                        else if (ipv4Ping.time > 3 && ipv6Ping.time <= 3)
+                        else if (ipv4Ping.time >= 0 && ipv6Ping.time < 0)
                         {
                             Result = IPv6SupportType.IPv4;
                             Debug.Log("IPv6 test failed");

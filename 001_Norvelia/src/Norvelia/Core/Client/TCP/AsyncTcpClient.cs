@@ -51,6 +51,9 @@ namespace Norvelia.Core.Client.TCP
             mClient.ReceiveTimeout = 5000;
 
             recieveBuffer = new byte[mBufferSize];
+            // A new connection reads again and keeps nothing of the last one's partial frame.
+            shuttingDown = false;
+            previousRecieveBuffer = null;
 
             mState = ConnectionState.Connecting;
             mClient.BeginConnect(hostName, port, new AsyncCallback(OnEndConnect), mClient);
@@ -73,7 +76,8 @@ namespace Norvelia.Core.Client.TCP
                     }
                     catch
                     {
-
+                        // Not connected yet, so there is no stream; the socket is still closed.
+                        mClient.Close();
                     }
                 }
 
@@ -251,7 +255,9 @@ namespace Norvelia.Core.Client.TCP
             {
                 if (bufferLength <= 0)
                 {
-                    Disconnect();
+                    // A read of an earlier, closed connection leaves the current one alone.
+                    if (client == mClient)
+                        Disconnect();
                 }
                 else
                 {

@@ -20,9 +20,9 @@ namespace Norvelia.Core.Client.Utilities
 
         public new void Remove(T item)
         {
-            // The event fires even when the item was not in the list.
-            base.Remove(item);
-            OnItemRemoved?.Invoke(item);
+            // The event fires only when the item was in the list.
+            if (base.Remove(item))
+                OnItemRemoved?.Invoke(item);
         }
     }
 }

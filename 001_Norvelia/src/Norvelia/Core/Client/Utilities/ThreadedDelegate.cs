@@ -291,6 +291,9 @@ namespace Norvelia.Core.Client.Utilities
 
             if (pushToFront)
             {
+                // The queue stays locked from this drain to the refill below, so the worker takes
+                // nothing in between.
+                Monitor.Enter(workerThreadInvoke);
                 backupTasks = PooledList<Action>.Get(workerThreadInvoke.CountSafe);
 
                 while (workerThreadInvoke.CountSafe > 0)
@@ -325,6 +328,7 @@ namespace Norvelia.Core.Client.Utilities
                 }
 
                 backupTasks.ReturnToPool();
+                Monitor.Exit(workerThreadInvoke);
             }
         }
 

@@ -118,9 +118,8 @@ namespace Norvelia.Core.Client.Modules.Accounts
                 Data = Manager.Serialize(info)
             };
 
-            // This logs the serialized request data in full, including the identifier and
-            // location.
-            Debug.Log(opInfo.Action + ":" + opInfo.ApplicationId + ":" + opInfo.OrganizationId + ":" + opInfo.Data);
+            // The request data, with the device identifier and location, stays out of the log.
+            Debug.Log(opInfo.Action + ":" + opInfo.ApplicationId + ":" + opInfo.OrganizationId);
 
             Manager.SendWebOp(opInfo, (success, response) =>
             {
@@ -129,9 +128,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
 
                 if (!success)
                 {
-                    // info is never null in this callback, because it was filled in above before
-                    // the request was sent.
-                    Debug.LogErrorFormat("LoginResponse [Device]: Failed to login with device [{0}]. Error [{1}]", info.Id, response);
+                    Debug.LogErrorFormat("LoginResponse [Device]: Failed to login with device. Error [{0}]", response);
                     if (response.Contains("500"))
                         returnResponse.Status = ResponseTypes.FAILED_SERVER_ERROR;
                     else
@@ -143,7 +140,7 @@ namespace Norvelia.Core.Client.Modules.Accounts
 
                     if (userSession == null)
                     {
-                        Debug.LogErrorFormat("LoginResponse [Device]: Unable to login with device [{0}]. Session was null", info.Id);
+                        Debug.LogErrorFormat("LoginResponse [Device]: Unable to login with device. Session was null");
                         returnResponse.Status = ResponseTypes.FAILED_BAD_DATA;
                     }
                     else

@@ -76,14 +76,14 @@ namespace Norvelia.Core.Client.Modules.Data
                 {
                     if (responseHandler != null)
                     {
-                        if (!success)
+                        // An empty reply, a container with no version yet, gives -1 as in
+                        // GetMetadataVersion; Convert.ToInt32 throws on any other non-integer.
+                        if (!success || response.Length == 0)
                         {
                             responseHandler(container, -1);
                             return;
                         }
 
-                        // Convert.ToInt32 throws on a reply that is not an integer. An empty reply
-                        // is not guarded here, unlike in GetMetadataVersion.
                         responseHandler(container, Convert.ToInt32(response));
                     }
                 }
@@ -135,7 +135,7 @@ namespace Norvelia.Core.Client.Modules.Data
                 {
                     if (responseHandler != null)
                     {
-                        if (!success)
+                        if (!success || response.Length == 0)
                         {
                             responseHandler(container, -1);
                             return;
@@ -359,6 +359,11 @@ namespace Norvelia.Core.Client.Modules.Data
                 },
                 delegate(bool success, string response)
                 {
+                    // The reply replaces the cache outright, with or without a handler. Names not
+                    // in this reply drop out of the cache.
+                    if (success)
+                        CachedVersions = Manager.Deserialize<List<ContainerModel>>(response);
+
                     if (responseHandler != null)
                     {
                         if (!success)
@@ -366,10 +371,6 @@ namespace Norvelia.Core.Client.Modules.Data
                             responseHandler(defaults);
                             return;
                         }
-
-                        // The reply replaces the cache outright. Names not in this reply drop out
-                        // of the cache.
-                        CachedVersions = Manager.Deserialize<List<ContainerModel>>(response);
 
                         responseHandler(CachedVersions);
                     }

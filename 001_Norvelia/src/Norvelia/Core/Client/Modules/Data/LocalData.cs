@@ -196,11 +196,20 @@ namespace Norvelia.Core.Client.Modules.Data
 
             using (MemoryStream encryptionStream = new MemoryStream())
             {
-                using (CryptoStream encrypt = new CryptoStream(encryptionStream, aes.CreateDecryptor(), CryptoStreamMode.Write))
-                    encrypt.Write(input, 0, input.Length);
+                try
+                {
+                    using (CryptoStream encrypt = new CryptoStream(encryptionStream, aes.CreateDecryptor(), CryptoStreamMode.Write))
+                        encrypt.Write(input, 0, input.Length);
+                }
+                catch (CryptographicException)
+                {
+                    // A wrong key or corrupt data throws when the stream is disposed, and gives
+                    // null, as a missing file does.
+                    return null;
+                }
 
                 // Reads the result after the CryptoStream's using ends, so the padding has been
-                // processed. A wrong key or corrupt data throws when the stream is disposed.
+                // processed.
                 return encryptionStream.ToArray();
             }
         }
