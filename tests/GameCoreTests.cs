@@ -129,16 +129,21 @@ public class GameCoreTests : GameTest
         var lines = new List<string>();
         var console = Debug.Logged;
         Debug.Logged = (type, text) => lines.Add(text);
+        var odds = AbilityBoxPlaceholder.randomAbilityPool.Select(p => p.chooseOdds).ToArray();
         try
         {
+            foreach (var p in AbilityBoxPlaceholder.randomAbilityPool)
+                p.chooseOdds = p.ability == AbilityBoxPlaceholder.PowerUpAbility.Rampage ? 1 : 0;
             player.position = new Vector3(-19.5f, 0.2f, 0.5f);
             Assert.True(Frames.RunUntil(() => player.Player.ActiveAbility != null || player.props.RampageMeterTotal > 0, 3));
         }
         finally
         {
             Debug.Logged = console;
+            for (int i = 0; i < odds.Length; i++)
+                AbilityBoxPlaceholder.randomAbilityPool[i].chooseOdds = odds[i];
         }
-        Assert.Contains(lines, l => l.StartsWith("Banner: ") && l.EndsWith("!"));
+        Assert.Contains("Banner: Rampage!", lines);
     }
 
     [Fact]

@@ -86,7 +86,15 @@ public class GameScreenTests : GameTest
         trigger.BannerID = "Tutorial04a";
         zone.GetComponent<BoxCollider>().isTrigger = true;
         zone.SetActive(true);
+        var gate = new GameObject("Gate", typeof(BoxCollider));
+        gate.transform.position = new Vector3(500, 0, 500);
+        gate.SetActive(false);
+        var early = gate.AddComponent<TutorialPause>();
+        (early.EnableAtTutorialLevel, early.TutorialLevelToTriggerFrom, early.NotReadyYetBanner) = (SaveData.TutorialLevel, SaveData.TutorialLevel, "Tutorial04a");
+        gate.SetActive(true);
         Frames.Step();
+        Assert.True(gate.GetComponent<BoxCollider>().isTrigger);
+        UnityEngine.Object.DestroyImmediate(gate);
 
         new GameObject("Walker", typeof(BoxCollider));
         Assert.True(Frames.RunUntil(() => SaveData.TutorialLevel == 100, 2));

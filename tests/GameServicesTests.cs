@@ -55,6 +55,18 @@ public class GameServicesTests : System.IDisposable
         Assert.Equal(new Color32(158, 63, 51, 255), variant[new Color32(159, 62, 51, 255)]);
         Assert.Equal(new Color32(157, 65, 51, 255), variant[new Color32(157, 65, 51, 255)]);
         Assert.Equal("Midtown_Pallet_Red_V5", variant.GetName(new Color32(157, 64, 52, 255)));
+
+        var copy = new ColorDictionary();
+        copy.CopyFrom(dict);
+        int heard = 0;
+        copy.OnRPIChange += () => heard++;
+        copy.GenerateCache();
+        var item = copy.kvList[0].CurrentlySelected;
+        item.Color = item.Color;
+        Assert.Equal(1, heard);
+        copy.CopyFrom(new ColorDictionary());
+        item.Color = item.Color;
+        Assert.Equal(1, heard);
     }
 
     [Fact]

@@ -29,7 +29,9 @@ public class InitializerTests : ServerTest
         Assert.True(Shows("label", "MaxLevel: 50"));
 
         GUI.Type(1, "Ada");
+        GUI.Type(2, "");
         Frames.Step();
+        Assert.True(Shows("button", "Logout"));
         Click("Save Account", "Account Save [Success]\nOnAccountLoaded");
         GUI.Type(1, "not saved");
         Frames.Step();

@@ -169,6 +169,20 @@ public class PluginTests : GameTest
             Assert.True(Tapdaq.AdManager.ConsentGiven);
             Assert.Equal(Tapdaq.TDStatus.TRUE, Tapdaq.AdManager.UserSubjectToGDPR);
             Assert.True(TapDaq_Wrapper.trueInitRun);
+
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var busy = new System.Net.HttpListener();
+            busy.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            busy.Start();
+            busy.BeginGetContext(r => { var context = busy.EndGetContext(r); context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("busy, try later")); context.Response.Close(); }, null);
+            Environment.SetEnvironmentVariable("NORVELIA_HOSTS", "www.geoplugin.net=127.0.0.1:" + port);
+            PlayerPrefs.DeleteAll();
+            TapDaq_Wrapper.trueInitRun = false;
+            new GameObject("Plugins").AddComponent<PM>();
+            Assert.True(Frames.RunUntil(() => TapDaq_Wrapper.trueInitRun));
         }
         finally
         {

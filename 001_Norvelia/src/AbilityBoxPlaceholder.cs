@@ -15,7 +15,7 @@ public class AbilityBoxPlaceholder : IDeserialize
         new PowerUpData { ability = PowerUpAbility.Invulnerability, chooseOdds = 1, locID = "BoostActive_Shield" },
         new PowerUpData { ability = PowerUpAbility.SpeedBoost, chooseOdds = 1, locID = "BoostActive_Speed" },
         new PowerUpData { ability = PowerUpAbility.CoinMagnet, chooseOdds = 0, locID = "BoostActive_Magnet" },
-        new PowerUpData { ability = PowerUpAbility.Rampage, chooseOdds = 1, locID = "BoostActive_Magnet" },
+        new PowerUpData { ability = PowerUpAbility.Rampage, chooseOdds = 1, locID = "BoostActive_Rampage" },
     };
 
     public class PowerUpData

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 [ExecuteInEditMode]
 public class BotNodeBuilder : MonoBehaviour
@@ -65,11 +66,14 @@ public class BotNodeBuilder : MonoBehaviour
                 }
             }
             save += "ind:" + index + ";";
-            save += "pos:(" + position.x + "," + position.y + "," + position.z + ");";
-            save += "sv:" + scoreVal + ";";
-            save += "rad:" + radius + ";";
-            save += "bX:" + bounds.extents.x + ";";
-            save += "bY:" + bounds.extents.y + ";";
+            // Numbers are written with a '.' whatever the machine's culture, so the ',' between
+            // fields stays unambiguous.
+            var c = CultureInfo.InvariantCulture;
+            save += "pos:(" + position.x.ToString(c) + "," + position.y.ToString(c) + "," + position.z.ToString(c) + ");";
+            save += "sv:" + scoreVal.ToString(c) + ";";
+            save += "rad:" + radius.ToString(c) + ";";
+            save += "bX:" + bounds.extents.x.ToString(c) + ";";
+            save += "bY:" + bounds.extents.y.ToString(c) + ";";
             save += "trt:" + threatLevel + ";";
             save += "rB:" + (requiresBoom?"t":"f");
             return save;

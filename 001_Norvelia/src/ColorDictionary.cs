@@ -304,19 +304,22 @@ public class ColorDictionary : IEnumerable<ColorDictionary.KeyValue> {
 
         var kv = new KeyValue(item);
         kvList.Add(kv);
-        // The copied selection is cached as is and not resubscribed; an entry without a selection
-        // gets no cache slot.
+        // The copied selection is cached as is and subscribed here, as SelectNewItem does; an entry
+        // without a selection gets no cache slot.
         if (kv.CurrentlySelected != null)
         {
             Cache.Add(GetHash(kv.Key), kv.CurrentlySelected.Color);
+            kv.CurrentlySelected.Sub(InvokeRPIChange);
         }
     }
 
     /// <summary>
-    /// Existing entries are dropped without Dispose, so their change subscriptions stay in place.
+    /// Existing entries are disposed before they are dropped, as Clear does.
     /// </summary>
     public void CopyFrom(ColorDictionary d) {
         Cache.Clear();
+        foreach (var item in kvList)
+            Dispose(item);
         kvList.Clear();
 
         foreach(var item in d.kvList) {
@@ -345,15 +348,18 @@ public class ColorDictionary : IEnumerable<ColorDictionary.KeyValue> {
                 if (kv.CurrentlySelected != null)
                 {
                     kv.CurrentlySelected.Sub(InvokeRPIChange);
-                    AlreadySelected?.Add(kv.CurrentlySelected);
                 }
                 else
                 {
                     DC.Error("Cannot find RPI " + staticKey, DC.Person.All, "Coloring");
                 }
             }
+            // Recorded whether or not it changed, so this build hands it to no other entry.
             if (kv.CurrentlySelected != null)
+            {
+                AlreadySelected?.Add(kv.CurrentlySelected);
                 return kv.CurrentlySelected.Color;
+            }
         }
         return Color.white;
     }

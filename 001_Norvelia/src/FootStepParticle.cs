@@ -11,7 +11,7 @@ public class FootStepParticle : MonoBehaviour {
 	void FootPrintParticle(AnimationEvent ae) {
 
         if( system )
-		    system.Emit (Random.Range(MinAmount, MaxAmount));
+		    system.Emit (Random.Range(MinAmount, MaxAmount + 1));
 	}
 
 }

@@ -110,7 +110,8 @@ public class GDPRConsentMenu : MonoBehaviour
                 if (Debug.isDebugBuild) Debug.Log("Retrieved: " + req.downloadHandler.text);
                 IDictionary data = Json.Parser.Parse(req.downloadHandler.text) as IDictionary;
                 // Only the geoplugin_inEU key counts, and only the string "1" means inside the EU;
-                // a reply without the key is a failure.
+                // a reply without the key, or one that is no object, is a failure.
+                if (data != null)
                 foreach(var o in data.Keys)
                 {
                     if((string)o == "geoplugin_inEU")

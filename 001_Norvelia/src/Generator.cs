@@ -202,13 +202,14 @@ public class Generator
     /// </summary>
     public void Dispose()
     {
-        // An instance that was replaced as active does not stop its loader thread here.
+        // An instance that was replaced as active leaves active alone but still stops its own
+        // loader thread.
         if (active == this)
         {
             active = null;
-            LoaderThread.Stop();
-            LoaderThread = null;
         }
+        LoaderThread?.Stop();
+        LoaderThread = null;
     }
 
     #region Actual Map loading
@@ -890,8 +891,8 @@ public static class HeightCollection
     public static HeightMap Claim(int size)
     {
         HeightMap hm = null;
-        // BlockUnused is locked here because Claim runs on the loader thread. Release and
-        // ReleaseAll add to it without the lock.
+        // BlockUnused is locked here because Claim runs on the loader thread; Release adds to it
+        // under the same lock.
         lock (BlockUnused)
         {
             if (BlockUnused.Count > 0)
@@ -927,7 +928,8 @@ public static class HeightCollection
     {
         // Clearing Ready keeps stale heights from counting as loaded until LoadData refills them.
         m.Ready = false;
-        BlockUnused.Add(m);
+        lock (BlockUnused)
+            BlockUnused.Add(m);
     }
 
     /// <summary>

@@ -313,9 +313,10 @@ public class Initializer : MonoBehaviour
             GUI.Label(ResizeGUI(390, 120, 60, 20), "EXP:", style_text);
             GUI.Label(ResizeGUI(390, 150, 60, 20), "Trophies:", style_text);
             cachedAccount.Name = GUI.TextField(ResizeGUI(450, 60, 240, 20), cachedAccount.Name, style_box);
-            cachedAccount.Level = Convert.ToInt32(GUI.TextField(ResizeGUI(450, 90, 240, 20), cachedAccount.Level.ToString(), style_box));
-            cachedAccount.EXP = (float)Convert.ToDouble(GUI.TextField(ResizeGUI(450, 120, 240, 20), cachedAccount.EXP.ToString(), style_box));
-            cachedAccount.Trophies = Convert.ToInt32(GUI.TextField(ResizeGUI(450, 150, 240, 20), cachedAccount.Trophies.ToString(), style_box));
+            // A field left empty or holding no number keeps the value it had.
+            cachedAccount.Level = int.TryParse(GUI.TextField(ResizeGUI(450, 90, 240, 20), cachedAccount.Level.ToString(), style_box), out int level) ? level : cachedAccount.Level;
+            cachedAccount.EXP = float.TryParse(GUI.TextField(ResizeGUI(450, 120, 240, 20), cachedAccount.EXP.ToString(), style_box), out float exp) ? exp : cachedAccount.EXP;
+            cachedAccount.Trophies = int.TryParse(GUI.TextField(ResizeGUI(450, 150, 240, 20), cachedAccount.Trophies.ToString(), style_box), out int trophies) ? trophies : cachedAccount.Trophies;
         }
 
         if (GUI.Button(ResizeGUI(390, 285, 300, 40), "Logout", style_button))

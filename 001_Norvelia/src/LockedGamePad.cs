@@ -176,9 +176,10 @@ public class LockedGamePad : GameInput
         {
             JoyStickEnd(eventData);
         }
+        // A stick finger still held keeps the finger down.
         if (Player.Local != null)
         {
-            Player.Local.Component.Player.props.FingerDown = false;
+            Player.Local.Component.Player.props.FingerDown = JoyStickID != -10;
         }
     }
 }

@@ -73,11 +73,11 @@ public class MaterialController : MonoBehaviour {
     }
     public void SetMaterial(Material mat) {
         for (int i = 0; i < links.Length; i++) {
-            links[i].SetMaterial(mat);
-            // Reading renderer.material gives the renderer its own material instance, so the queue
-            // is set on that instance rather than the shared one.
-            if ((RenderQueue != -1) && (links[i].renderer.material != null)) {
-                links[i].renderer.material.renderQueue = RenderQueue;
+            // With a render queue the renderer gets this controller's one copy of the material, so
+            // the queue is set on that copy rather than the shared one, and no swap clones again.
+            links[i].SetMaterial(RenderQueue != -1 ? Get(mat) : mat);
+            if ((RenderQueue != -1) && (links[i].renderer.sharedMaterial != null)) {
+                links[i].renderer.sharedMaterial.renderQueue = RenderQueue;
             }
         }
     }
@@ -85,8 +85,9 @@ public class MaterialController : MonoBehaviour {
     public void RevertMaterial() {
         for (int i = 0; i < links.Length; i++) {
             links[i].RevertMaterial();
-            if ((RenderQueue != -1) && (links[i].renderer.material != null)) {
-                links[i].renderer.material.renderQueue = RenderQueue;
+            // The reverted material is this controller's own copy, which EnableKeyword reaches.
+            if ((RenderQueue != -1) && (links[i].renderer.sharedMaterial != null)) {
+                links[i].renderer.sharedMaterial.renderQueue = RenderQueue;
             }
         }
     }

@@ -73,8 +73,8 @@ using System;
                 em.pos = m.vertices;
                 em.Tris = m.triangles;
                 em.Colors = m.colors32;
-                // Missing colours and uvs are filled with zeros so every per-vertex array matches
-                // the vertex count Write loops over.
+                // Missing colours, uvs and normals are filled with zeros so every per-vertex array
+                // matches the vertex count Write loops over.
                 if (em.Colors.Length == 0) em.Colors = new Color32[m.vertexCount];
 
                 em.Uv = m.uv;
@@ -84,6 +84,7 @@ using System;
                 if (em.Uv2.Length == 0) em.Uv2 = new Vector2[m.vertexCount];
 
                 em.normals = m.normals;
+                if (em.normals.Length == 0) em.normals = new Vector3[m.vertexCount];
                 em.id = Guid.NewGuid();
                 // The source mesh is kept as created, so CreateMesh never rebuilds it.
                 em.created = m;
@@ -156,9 +157,9 @@ using System;
 					// Reads meshes back to back until the stream ends; a truncated final mesh
 					// throws from the reader.
 					while(read.BaseStream.Position != read.BaseStream.Length) {
-						// Yields a frame whenever the time since the last yield is still under
-						// about 4.2 ms (1/240 s), then restarts the timer.
-						if((Time.realtimeSinceStartup - CTime) < frameRate) {
+						// Yields a frame once the time since the last yield is over about 4.2 ms
+						// (1/240 s), then restarts the timer.
+						if((Time.realtimeSinceStartup - CTime) > frameRate) {
 							yield return 0;
 							CTime = Time.realtimeSinceStartup;
 						}

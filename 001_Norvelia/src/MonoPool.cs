@@ -25,8 +25,11 @@ public class MonoPool<T> where T : MonoBehaviour
         for (int i = 0; i < start; i++)
         {
             var playgo = GameObject.Instantiate(BaseResource, Parent);
-            playgo.SetActive(false);
-            _pool.Enqueue(playgo.GetComponentInChildren<T>());
+            // The component's own object is switched off, as PoolObject does, so Next switches
+            // on the same object.
+            var item = playgo.GetComponentInChildren<T>();
+            item.gameObject.SetActive(false);
+            _pool.Enqueue(item);
         }
     }
 

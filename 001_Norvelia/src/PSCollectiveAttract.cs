@@ -52,7 +52,8 @@ public class PSCollectiveAttract : MonoBehaviour {
 		if (timer <= 0f) {
 
 			var free = new List<int> ();
-			for (int i = 0; i < particles.Length; ++i) {
+			// Only the live particles, the first count slots, can be captured.
+			for (int i = 0; i < count; ++i) {
 				bool skip = false;
 				foreach (var link in linked) {
 					if (link.id == i) {

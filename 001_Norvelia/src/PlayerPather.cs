@@ -123,9 +123,10 @@ public class PlayerPather : MonoBehaviour
             return;
         }
 
-        var dir = (new Vector3(activePath[cIndex].x, lastPos.y, activePath[cIndex].z) - transform.position).normalized;
+        // The step goes from lastPos, the point reached so far this frame.
+        var dir = (new Vector3(activePath[cIndex].x, lastPos.y, activePath[cIndex].z) - lastPos).normalized;
 
-        transform.position += dir * dist;
+        transform.position = lastPos + dir * dist;
 
         RotateTowards(dir);
     }

@@ -100,7 +100,7 @@ public class ScoreHandle : MonoBehaviour
         BaseScale = Mathf.Clamp((Score / ScoreThreshhold) + MinScoreScale, MinScoreScale, MaxScoreScale);
         // A pop effect: for the first 0.25 s of the 0.5 s lifetime an extra 1 is added, then it
         // shrinks back over the next 0.25 s.
-        Text.rectTransform.localScale = Vector3.one * BaseScale + Vector3.one * Mathf.Clamp((_scoreHandleLifeTime - (0.5f)) * 4, 0, 1);
+        Text.rectTransform.localScale = Vector3.one * BaseScale + Vector3.one * Mathf.Clamp(_scoreHandleLifeTime * 4, 0, 1);
     }
 
     public static void Increment(int Score, Vector3 postition)

@@ -912,11 +912,13 @@ public class Shatter_COR : IRemoteCall, IMessenger
 					{
 						LoadedAttachments.Add(TargetChunkID, new List<IDetachable>());
 					}
-					// This empty object is replaced by the loaded prefab in the Resources case.
+					// This empty object is replaced by the loaded prefab in the Resources case, and
+					// destroyed there.
 					GameObject obj = new GameObject("Attachment for " + Instance.Base.name);
 					switch(ChildValue._type)
 					{
 						case PropertySpawn.Type.Prefab:
+							UnityEngine.Object.Destroy(obj);
 							obj = Resources.Load<GameObject>(ChildValue.Ref);
 							if(obj)
 							{

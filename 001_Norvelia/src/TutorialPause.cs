@@ -17,6 +17,8 @@ public class TutorialPause : MonoMessenger {
     private ChallengeRefData d;
 
     private void Start() {
+		// Fetched first, as CheckEnable below may set it.
+		bc = GetComponent<BoxCollider>();
 		if (EnableAtTutorialLevel != -1) {
 			sub();
 			CheckEnable();
@@ -24,12 +26,11 @@ public class TutorialPause : MonoMessenger {
 			CheckObjectCreation();
 		}
 		// With NotReadyYetBanner set, the collider starts solid so the local player runs into it
-		// and gets that banner via RecieveDamage. CheckEnable turns it into a trigger at
-		// TutorialLevelToTriggerFrom.
+		// and gets that banner via RecieveDamage. At TutorialLevelToTriggerFrom it is a trigger,
+		// as CheckEnable makes it.
 		if (NotReadyYetBanner != "") {
 			sub();
-			bc = GetComponent<BoxCollider>();
-			bc.isTrigger = false;
+			bc.isTrigger = SaveData.TutorialLevel == TutorialLevelToTriggerFrom;
 			messenger.AddRecieveEvent("RecieveDamage", OnHit);
 		}
 	}
