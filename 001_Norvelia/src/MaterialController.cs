@@ -75,7 +75,7 @@ public class MaterialController : MonoBehaviour {
         for (int i = 0; i < links.Length; i++) {
             // With a render queue the renderer gets this controller's one copy of the material, so
             // the queue is set on that copy rather than the shared one, and no swap clones again.
-            links[i].SetMaterial(RenderQueue != -1 ? Get(mat) : mat);
+            links[i].SetMaterial(RenderQueue != -1 && mat != null ? Get(mat) : mat);
             if ((RenderQueue != -1) && (links[i].renderer.sharedMaterial != null)) {
                 links[i].renderer.sharedMaterial.renderQueue = RenderQueue;
             }
