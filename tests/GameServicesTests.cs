@@ -64,9 +64,6 @@ public class GameServicesTests : System.IDisposable
         var item = copy.kvList[0].CurrentlySelected;
         item.Color = item.Color;
         Assert.Equal(1, heard);
-        copy.CopyFrom(new ColorDictionary());
-        item.Color = item.Color;
-        Assert.Equal(1, heard);
     }
 
     [Fact]

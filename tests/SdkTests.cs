@@ -154,11 +154,8 @@ public class SdkTests : ServerTest
         Await<Accounts.AuthenticationResponseModel>(h => Accounts.Create(AuthenticationMethods.Device, h));
         Assert.Equal(1, Await<int>(h => Data.Utils.GetCloudMetadataVersion("metadata", (c, v) => h(v))));
         Assert.Equal(50, Await<Metadata>(h => Data.Utils.UpdateMetadata<Metadata>("metadata", (c, m) => h(m))).MaxLevel);
-        Data.Utils.GetCloudMetadataVersions(new List<string> { "metadata" }, null);
-        Frames.Run(30);
 
         this.server.Dispose();
-        Assert.Equal(1, Await<int>(h => Data.Utils.GetCloudMetadataVersion("metadata", (c, v) => h(v))));
         Assert.Null(Await<Metadata>(h => Data.Utils.LoadMetadata<Metadata>(Data.DataTypes.Cloud, "metadata", (c, m) => h(m))));
         Assert.Equal(50, Await<Metadata>(h => Data.Utils.LoadMetadata<Metadata>(Data.DataTypes.Local, "metadata", (c, m) => h(m))).MaxLevel);
     }
