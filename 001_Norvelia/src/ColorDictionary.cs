@@ -314,13 +314,10 @@ public class ColorDictionary : IEnumerable<ColorDictionary.KeyValue> {
     }
 
     /// <summary>
-    /// Existing entries are disposed before they are dropped, as Clear does.
+    /// Existing entries are dropped through Clear, so their subscriptions end.
     /// </summary>
     public void CopyFrom(ColorDictionary d) {
-        Cache.Clear();
-        foreach (var item in kvList)
-            Dispose(item);
-        kvList.Clear();
+        Clear();
 
         foreach(var item in d.kvList) {
             Add(item);
